@@ -1,0 +1,30 @@
+using System.Collections.Generic;
+
+namespace JaldeBex.Configuration
+{
+    /// <summary>
+    /// Set of DLL symbol names to leave out of the import. Built once from the options, so later
+    /// changes to the options are not seen.
+    /// </summary>
+    public class ExcludedSymbolsCollection
+    {
+        public ExcludedSymbolsCollection(IOptions options)
+        {
+            _excludedSymbols = new Dictionary<string, bool>();
+
+            foreach (string symbol in options.ExcludedDllSymbols)
+            {
+                // Add throws on a repeated name, so a duplicate in ExcludedDllSymbols fails
+                // construction.
+                _excludedSymbols.Add(symbol, true);
+            }
+        }
+
+        public bool Contains(string symbol)
+        {
+            return _excludedSymbols.ContainsKey(symbol);
+        }
+
+        private Dictionary<string, bool> _excludedSymbols;
+    }
+}

@@ -1,0 +1,32 @@
+using System.Collections.Generic;
+using System.Linq;
+
+namespace JaldeBex.Wpf.General
+{
+  public static class StringListComparer
+  {
+    public static bool AreEqual(IEnumerable<string> first, IEnumerable<string> second, bool ignoreCase)
+    {
+      // Count() may enumerate each sequence, so both are walked several times.
+      if (first.Count() != second.Count())
+      {
+        return false;
+      }
+
+      // ToDictionary throws on duplicate keys, so each list must hold distinct entries under the
+      // chosen casing, e.g. "A" and "a" throw when ignoring case.
+      var firstDictionary = first.ToDictionary(x => ignoreCase ? x.ToLowerInvariant() : x, x => true);
+      var secondDictionary = second.ToDictionary(x => ignoreCase ? x.ToLowerInvariant() : x, x => true);
+
+      // Equal counts plus mutual containment means the same set of entries, regardless of order.
+      int countNotFoundSecond = first.Where(x => !secondDictionary.ContainsKey(ignoreCase ? x.ToLowerInvariant() : x)).Count();
+      if (countNotFoundSecond > 0)
+      {
+        return false;
+      }
+
+      int countNotFoundFirst = second.Where(x => !firstDictionary.ContainsKey(ignoreCase ? x.ToLowerInvariant() : x)).Count();
+      return 0 == countNotFoundFirst;
+    }
+  }
+}
