@@ -41,6 +41,14 @@ namespace JaldeBex.Marshal
                 return 1;
             }
 
+            // To support char.
+            if (type == StandardTypes.Char)
+            {
+                // Marshal.SizeOf reports char as a 1-byte ANSI char. Here it is the 2-byte wchar_t,
+                // matching ReadCharFromField and the char reader/writer.
+                return 2;
+            }
+
             return Marshal.SizeOf(type);
         }
 

@@ -326,9 +326,6 @@ namespace JaldeBex.Marshal
                     {
                         this._data._pinCollection = new PinCollection();
                     }
-
-                    // Clear cache.
-                    this._data._fieldOffsetToPinnableObjectMap.Clear();
                 }
             }
         }

@@ -1,0 +1,54 @@
+using System;
+
+namespace JaldeBex.Marshal
+{
+	/// <summary>
+	/// Byte sized 1 byte unsigned value reader/writer.
+	/// </summary>
+	class ByteValueReaderWriter : ValueReaderWriter<byte>
+	{
+		/// <summary>
+		/// Read a value from the input address, index:th item.
+		/// </summary>
+		/// <param name="address">Address.</param>
+		/// <param name="index">Index.</param>
+		public override byte Read(IntPtr address, int index)
+		{
+			return System.Runtime.InteropServices.Marshal.ReadByte(GetIndexAddress(address, index));
+		}
+
+		/// <summary>
+		/// Write value to address, index:th item.
+		/// </summary>
+		/// <param name="address">Address.</param>
+		/// <param name="index">Index.</param>
+		/// <param name="value">Value.</param>
+		public override void Write(IntPtr address, int index, byte value)
+		{
+			System.Runtime.InteropServices.Marshal.WriteByte(GetIndexAddress(address, index), value);
+		}
+
+		/// <summary>
+		/// Write an array values into the input memory address.
+		/// </summary>
+		/// <param name="address">Input memory address.</param>
+		/// <param name="type">Type.</param>
+		public override void WriteArray(IntPtr address, byte[] type)
+		{
+			System.Runtime.InteropServices.Marshal.Copy(type, 0, address, type.Length);
+		}
+
+		/// <summary>
+		/// Reads an array values from the input memory address.
+		/// </summary>
+		/// <returns>The array.</returns>
+		/// <param name="address">Input memory address.</param>
+		/// <param name="size">Size of the array to be read.</param>
+		public override byte[] ReadArray(IntPtr address, int size)
+		{
+			var result = new byte[size];
+			System.Runtime.InteropServices.Marshal.Copy(address, result, 0, size);
+			return result;
+		}
+	}
+}
