@@ -15,7 +15,8 @@ namespace JaldeBex.Parser
         /// <summary>
         /// Builds one function model from a parsed declaration. Constructors and destructors get
         /// fixed names, the calling convention is mapped to the .NET enum, and the return type is
-        /// appended after the parameters as an unnamed Out parameter.
+        /// added after the parameters as an unnamed Return parameter, which Function keeps as
+        /// its ReturnType.
         /// </summary>
         private static unsafe IFunction LoadFunction(CppParser.FunctionDeclarationParser* parser, Scope scope, TypeBuilder typeBuilder, bool returnTypeConst)
         {
@@ -61,7 +62,7 @@ namespace JaldeBex.Parser
                     break;
             }
             var s = parser->basicDefinitionParser.startInScanner;
-            IntPtr startPos = new IntPtr(*(int*) s);
+            IntPtr startPos = new IntPtr(*(char**) s);
             // A null scope gives the function a null parent, not a throw. The parent is the
             // scope's owner, not the scope itself.
             Function function = new Function(scope != null ? scope.Parent : null, functionName, parser->isConst != 0, parser->isVolatile != 0,
@@ -71,8 +72,8 @@ namespace JaldeBex.Parser
             // only the flags passed to the constructor above.
             if (parser->isEatMsg == 0)
             {
-                // Parameters must be added before the return value, because consumers find the
-                // return as the trailing Out parameter.
+                // Parameters are added before the return value, which Function keeps apart as
+                // its ReturnType.
                 AddFunctionParameters(parser->parameters, scope, function, typeBuilder);
                 if (parser->isFunctionPointer != 0)
                 {
@@ -103,9 +104,9 @@ namespace JaldeBex.Parser
                     // GetNewDelegateName, and it is used as the return type.
                     IType returnType = CreateFunctionPointerReturnType(functionName, parser->returnType, parser->paraFunctionPointerParameter, callingConvention, scope, typeBuilder, *(char**) s2);
                     var s3 = parser->basicDefinitionParser.startInScanner;
-                    // The return type is stored as a parameter with an empty name, Out direction
+                    // The return type is stored as a parameter with an empty name, Return direction
                     // and no default value.
-                    AddFunctionParameter(returnType, function, String.Empty, ParameterDirection.Out, false, false, String.Empty, String.Empty, null, typeBuilder, *(char**) s3);
+                    AddFunctionParameter(returnType, function, String.Empty, ParameterDirection.Return, false, false, String.Empty, String.Empty, null, typeBuilder, *(char**) s3);
                 }
                 else
                 {
@@ -144,7 +145,7 @@ namespace JaldeBex.Parser
                 else
                 {
                     var s = parser->basicDefinitionParser.startInScanner;
-                    throw new ParserException(String.Format("Couldn't find definition for namespace {0}", name), (IntPtr)(*((int *)s)));
+                    throw new ParserException(String.Format("Couldn't find definition for namespace {0}", name), (IntPtr)(*((char**)s)));
                 }
             }
             else
@@ -361,7 +362,7 @@ namespace JaldeBex.Parser
                 else
                 {
                     var s = variableType->basicDefinitionParser.startInScanner;
-                    throw new ParserException(String.Format("Unknown type - {0}", tn.ToString()), (IntPtr)(*((int *)s)));
+                    throw new ParserException(String.Format("Unknown type - {0}", tn.ToString()), (IntPtr)(*((char**)s)));
                 }
             }
 
@@ -480,7 +481,7 @@ namespace JaldeBex.Parser
             }
 
             var s = parameter->basicDefinitionParser.startInScanner;
-            AddFunctionParameter(type, function, name, parameter->isOut != 0 ? ParameterDirection.Out : ParameterDirection.In, (isConst || parameter->isConst != 0), 
+            AddFunctionParameter(type, function, name, parameter->isOut != 0 ? ParameterDirection.Return : ParameterDirection.In, (isConst || parameter->isConst != 0), 
                 PointersAndReferencesHelper.Contains(parameter->pointersAndReferences, '*'), 
                 pointersAndReferencesAnonymous, StringHelpers.GetString(parameter->defaultValue), 
                 ArrayDimensionHelper.GetDimensions(typeBuilder, NamespaceNavigator.GetNamespaceOfDefinition(scope.Parent), parameter->pointerLocation), typeBuilder, *(char**) s);
@@ -499,7 +500,7 @@ namespace JaldeBex.Parser
             if (@namespace == null)
             {
                 var s = parser->basicDefinitionParser.startInScanner;
-                @namespace = new Namespace(scope.Parent, name, (IntPtr)(*((int *)s)));
+                @namespace = new Namespace(scope.Parent, name, (IntPtr)(*((char**)s)));
                 scope.AddNamespace(@namespace);
                 typeBuilder.AddNamespace(namespaceTypeName, @namespace);
             }
@@ -522,7 +523,7 @@ namespace JaldeBex.Parser
                 *value = ConstantEvaluator.GetIntValue(typeBuilder, NamespaceNavigator.GetNamespaceOfDefinition(scope.Parent), assignment, *(char**) s);
             }
             var s2 = parser->basicDefinitionParser.startInScanner;
-            EnumValue enumValue = new EnumValue(parent, name, assignment, *value, (IntPtr)(*((int *)s2)));
+            EnumValue enumValue = new EnumValue(parent, name, assignment, *value, (IntPtr)(*((char**)s2)));
             parent.AddValue(enumValue);
             // Each value is recorded twice: under its bare name in the enclosing scope, and under
             // the name combined with the enum's name. Both plain and enum-qualified references can
@@ -543,14 +544,14 @@ namespace JaldeBex.Parser
 
         /// <summary>
         /// Builds a function pointer whose return type is already resolved. It is stored, like a
-        /// function's, as a trailing unnamed Out parameter.
+        /// function's, as an unnamed Return parameter.
         /// </summary>
         private static unsafe IDefinition LoadFunctionPointer(string name, bool isConst, bool isConstReturnType, IType returnType, CppParser.FunctionParameterParserList* parameters, CallingConvention callingConvention, Scope scope, TypeBuilder typeBuilder, char* pBegin)
         {
             IntPtr startPos = new IntPtr(pBegin);
             FunctionPointer functionPointer = new FunctionPointer(scope.Parent, name, isConst, callingConvention, startPos);
             AddFunctionParameters(parameters, scope, functionPointer, typeBuilder);
-            AddFunctionParameter(returnType, functionPointer, String.Empty, ParameterDirection.Out, false, false, String.Empty, String.Empty, null, typeBuilder, pBegin);
+            AddFunctionParameter(returnType, functionPointer, String.Empty, ParameterDirection.Return, false, false, String.Empty, String.Empty, null, typeBuilder, pBegin);
             return functionPointer;
         }
 
@@ -593,7 +594,7 @@ namespace JaldeBex.Parser
                 if (returnType == null)
                 {
                     var s = parser->basicDefinitionParser.startInScanner;
-                    throw new ParserException(String.Format("Error creating return type for function pointer {0}", StringHelpers.GetString(parser->basicDefinitionParser.nameParser)), (IntPtr)(*((int *)s)));
+                    throw new ParserException(String.Format("Error creating return type for function pointer {0}", StringHelpers.GetString(parser->basicDefinitionParser.nameParser)), (IntPtr)(*((char**)s)));
                 }
                 switch (parser->callingConvention)
                 {
@@ -692,7 +693,7 @@ namespace JaldeBex.Parser
                 if (returnType == null)
                 {
                     var s = parser->basicDefinitionParser.startInScanner;
-                    throw new ParserException(String.Format("Error creating return type for function pointer {0}", StringHelpers.GetString(parser->nameParser)), (IntPtr)(*((int *)s)));
+                    throw new ParserException(String.Format("Error creating return type for function pointer {0}", StringHelpers.GetString(parser->nameParser)), (IntPtr)(*((char**)s)));
                 }
                 switch (parser->callingConvention)
                 {
@@ -788,7 +789,7 @@ namespace JaldeBex.Parser
         {
             Union union;
             var s = parser->basicDefinitionParser.startInScanner;
-            union = new Union(scope.Parent, name, parser->isTypedef != 0, parser->detail.isConst != 0, typeBuilder.Packing.CurrentPackValue, (IntPtr)(*((int *)s)));
+            union = new Union(scope.Parent, name, parser->isTypedef != 0, parser->detail.isConst != 0, typeBuilder.Packing.CurrentPackValue, (IntPtr)(*((char**)s)));
             // Members are loaded only when the union is not flagged as contained.
             if (parser->detail.isContained == 0)
             {
@@ -911,7 +912,7 @@ namespace JaldeBex.Parser
                 if (!Int32.TryParse(value, out intValueOut))
                 {
                     var s2 = parser->basicDefinitionParser.startInScanner;
-                    throw new ParserException(String.Format("Invalid packing value - {0}", value), (IntPtr)(*((int *)s2)));
+                    throw new ParserException(String.Format("Invalid packing value - {0}", value), (IntPtr)(*((char**)s2)));
                 }
                 intValue = intValueOut;
                 switch (intValueOut)
@@ -928,7 +929,7 @@ namespace JaldeBex.Parser
 
                     default:
                         var s = parser->basicDefinitionParser.startInScanner;
-                        throw new ParserException(String.Format("Invalid packing value (must be 1,2,4,8 or 16) - {0}", intValue), (IntPtr)(*((int *)s)));
+                        throw new ParserException(String.Format("Invalid packing value (must be 1,2,4,8 or 16) - {0}", intValue), (IntPtr)(*((char**)s)));
                 }
             }
 

@@ -32,6 +32,7 @@ namespace JaldeBex.Parser
             // which otherwise stays null.
             mAdditionalIncludeDirectories = new List<string>();
             mDefineSymbols = new List<DefineSymbol>();
+            mTypeBuilder = new TypeBuilder();
 			mProgress = progress;
 		}
 
@@ -39,6 +40,7 @@ namespace JaldeBex.Parser
         {
             mAdditionalIncludeDirectories = new List<string>();
             mDefineSymbols = new List<DefineSymbol>();
+            mTypeBuilder = new TypeBuilder();
         }
 
 		/// <summary>

@@ -402,6 +402,7 @@ namespace JaldeBex.Parser
     /// </summary>
     public enum AccessTypes
     {
+        Unknown = 3, // no access section given, as for the exporter's outermost members
         Private = 2, // default on C++ classes
         Protected = 1,
         Public = 0 // default on struct

@@ -4,6 +4,12 @@ namespace JaldeBex.Parser
 {
 	internal class Typedef : Variable, ITypedef
 	{
+        public Typedef(IDefinition parent, IType type, string name, bool isConst, string pointersAndReferences, int[] arrayDimensions, IntPtr definitionStart)
+			: base(parent, type, name, isConst, GetPointersAndReferences(type, pointersAndReferences), null, null, arrayDimensions, null, definitionStart)
+		{
+			mIsNoPointerVoidType = GetIsNoPointerVoidType(type, pointersAndReferences);
+		}
+
         public override void SwitchOnType(ISwitchOnType switchOnType)
 		{
 			switchOnType.OnTypedef(this);	

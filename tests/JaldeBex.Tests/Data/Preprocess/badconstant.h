@@ -1,0 +1,4 @@
+enum Bad
+{
+    Unknown = Missing + 1
+};

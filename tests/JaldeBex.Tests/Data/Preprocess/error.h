@@ -1,0 +1,2 @@
+#include "shapes.h"
+int Broken(int;

@@ -1,0 +1,3 @@
+#include "shapes.h"
+
+int __stdcall Area(Shape* shape);

@@ -1,0 +1,105 @@
+using System;
+using System.IO;
+using System.Linq;
+using JaldeBex.Parser;
+using JaldeBex.Tests.TestSupport;
+using Xunit;
+
+namespace JaldeBex.Tests.Preprocess
+{
+    /// <summary>
+    /// Headers preprocessed through cl.exe (the stand-in under stubs/VisualStudio, found through
+    /// VS90COMNTOOLS) and parsed, with positions mapped back to files and lines.
+    /// </summary>
+    public class PreprocessTests
+    {
+        private static readonly string Folder = Path.Combine(NativeBuild.DataDirectory, "Preprocess");
+
+        private static FileParser NewParser()
+        {
+            FileParser parser = new FileParser();
+            parser.AddIncludePath(Path.Combine(Folder, "include"));
+            parser.AddSymbol("COUNT", "3");
+            return parser;
+        }
+
+        private static ParserException ParseError(string header)
+        {
+            using (DefinitionFileLineCollection lines = new DefinitionFileLineCollection())
+            {
+                return Assert.Throws<ParserException>(() => NewParser().Parse(lines, Path.Combine(Folder, header)));
+            }
+        }
+
+        [Fact]
+        public void Parse_HeaderIncludingAnotherThroughIncludePath_UsesDefineAndMapsLines()
+        {
+            using (DefinitionFileLineCollection lines = new DefinitionFileLineCollection())
+            {
+                IRootNamespace root = NewParser().Parse(lines, Path.Combine(Folder, "main.h"));
+
+                IStruct shape = root.Members.Structs.Single(s => s.Name == "Shape");
+                Assert.Equal(new[] { 6 }, shape.Members.Variables.Single().ArrayDimensions);
+                Assert.Equal(Path.Combine(Folder, "include", "shapes.h"), lines.GetDefinitionFilePath(shape));
+                Assert.Equal(4, lines.GetDefinitionLineNumber(shape));
+
+                IFunction area = root.FindFunction("Area");
+                Assert.Equal(Path.Combine(Folder, "main.h"), lines.GetDefinitionFilePath(area));
+                Assert.Equal(3, lines.GetDefinitionLineNumber(area));
+                Assert.False(File.Exists(Path.Combine(Folder, "__myfile__x_.h")));
+            }
+        }
+
+        [Fact]
+        public void Parse_SyntaxError_ReportsHeaderPathAndLine()
+        {
+            ParserException e = ParseError("error.h");
+            Assert.Equal(Path.Combine(Folder, "error.h"), e.FilePath);
+            Assert.Equal(2, e.LineNumber);
+        }
+
+        [Fact]
+        public void Parse_MissingInclude_ReportsPreprocessorMessageWithPathAndLine()
+        {
+            ParserException e = ParseError("missing.h");
+            Assert.Contains("absent.h", e.Message);
+            Assert.Equal(Path.Combine(Folder, "missing.h"), e.FilePath);
+            Assert.Equal(2, e.LineNumber);
+        }
+
+        [Fact]
+        public void Parse_OutputPreprocessorFile_WritesPreprocessedText()
+        {
+            string output = Path.Combine(NativeBuild.NewDirectory(), "main.i");
+            FileParser parser = NewParser();
+            parser.OutputPreprocessorFile = output;
+            using (DefinitionFileLineCollection lines = new DefinitionFileLineCollection())
+            {
+                parser.Parse(lines, Path.Combine(Folder, "main.h"));
+            }
+
+            string text = File.ReadAllText(output);
+            Assert.Contains(string.Format("#line 1 \"{0}\"", Path.Combine(Folder, "include", "shapes.h")), text);
+            Assert.Contains("3 * 2", text);
+        }
+
+        [Fact]
+        public void Parse_EnumValues_FollowConstantExpressionRules()
+        {
+            using (DefinitionFileLineCollection lines = new DefinitionFileLineCollection())
+            {
+                IEnum values = NewParser().Parse(lines, Path.Combine(Folder, "constants.h")).Members.Enums.Single();
+                Assert.Equal(new[] { 31, 8, 32, -6, 2, 11, 9, 16, 32 }, values.Members.Select(value => value.IntValue));
+            }
+        }
+
+        [Fact]
+        public void Parse_UnknownConstant_ReportsHeaderPathAndLine()
+        {
+            ParserException e = ParseError("badconstant.h");
+            Assert.Contains("Missing", e.Message);
+            Assert.Equal(Path.Combine(Folder, "badconstant.h"), e.FilePath);
+            Assert.Equal(3, e.LineNumber);
+        }
+    }
+}
