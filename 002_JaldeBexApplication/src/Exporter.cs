@@ -8,6 +8,7 @@ using JaldeBex.Export;
 using JaldeBex.Export.Validation;
 using JaldeBex.DllImport;
 using System.IO;
+using System.Runtime.InteropServices;
 
 namespace JaldeBex.Application
 {
@@ -53,9 +54,7 @@ namespace JaldeBex.Application
                 // assembly behind.
                 DeleteOutputFile(options);
 
-                ExportInternal(options);
-
-                return true;
+                return ExportInternal(options);
             }
             catch (JaldeBex.Parser.ParserException ex)
             {
@@ -106,7 +105,7 @@ namespace JaldeBex.Application
         }
 
         // Internal wrapper function, so that we can handle exceptions as they're does differently than the ones that we throw
-        private void ExportInternal(IOptions options)
+        private bool ExportInternal(IOptions options)
         {
             PerformanceTimer timer = (options.ShowTimings) ? new PerformanceTimer() : null;
 
@@ -127,8 +126,8 @@ namespace JaldeBex.Application
 
             _importer = new JaldeBexImporter();
 
-            // Nothing is generated when Import returns false; the importer is expected to have
-            // reported why.
+            // Nothing is generated when Import returns false and the export fails; the importer
+            // is expected to have reported why.
             if (_importer.Import(options, _reporter))
             {
                 CreateAssembly(_importer.HeaderFileImporter, options, _importer.DllExportedSymbols);   // Export the pinvokes...
@@ -139,7 +138,9 @@ namespace JaldeBex.Application
 
                     _reporter.ReportMessage(String.Format("Total time: {0:N2}s", diff));
                 }
+                return true;
             }
+            return false;
         }
 
         // Generate the interop .dll based on all the different symbols/functions etc. being used
@@ -190,6 +191,11 @@ namespace JaldeBex.Application
             assemblyWriterOptions.Description = options.Description;
             assemblyWriterOptions.Keyfile = options.Keyfile;
             assemblyWriterOptions.TrialLicense = DllSymbolImporter.IsTrialLicense();
+            // None leaves each function's own calling convention
+            if (options.CallingConventionOverride != CallingConventionOverride.None)
+            {
+                assemblyWriterOptions.CallingConventionOverride = (options.CallingConventionOverride == CallingConventionOverride.Stdcall) ? CallingConvention.StdCall : CallingConvention.Cdecl;
+            }
 
             AssemblyWriter assemblyWriter = new AssemblyWriter(assemblyWriterOptions, _reporter);
 

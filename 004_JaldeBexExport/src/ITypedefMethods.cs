@@ -2,7 +2,6 @@ namespace JaldeBex.Export
 {
     using System;
     using System.Reflection;
-    using JaldeBex.Export.Helpers;
 
     /// <summary>
     /// ITypedef helper methods.

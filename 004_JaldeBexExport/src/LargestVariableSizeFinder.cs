@@ -100,75 +100,75 @@ namespace JaldeBex.Export
                 // Types that are not listed leave the current maximum as it is.
                 switch (instance.Type)
                 {
-                    case StandardTypes.Char:
+                    case StandardTypes.BoolType:
                         _largestVariableSize = Math.Max(_largestVariableSize, 1);
                         break;
 
-                    case StandardTypes.UnsignedChar:
+                    case StandardTypes.CharType:
                         _largestVariableSize = Math.Max(_largestVariableSize, 1);
                         break;
 
-                    case StandardTypes.Double:
+                    case StandardTypes.Int8Type:
+                        _largestVariableSize = Math.Max(_largestVariableSize, 1);
+                        break;
+
+                    case StandardTypes.ShortType:
+                        _largestVariableSize = Math.Max(_largestVariableSize, 2);
+                        break;
+
+                    case StandardTypes.ShortIntType:
+                        _largestVariableSize = Math.Max(_largestVariableSize, 2);
+                        break;
+
+                    case StandardTypes.Int16Type:
+                        _largestVariableSize = Math.Max(_largestVariableSize, 2);
+                        break;
+
+                    case StandardTypes.WCharType:
+                        _largestVariableSize = Math.Max(_largestVariableSize, 2);
+                        break;
+
+                    case StandardTypes.IntType:
+                        _largestVariableSize = Math.Max(_largestVariableSize, 4);
+                        break;
+
+                    case StandardTypes.Int32Type:
+                        _largestVariableSize = Math.Max(_largestVariableSize, 4);
+                        break;
+
+                    case StandardTypes.LongType:
+                        _largestVariableSize = Math.Max(_largestVariableSize, instance.IsLong ? 8 : 4);
+                        break;
+
+                    case StandardTypes.SizeType:
+                        _largestVariableSize = Math.Max(_largestVariableSize, 4);
+                        break;
+
+                    case StandardTypes.ErrNoType:
+                        _largestVariableSize = Math.Max(_largestVariableSize, 4);
+                        break;
+
+                    case StandardTypes.FloatType:
+                        _largestVariableSize = Math.Max(_largestVariableSize, 4);
+                        break;
+
+                    case StandardTypes.VoidType:
+                        _largestVariableSize = Math.Max(_largestVariableSize, 4);
+                        break;
+
+                    case StandardTypes.Ptr32Type:
+                        _largestVariableSize = Math.Max(_largestVariableSize, 4);
+                        break;
+
+                    case StandardTypes.Int64Type:
                         _largestVariableSize = Math.Max(_largestVariableSize, 8);
                         break;
 
-                    case StandardTypes.Float:
-                        _largestVariableSize = Math.Max(_largestVariableSize, 4);
-                        break;
-
-                    case StandardTypes.Int:
-                        _largestVariableSize = Math.Max(_largestVariableSize, 4);
-                        break;
-
-                    case StandardTypes.Long:
-                        _largestVariableSize = Math.Max(_largestVariableSize, 4);
-                        break;
-
-                    case StandardTypes.LongDouble:
+                    case StandardTypes.DoubleType:
                         _largestVariableSize = Math.Max(_largestVariableSize, 8);
                         break;
 
-                    case StandardTypes.LongInt:
-                        _largestVariableSize = Math.Max(_largestVariableSize, 4);
-                        break;
-
-                    case StandardTypes.LongLong:
-                        _largestVariableSize = Math.Max(_largestVariableSize, 4);
-                        break;
-
-                    case StandardTypes.Short:
-                        _largestVariableSize = Math.Max(_largestVariableSize, 2);
-                        break;
-
-                    case StandardTypes.SignedChar:
-                        _largestVariableSize = Math.Max(_largestVariableSize, 4);
-                        break;
-
-                    case StandardTypes.Void:
-                        _largestVariableSize = Math.Max(_largestVariableSize, 4);
-                        break;
-
-                    case StandardTypes.UnsignedInt:
-                        _largestVariableSize = Math.Max(_largestVariableSize, 2);
-                        break;
-
-                    case StandardTypes.UnsignedLong:
-                        _largestVariableSize = Math.Max(_largestVariableSize, 2);
-                        break;
-
-                    case StandardTypes.UnsignedLongInt:
-                        _largestVariableSize = Math.Max(_largestVariableSize, 1);
-                        break;
-
-                    case StandardTypes.UnsignedLongLong:
-                        _largestVariableSize = Math.Max(_largestVariableSize, 2);
-                        break;
-
-                    case StandardTypes.UnsignedShort:
-                        _largestVariableSize = Math.Max(_largestVariableSize, 4);
-                        break;
-
-                    case StandardTypes.UnsignedShortInt:
+                    case StandardTypes.Ptr64Type:
                         _largestVariableSize = Math.Max(_largestVariableSize, 8);
                         break;
                 }

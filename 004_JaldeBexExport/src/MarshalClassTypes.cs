@@ -27,11 +27,11 @@ namespace JaldeBex.Export
 
                 if (standardType != null)
                 {
-                    if (standardType.Type == StandardTypes.Byte)
+                    if (standardType.Type == StandardTypes.CharType)
                         return Types.ByteArrayPtrType;
-                    else if (standardType.Type == StandardTypes.WChar)
+                    else if (standardType.Type == StandardTypes.WCharType)
                         return Types.WCharArrayPtrType;
-                    else if (standardType.Type == StandardTypes.Short)
+                    else if (standardType.Type == StandardTypes.ShortType)
                         return Types.ShortArrayPtrType;
                 }
             }

@@ -34,10 +34,9 @@ namespace JaldeBex.Export
 
         static private MethodInfo GetStructureToPtrMethod()
         {
-            // Looked up by name alone, which throws AmbiguousMatchException if more than one
-            // overload exists.
+            // The (object, IntPtr, bool) overload is chosen explicitly, as there is a generic one too.
             MethodInfo structureToPtrMethodInfo =
-                Types.MarshalClassType.GetMethod("StructureToPtr");
+                Types.MarshalClassType.GetMethod("StructureToPtr", new Type[] { Types.ObjectType, Types.IntPtrType, Types.BoolType });
             if (structureToPtrMethodInfo == null)
             {
                 throw new InvalidOperationException("Cannot get Marshal::StructureToPtr MethodInfo");
@@ -61,10 +60,9 @@ namespace JaldeBex.Export
 
         static private MethodInfo GetMarshalOffsetOfMethod()
         {
-            // Looked up by name alone, so more than one public static overload would throw
-            // AmbiguousMatchException.
+            // The (Type, string) overload is chosen explicitly, as there is a generic one too.
             MethodInfo marshalOffsetOfMethod =
-                Types.MarshalClassType.GetMethod("OffsetOf", BindingFlags.Static | BindingFlags.Public);
+                Types.MarshalClassType.GetMethod("OffsetOf", new Type[] { Types.TypeClassType, Types.StringType });
             if (marshalOffsetOfMethod == null)
             {
                 throw new InvalidOperationException("Cannot get Marshal::OffsetOf MethodInfo");
@@ -76,7 +74,7 @@ namespace JaldeBex.Export
         static private MethodInfo GetFunctionPointerToDelegateMethod()
         {
             MethodInfo functionPointerToDelegateMethod =
-                Types.MarshalClassType.GetMethod("GetFunctionPointerForDelegate", BindingFlags.Static | BindingFlags.Public);
+                Types.MarshalClassType.GetMethod("GetFunctionPointerForDelegate", new Type[] { typeof(Delegate) });
             if (functionPointerToDelegateMethod == null)
             {
                 throw new InvalidOperationException("Cannot get Marshal::GetFunctionPointerForDelegate MethodInfo");
@@ -88,7 +86,7 @@ namespace JaldeBex.Export
         static private MethodInfo GetDelegateForFunctionPointerMethod()
         {
             MethodInfo methodInfo =
-                Types.MarshalClassType.GetMethod("GetDelegateForFunctionPointer", BindingFlags.Static | BindingFlags.Public);
+                Types.MarshalClassType.GetMethod("GetDelegateForFunctionPointer", new Type[] { Types.IntPtrType, Types.TypeClassType });
             if (methodInfo == null)
             {
                 throw new InvalidOperationException("Cannot get Marshal::GetDelegateForFunctionPointerMethod MethodInfo");

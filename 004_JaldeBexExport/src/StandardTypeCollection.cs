@@ -14,24 +14,24 @@ namespace JaldeBex.Export
         {
             _mapStandardTypeToType = new Dictionary<StandardTypes, Type>();
 
-            Add(StandardTypes.Bool, typeof(bool));
-            Add(StandardTypes.UChar, typeof(byte));
-            Add(StandardTypes.Double, typeof(double));
-            Add(StandardTypes.Float, typeof(float));
-            Add(StandardTypes.UInt, typeof(int));
-            Add(StandardTypes.SLongLong, typeof(long));
-            Add(StandardTypes.SLong, typeof(int));
-            Add(StandardTypes.SInt, typeof(int));
-            Add(StandardTypes.SShort, typeof(short));
-            Add(StandardTypes.UShort, typeof(Int32));
-            Add(StandardTypes.Void, typeof(void));
-            Add(StandardTypes.WChar, typeof(Char));
-            Add(StandardTypes.ULong, typeof(Int32));
-            Add(StandardTypes.ULongLong, typeof(Int16));
-            Add(StandardTypes.SChar, typeof(SByte));
-            Add(StandardTypes.LongDouble, typeof(Int16));
-            Add(StandardTypes.Pointer, typeof(IntPtr));
-            Add(StandardTypes.IntPtr, typeof(IntPtr));
+            Add(StandardTypes.BoolType, typeof(bool));
+            Add(StandardTypes.CharType, typeof(byte));
+            Add(StandardTypes.Int8Type, typeof(byte));
+            Add(StandardTypes.DoubleType, typeof(double));
+            Add(StandardTypes.FloatType, typeof(float));
+            Add(StandardTypes.IntType, typeof(int));
+            Add(StandardTypes.Int32Type, typeof(int));
+            Add(StandardTypes.LongType, typeof(int));
+            Add(StandardTypes.SizeType, typeof(int));
+            Add(StandardTypes.ErrNoType, typeof(int));
+            Add(StandardTypes.Int64Type, typeof(long));
+            Add(StandardTypes.ShortType, typeof(short));
+            Add(StandardTypes.ShortIntType, typeof(short));
+            Add(StandardTypes.Int16Type, typeof(short));
+            Add(StandardTypes.VoidType, typeof(void));
+            Add(StandardTypes.WCharType, typeof(Char));
+            Add(StandardTypes.Ptr32Type, typeof(IntPtr));
+            Add(StandardTypes.Ptr64Type, typeof(IntPtr));
         }
 
         static private void Add(StandardTypes standardType, Type type)
@@ -44,8 +44,8 @@ namespace JaldeBex.Export
             Type returnType;
             _mapStandardTypeToType.TryGetValue(type, out returnType);
 
-            // Modify the return value when long is true and signed int is the type...
-            if (isLong && (type == StandardTypes.SInt))
+            // Modify the return value when long is true and int or long is the type ("long long")...
+            if (isLong && (type == StandardTypes.IntType || type == StandardTypes.LongType))
             {
                 return Types.LongType;
             }

@@ -471,7 +471,14 @@ namespace JaldeBex.Export
 			ConstructorBuilder constructorBuilder = null;
 			if (parameterType == null)
 			{
-				constructorBuilder = TypeBuilder.DefineDefaultConstructor(MethodAttributes.Public);
+				// Emitted by hand: Mono's DefineDefaultConstructor cannot look up the constructor of
+				// a generic base over a type that is still being built.
+				constructorInfo = ReflectionHelpers.GetConstructor(BaseType, Type.EmptyTypes, bindingFlags);
+				constructorBuilder = TypeBuilder.DefineConstructor(MethodAttributes.Public, CallingConventions.Standard, Type.EmptyTypes);
+				ILGenerator ilGenerator = constructorBuilder.GetILGenerator();
+				ilGenerator.Emit(OpCodes.Ldarg_0);
+				ilGenerator.Emit(OpCodes.Call, constructorInfo);
+				ilGenerator.Emit(OpCodes.Ret);
 			}
 			else
 			{

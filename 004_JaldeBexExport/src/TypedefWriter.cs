@@ -197,7 +197,7 @@ namespace JaldeBex.Export
         /// </summary>
         private bool IsVoidStarType(IStandardType standardType)
         {
-            return (VariableType.GetTypedefPointerCount(_typedef) == 1) && (standardType.Type == StandardTypes.VOID);
+            return (VariableType.GetTypedefPointerCount(_typedef) == 1) && (standardType.Type == StandardTypes.VoidType);
         }
 
         private void CreateStandardTypeTypedef(System.Type type, bool initialise)

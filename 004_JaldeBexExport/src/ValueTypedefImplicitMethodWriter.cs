@@ -3,7 +3,6 @@ namespace JaldeBex.Export
     using System;
     using System.Reflection;
     using System.Reflection.Emit;
-    using JaldeBex.Export.Helpers;
 
     /// <summary>
     /// Provides implicit conversion methods for writing object from validTypedefs.

@@ -203,7 +203,7 @@ namespace JaldeBex.Export
                 return false;
             }
 
-            return standardType.Type == StandardTypes.Void;
+            return standardType.Type == StandardTypes.VoidType;
         }
 
         /// <summary>

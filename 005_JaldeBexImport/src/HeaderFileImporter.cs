@@ -37,6 +37,7 @@ namespace JaldeBex.Import
 			_fileLineMapper = new DefinitionFileLineCollection();
 			_parser.OutputPreprocessorFile = options.DumpPreprocessorOutputToFile;
 
+			CheckFilenamesExist(options);
 			LoadIncludePaths(options);
 			_rootNamespace = ParseFile(options);
 		}
@@ -125,11 +126,15 @@ namespace JaldeBex.Import
 		{
 			StringBuilder sb = new StringBuilder();
 
+			// /nodefaultsymbols leaves the default #define lines out
 			DefaultSymbols defaults = new DefaultSymbols();
 			foreach (DefineSymbol symbol in defaults)
 			{
-				sb.AppendFormat("#define {0} {1}", symbol.Name, symbol.Value);
-				sb.AppendLine();
+				if (!options.NoDefaultSymbols)
+				{
+					sb.AppendFormat("#define {0} {1}", symbol.Name, symbol.Value);
+					sb.AppendLine();
+				}
 			}
 		
 			sb.Append(options.SourceHeaderFileContents);
@@ -221,7 +226,11 @@ namespace JaldeBex.Import
 		/// </summary>
 		private void LoadIncludePaths(IOptions options)
 		{
-			AddDefaultPaths(options);
+			// /nodefaultpaths leaves out the Visual Studio and Windows SDK folders
+			if (!options.NoDefaultPaths)
+			{
+				AddDefaultPaths(options);
+			}
 			
 			foreach (String path in options.AdditionalIncludeDirectories)
 			{
@@ -246,8 +255,8 @@ namespace JaldeBex.Import
 			
 			foreach (DefineSymbol symbol in defaults)
 			{
-				// ensure each one is added only once
-				if (!symbols.ContainsKey(symbol.Name))
+				// ensure each one is added only once; /nodefaultsymbols adds none of them
+				if (!options.NoDefaultSymbols && !symbols.ContainsKey(symbol.Name))
 				{
 					symbols.Add(symbol.Name, true);
 					_parser.AddSymbol(symbol.Name, symbol.Value);

@@ -492,7 +492,7 @@ namespace JaldeBex.Export.TypeFinders
 			if (VariableType.IsStandardType(rootTypedef))
 			{
 				rootStandardType = (rootTypedef as Parser.IVariable).Type.Definition as Parser.IStandardType;
-				if (rootStandardType.Type == Parser.StandardTypes.Void)
+				if (rootStandardType.Type == Parser.StandardTypes.VoidType)
 				{
 					// When the root type is void, one level of indirection is already carried by
 					// IntPtr, so it is taken off here.

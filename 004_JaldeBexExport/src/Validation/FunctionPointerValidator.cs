@@ -19,7 +19,7 @@ namespace JaldeBex.Export.Validation
             if (asTypedef != null)
             {
                 // Typedefs of any other kind pass this validator untouched.
-                functionPointer = asTypedef.Type as IFunctionPointer;
+                functionPointer = asTypedef.Type.Definition as IFunctionPointer;
                 if (functionPointer != null)
                 {
                     // Only a single pointer level is accepted for a function-pointer typedef; for
