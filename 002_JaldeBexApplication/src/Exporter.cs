@@ -248,7 +248,7 @@ namespace JaldeBex.Application
             foreach (DllSymbolListItem symbol in dllExportedSymbols)
             {
                 // ExportAllSymbols overrides the exclusion list.
-                if (options.ExportAllSymbols || !excludedSymbols.Contains(symbol.Symbol.FunctionName))
+                if (options.ExportAllSymbols || !excludedSymbols.Contains(symbol.Symbol.SymbolName))
                 {
                     // Find the function in the parse tree
                     IFunction function = root.FindFunction(symbol.Symbol.FunctionName);

@@ -5,8 +5,11 @@ namespace JaldeBex.Wpf.General
 {
   public static class StringListComparer
   {
-    public static bool AreEqual(IEnumerable<string> first, IEnumerable<string> second, bool ignoreCase)
+    public static bool AreEqual(IEnumerable<string> first, IEnumerable<string> second, bool comparingFileNames = false)
     {
+      // File names compare without case, as on Windows; other strings compare exactly.
+      bool ignoreCase = comparingFileNames;
+
       // Count() may enumerate each sequence, so both are walked several times.
       if (first.Count() != second.Count())
       {

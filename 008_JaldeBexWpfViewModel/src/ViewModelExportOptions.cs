@@ -369,6 +369,11 @@ namespace JaldeBex.Wpf.ViewModel
             }
         }
 
+        public bool AutoIncludeWindowsHeader
+        {
+            get { return _options.AutoIncludeWindowsHeader; }
+        }
+
         public bool ExportAllSymbols
         {
             get { return _options.ExportAllSymbols; }

@@ -33,9 +33,9 @@ namespace JaldeBexGuiWpf
                 }
                 else
                 {
-                    // AskSaveDirtyOptions sets cancel through the ref argument when closing should
+                    // AskSaveDirtyOptions sets cancel through the out argument when closing should
                     // be stopped.
-                    mainWindow.AskSaveDirtyOptions(ref cancel);
+                    mainWindow.AskSaveDirtyOptions(out cancel);
                 }
 
                 if (cancel)

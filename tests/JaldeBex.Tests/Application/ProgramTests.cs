@@ -23,12 +23,12 @@ namespace JaldeBex.Tests.Application
             string directory = NewFolder();
             string output;
 
-            Assert.Equal(0, Run(directory, "/dll testlib.dll /h testlib.h /out TestLib.Interop.dll", out output));
+            Assert.Equal(0, Run(directory, "/dll testlib.dll /h testlib.h /out Program.Interop.dll", out output));
 
             Assert.Contains("Trial version.", output);
             Assert.Contains("Export successful, ", output);
             Assert.True(File.Exists(Path.Combine(directory, "JaldeBex.Marshal.dll")));
-            Assembly generated = Assembly.LoadFrom(Path.Combine(directory, "TestLib.Interop.dll"));
+            Assembly generated = Assembly.LoadFrom(Path.Combine(directory, "Program.Interop.dll"));
             MethodInfo[] pinvokes = PInvokeMethods(generated);
             Assert.Equal(new[] { "Add", "Apply", "Multiply", "NextColor", "PointSum", "Sum", "Sum" }, pinvokes.Select(m => m.Name).OrderBy(n => n));
             Assert.Equal(CallingConvention.Cdecl, DllImportOf(pinvokes, "Add", typeof(int)).CallingConvention);
@@ -36,7 +36,7 @@ namespace JaldeBex.Tests.Application
             // each C++ overload is bound to its own decorated export
             Assert.Equal("?Sum@@YAHHH@Z", DllImportOf(pinvokes, "Sum", typeof(int)).EntryPoint);
             Assert.Equal("?Sum@@YANNN@Z", DllImportOf(pinvokes, "Sum", typeof(double)).EntryPoint);
-            Assert.NotNull(generated.GetType("TestLib.Interop.NativeVariables").GetProperty("Counter"));
+            Assert.NotNull(generated.GetType("Program.Interop.NativeVariables").GetProperty("Counter"));
         }
 
         [Fact]
@@ -90,14 +90,14 @@ namespace JaldeBex.Tests.Application
         public void Export_HeaderErrorReportsFileAndLineAndLeavesNoAssembly()
         {
             string directory = NewFolder();
-            File.WriteAllText(Path.Combine(directory, "TestLib.Interop.dll"), "stale");
+            File.WriteAllText(Path.Combine(directory, "Program.Interop.dll"), "stale");
             string output;
 
-            Assert.Equal(-1, Run(directory, "/dll testlib.dll /h bad.h /out TestLib.Interop.dll", out output));
+            Assert.Equal(-1, Run(directory, "/dll testlib.dll /h bad.h /out Program.Interop.dll", out output));
 
             Assert.Contains("bad.h(3): ", output);
             Assert.Contains("Export failed", output);
-            Assert.False(File.Exists(Path.Combine(directory, "TestLib.Interop.dll")));
+            Assert.False(File.Exists(Path.Combine(directory, "Program.Interop.dll")));
         }
 
         /// <summary>A fresh folder holding testlib.dll, testlib.h and this area's data files.</summary>
