@@ -88,6 +88,9 @@ namespace JaldeBex.Parser
                 case CppParser.ParserElementType.PragmaPack:
                     ProcessPacking(element->pragmaPackParser, typeBuilder);
                     return;
+                case CppParser.ParserElementType.Define:
+                    AddDefine(element, scope, typeBuilder);
+                    return;
                 case CppParser.ParserElementType.ClassOrStruct:
                     definition = AddClassOrStruct(element->classAndStructSectionParser, scope, typeBuilder);
                     break;
@@ -201,6 +204,28 @@ namespace JaldeBex.Parser
                 AddEnumValue(values->item, instance, scope, typeBuilder, &value);
             }
             return instance;
+        }
+
+        /// <summary>
+        /// A #define whose body is a string literal or an integer constant expression is a
+        /// constant: a variable with no type, whose integer value later expressions can use.
+        /// Other defines (empty, a type, not constant) are skipped.
+        /// </summary>
+        private static unsafe void AddDefine(CppParser.ParserElement* element, Scope scope, TypeBuilder typeBuilder)
+        {
+            string name = StringHelpers.GetString(element->basicDefinitionParser.nameParser);
+            string body = StringHelpers.GetString(element->defineValue);
+            object value = ConstantEvaluator.GetStringValue(body) ?? ConstantEvaluator.GetValue(typeBuilder, NamespaceNavigator.GetNamespaceOfDefinition(scope.Parent), body, StandardTypes.IntType);
+            if (value == null)
+            {
+                return;
+            }
+            Variable variable = new Variable(scope.Parent, null, name, false, String.Empty, body, value, null, null, new IntPtr(*element->basicDefinitionParser.startInScanner));
+            scope.AddVariable(variable);
+            if (value is int)
+            {
+                typeBuilder.AddSymbolValue(new TypeName(scope.Parent, name), (int) value, variable);
+            }
         }
 
         private static unsafe void AddVariables(IType type, CppParser.VariableNameParserList* variableNames, Scope scope, TypeBuilder typeBuilder)

@@ -74,7 +74,7 @@ namespace JaldeBex.Parser
 		}
 
 		/// <summary>
-		/// Runs "cl.exe /nologo /E" of the newest Visual Studio found, with an /I for each include
+		/// Runs "cl.exe /nologo /E /d1PP" of the newest Visual Studio found, with an /I for each include
 		/// folder, and returns what it writes.
 		/// </summary>
 		private string Preprocess(string filePath)
@@ -85,7 +85,8 @@ namespace JaldeBex.Parser
 				throw new ParserException("Cannot find visual studio C++ compiler", 0, string.Empty);
 			string compilerPath = Path.Combine(Path.Combine(Path.GetDirectoryName(includeDirectory), "bin"), "cl.exe");
 
-			StringBuilder arguments = new StringBuilder("/nologo /E");
+			// /d1PP keeps the #define lines in the /E output, so the header's macros become constants.
+			StringBuilder arguments = new StringBuilder("/nologo /E /d1PP");
 			foreach (string includePath in mAdditionalIncludeDirectories)
 			{
 				// A trailing backslash would escape the closing quote.

@@ -7,7 +7,7 @@ namespace CppParser
     /// <summary>
     /// Scanner and recursive-descent parser over preprocessed C/C++ header text. It builds the
     /// parser structs in the text's ParserMemory. Function bodies, initializer lists, templates,
-    /// friends, __declspec(...) and #pragma lines other than pack are skipped.
+    /// friends, __declspec(...) and # lines other than #pragma pack and #define are skipped.
     /// </summary>
     internal unsafe sealed class Parser
     {
@@ -18,7 +18,8 @@ namespace CppParser
             Number,
             Literal,
             Punctuator,
-            PragmaPack
+            PragmaPack,
+            Define
         }
 
         private struct Token
@@ -152,11 +153,13 @@ namespace CppParser
                 TokenKind kind = TokenKind.Punctuator;
                 if (c == '#' && lineStart)
                 {
-                    // #line and other directives are skipped, except #pragma pack.
+                    // #line and other directives are skipped, except #pragma pack and #define.
                     while (p < end && *p != '\n')
                         p++;
                     if (IsPragmaPack(start + 1, p))
                         mTokens.Add(new Token { Start = start, End = p, Kind = TokenKind.PragmaPack });
+                    else if (IsDefine(start + 1, p))
+                        mTokens.Add(new Token { Start = start, End = p, Kind = TokenKind.Define });
                     continue;
                 }
                 lineStart = false;
@@ -224,6 +227,12 @@ namespace CppParser
                 return false;
             line = line.Substring(6).TrimStart();
             return line.StartsWith("pack") && (line.Length == 4 || !IsIdentifierChar(line[4]));
+        }
+
+        private static bool IsDefine(char* p, char* end)
+        {
+            string line = new string(p, 0, (int) (end - p)).TrimStart();
+            return line.StartsWith("define") && line.Length > 6 && Char.IsWhiteSpace(line[6]);
         }
 
         #endregion
@@ -448,6 +457,11 @@ namespace CppParser
                 elements.Add((IntPtr) element);
                 mIndex++;
             }
+            else if (Current.Kind == TokenKind.Define)
+            {
+                ParseDefine(elements);
+                mIndex++;
+            }
             else if (Accept(";"))
             {
             }
@@ -526,6 +540,35 @@ namespace CppParser
                     parser->identifier = mMemory.Range(start, end);
             }
             return parser;
+        }
+
+        /// <summary>
+        /// "#define NAME body", the current token being the whole line. A function-like macro,
+        /// "NAME(...)", adds no element.
+        /// </summary>
+        private void ParseDefine(List<IntPtr> elements)
+        {
+            char* p = Current.Start + 1;
+            char* end = Current.End;
+            while (Char.IsWhiteSpace(*p))
+                p++;
+            p += 6;
+            while (p < end && Char.IsWhiteSpace(*p))
+                p++;
+            char* name = p;
+            while (p < end && IsIdentifierChar(*p))
+                p++;
+            if (p == name || *p == '(')
+                return;
+            char* nameEnd = p;
+            while (p < end && Char.IsWhiteSpace(*p))
+                p++;
+            while (end > p && Char.IsWhiteSpace(end[-1]))
+                end--;
+            ParserElement* element = NewElement(ParserElementType.Define, Current.Start);
+            element->basicDefinitionParser.nameParser = mMemory.Range(name, nameEnd);
+            element->defineValue = mMemory.Range(p, end);
+            elements.Add((IntPtr) element);
         }
 
         private void ParseNamespace(List<IntPtr> elements)

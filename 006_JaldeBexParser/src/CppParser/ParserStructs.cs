@@ -30,7 +30,8 @@ namespace CppParser
         Enum,
         Using,
         PragmaPack,
-        Access
+        Access,
+        Define
     }
 
     public unsafe struct StringRange
@@ -71,6 +72,8 @@ namespace CppParser
         public EnumParser* enumParser;
         public UsingParser* usingParser;
         public PragmaPackParser* pragmaPackParser;
+        /// <summary>For a #define: its body's text (empty when none); the name is in basicDefinitionParser.</summary>
+        public StringRange* defineValue;
     }
 
     public unsafe struct ParserElementList

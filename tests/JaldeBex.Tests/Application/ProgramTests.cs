@@ -52,6 +52,22 @@ namespace JaldeBex.Tests.Application
         }
 
         [Fact]
+        public void Export_ProjectFileSelectsConstantsAndEnums()
+        {
+            string directory = NewFolder();
+            string output;
+
+            // selected.jaldebexprj names the #define TESTLIB_MASK and the enum Mode, which no function uses
+            Assert.Equal(0, Run(directory, "/config selected.jaldebexprj /dll testlib.dll /h testlib.h /out Selected.Interop.dll", out output));
+
+            Assembly generated = Assembly.LoadFrom(Path.Combine(directory, "Selected.Interop.dll"));
+            Type constants = generated.GetType("Selected.Interop.NativeConstants");
+            Assert.Equal(18, constants.GetField("TESTLIB_MASK").GetRawConstantValue());
+            Assert.Null(constants.GetField("TESTLIB_VERSION"));
+            Assert.True(generated.GetType("Selected.Interop.Mode").IsEnum);
+        }
+
+        [Fact]
         public void Export_NoDefaultSymbolsAndPathsLeaveThemOut_UndeclaredExportsWarn()
         {
             string directory = NewFolder();

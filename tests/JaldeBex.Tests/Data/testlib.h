@@ -9,6 +9,8 @@ typedef enum Color
     Blue
 } Color;
 
+typedef enum Mode { ModeOff, ModeOn } Mode;
+
 typedef struct Point
 {
     int x;

@@ -42,6 +42,11 @@ namespace JaldeBex.Tests.Preprocess
                 Assert.Equal(new[] { 6 }, shape.Members.Variables.Single().ArrayDimensions);
                 Assert.Equal(Path.Combine(Folder, "include", "shapes.h"), lines.GetDefinitionFilePath(shape));
                 Assert.Equal(4, lines.GetDefinitionLineNumber(shape));
+                // the #define SIZE is a constant too, at its own file and line
+                IVariable size = root.Members.Variables.Single(v => v.Name == "SIZE");
+                Assert.Equal(6, size.Value);
+                Assert.Equal(Path.Combine(Folder, "include", "shapes.h"), lines.GetDefinitionFilePath(size));
+                Assert.Equal(2, lines.GetDefinitionLineNumber(size));
 
                 IFunction area = root.FindFunction("Area");
                 Assert.Equal(Path.Combine(Folder, "main.h"), lines.GetDefinitionFilePath(area));
