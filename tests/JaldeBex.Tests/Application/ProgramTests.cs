@@ -82,6 +82,7 @@ namespace JaldeBex.Tests.Application
         }
 
         [Theory]
+        [InlineData("/help", "/dll <dll file path> : The path of a dll to import")]
         [InlineData("/h testlib.h /out X.dll", "You must specify dll filenames and header filenames using the /Dll and /H options")]
         [InlineData("/dll testlib.dll /h testlib.h", "You must specify the output dll path by using the /out option")]
         [InlineData("/dll testlib.dll /bogus", "Unknown command line option /bogus")]
