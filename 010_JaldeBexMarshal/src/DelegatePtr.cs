@@ -7,10 +7,9 @@ namespace JaldeBex.Marshal
 	/// Base of the function pointer classes of generated assemblies. A derived class wraps either
 	/// a native function pointer, which its delegate calls, or a managed delegate, for which it
 	/// holds a native pointer that native code can call. Pins taken for values handed to native
-	/// code in a call are kept here until the next call, or with accumulatePins until
-	/// ReleaseAccumulatedPins.
+	/// code in a call are kept here until the next call, or with accumulatePins for good.
 	/// </summary>
-	public abstract class DelegatePtr : IPinnable, IPointer
+	public abstract class DelegatePtr : IPinnable
 	{
 		/// <summary>
 		/// Pins kept after the last call.
@@ -79,14 +78,6 @@ namespace JaldeBex.Marshal
 		}
 
 		/// <summary>
-		/// Releases every pin kept by this pointer, also the accumulated ones.
-		/// </summary>
-		public void ReleaseAccumulatedPins()
-		{
-			this.ReleasePins(true);
-		}
-
-		/// <summary>
 		/// Keeps a pin taken in a call, so what native code received stays pinned after the call.
 		/// </summary>
 		/// <param name="pin">Pin to keep.</param>
@@ -103,19 +94,10 @@ namespace JaldeBex.Marshal
 		/// </summary>
 		protected void ReleasePins()
 		{
-			this.ReleasePins(false);
-		}
-
-		/// <summary>
-		/// Releases the kept pins.
-		/// </summary>
-		/// <param name="accumulated">If true, the pins are released also when they accumulate.</param>
-		void ReleasePins(bool accumulated)
-		{
 			List<IPin> pins;
 			lock(_lock)
 			{
-				if(_accumulatePins && !accumulated)
+				if(_accumulatePins)
 					return;
 				pins = _pins;
 				_pins = new List<IPin>();

@@ -26,24 +26,5 @@ namespace JaldeBex.Marshal
 		{
 			return System.Runtime.InteropServices.Marshal.PtrToStringUni(pointer, length);
 		}
-
-		/// <summary>
-		/// Reads 8-bit chars up to the first null char.
-		/// </summary>
-		/// <param name="pointer">Address of the chars.</param>
-		public static string PtrToStringAnsi(IntPtr pointer)
-		{
-			return System.Runtime.InteropServices.Marshal.PtrToStringAnsi(pointer);
-		}
-
-		/// <summary>
-		/// Reads exactly length 8-bit chars.
-		/// </summary>
-		/// <param name="pointer">Address of the chars.</param>
-		/// <param name="length">Number of chars.</param>
-		public static string PtrToStringAnsi(IntPtr pointer, int length)
-		{
-			return System.Runtime.InteropServices.Marshal.PtrToStringAnsi(pointer, length);
-		}
 	}
 }

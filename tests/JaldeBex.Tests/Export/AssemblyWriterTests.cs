@@ -120,7 +120,7 @@ namespace JaldeBex.Tests.Export
     }
 
     /// <summary>
-    /// Run apart from other tests, as reading a DLL variable changes the current directory.
+    /// Run apart from other tests, as the DLL variable test changes the process's current directory.
     /// </summary>
     [CollectionDefinition("Export", DisableParallelization = true)]
     public class ExportCollection : ICollectionFixture<ExportedAssembly>
@@ -243,11 +243,6 @@ namespace JaldeBex.Tests.Export
         public void VariableProperty_ReadsAndWritesDllVariable()
         {
             PropertyInfo counter = _exported.Assembly.GetType("TestLib.Variables", true).GetProperty("Counter");
-            // The test runner may load JaldeBex.Marshal.dll from a shadow copy, which needs the
-            // Kernel32 stand-in (built beside the tests) beside it too.
-            string kernel32 = Path.Combine(Path.GetDirectoryName(typeof(JaldeBex.Marshal.DllVariableCollection).Assembly.Location), "libKernel32.so");
-            if (!File.Exists(kernel32))
-                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "libKernel32.so"), kernel32);
             // The stand-in opens testlib.dll as ./libtestlib.so when the loader's path has none.
             string currentDirectory = Environment.CurrentDirectory;
             Environment.CurrentDirectory = _exported.Directory;

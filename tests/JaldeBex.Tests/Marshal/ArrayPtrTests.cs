@@ -130,13 +130,6 @@ namespace JaldeBex.Tests.MarshalRuntime
             {
                 InteropMarshal.FreeHGlobal(memory);
             }
-
-            ByteArrayPtr narrow = "abc\0";
-            Assert.Equal("abc", (string)narrow);
-            Assert.Equal((byte)'b', narrow[1]);
-
-            ShortArrayPtr shorts = "xy\0";
-            Assert.Equal("xy", shorts.ToString());
         }
     }
 }

@@ -2,14 +2,13 @@ using System;
 using System.Runtime.InteropServices;
 using JaldeBex.Marshal;
 using Xunit;
+using Color = JaldeBex.Tests.MarshalRuntime.ArrayPtrTests.Color;
 using InteropMarshal = System.Runtime.InteropServices.Marshal;
 
 namespace JaldeBex.Tests.MarshalRuntime
 {
     public class DelegatePtrTests
     {
-        public enum Color { Red, Green, Blue }
-
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
         public delegate int NativeHandler(int value);
 
@@ -46,8 +45,6 @@ namespace JaldeBex.Tests.MarshalRuntime
 
                 handler.Invoke(0);
                 Assert.Equal(accumulate ? Color.Red : Color.Blue, colors[0]);
-                handler.ReleaseAccumulatedPins();
-                Assert.Equal(Color.Blue, colors[0]);
             }
         }
     }

@@ -39,12 +39,12 @@ namespace JaldeBex.Tests.MarshalRuntime
         {
             var variables = new DllVariableCollection(BuildLibrary());
 
-            Assert.Equal("hello", variables.GetIPinnableValue<ByteArrayPtr>("Greeting").ToString());
+            Assert.Equal((byte)'e', variables.GetIPinnableValue<ByteArrayPtr>("Greeting")[1]);
 
-            using (IPin pin = variables.SetIPinnableValue("Greeting", new ByteArrayPtr("bye\0")))
+            using (IPin pin = variables.SetIPinnableValue("Greeting", new ByteArrayPtr("bye")))
             {
                 Assert.Equal(pin.Pointer, variables.GetIntPtrValue("Greeting"));
-                Assert.Equal("bye", variables.GetIPinnableValue<ByteArrayPtr>("Greeting").ToString());
+                Assert.Equal((byte)'y', variables.GetIPinnableValue<ByteArrayPtr>("Greeting")[1]);
             }
             Assert.Null(variables.SetIPinnableValue("Greeting", null));
             Assert.Null(variables.GetIPinnableValue<ByteArrayPtr>("Greeting"));
