@@ -26,7 +26,7 @@ namespace JaldeBexGuiWpf {
         /// </param>
         private void ConstantsTextBox_TextChanged(object sender, TextChangedEventArgs e) {
             // The binding's trigger is Explicit, so without this call edits would never reach the
-            // Constants property.
+            // SpecifiedConstants property.
             BindingOperations.GetBindingExpressionBase(ConstantsTextBox, TextBox.TextProperty).UpdateSource();
             // Marking the event handled stops the text change from bubbling to parent controls.
             e.Handled = true;

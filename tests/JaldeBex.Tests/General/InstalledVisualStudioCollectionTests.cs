@@ -5,6 +5,7 @@ using Xunit;
 
 namespace JaldeBex.Tests.General
 {
+    [Collection("VisualStudioVariables")]
     public class InstalledVisualStudioCollectionTests
     {
         [Fact]

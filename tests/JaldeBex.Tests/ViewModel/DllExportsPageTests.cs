@@ -9,22 +9,23 @@ namespace JaldeBex.Tests.ViewModel
     public class DllExportsPageTests
     {
         [Fact]
-        public void Symbols_LoadWithDllsAndUncheckedOnesAreExcluded()
+        public void UncheckingOneSelectedSymbol_ExcludesEverySelectedOne()
         {
             string dll = NativeBuild.BuildWindowsDll("testlib", NativeBuild.NewDirectory());
             var options = new ViewModelExportOptions();
             var page = new DllExportsPage(options);
-
             options.DllFileNames = new List<string> { dll };
-            Assert.Equal(new[] { "Add", "Apply", "Counter", "Multiply", "NextColor", "PointSum", "Sum", "Sum" }, page.DllSymbols.Select(s => s.FunctionName).OrderBy(n => n));
-
             options.ClearDirty();
-            page.ExportSelectionType = 1;
-            Assert.True(page.DllSymbolsListViewEnabled);
-            page.Filter = "Mul";
-            page.DllSymbols.Single().Enabled = false;
-            Assert.Equal(new[] { "Multiply@8" }, options.ExcludedDllSymbols);
-            Assert.False(options.ExportAllSymbols);
+
+            DllExportsListViewItem[] sums = page.DllSymbols.Where(s => s.FunctionName == "Sum").ToArray();
+            foreach (DllExportsListViewItem sum in sums)
+            {
+                sum.Selected = true;
+            }
+            sums[0].Enabled = false;
+
+            Assert.False(sums[1].Enabled);
+            Assert.Equal(new[] { "?Sum@@YAHHH@Z", "?Sum@@YANNN@Z" }, options.ExcludedDllSymbols.OrderBy(n => n));
             Assert.True(options.IsDirty);
         }
     }

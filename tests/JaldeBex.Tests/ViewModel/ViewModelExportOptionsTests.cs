@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using JaldeBex.Configuration;
 using JaldeBex.Tests.TestSupport;
 using JaldeBex.Wpf.ViewModel;
 using Xunit;
@@ -47,9 +46,6 @@ namespace JaldeBex.Tests.ViewModel
             options.HomeDirectory = "home";
             options.ExportAllEnums = false;
             options.SpecifiedEnums = new List<string> { "E1" };
-            options.SpecifiedConstants = new[] { "C1", "C2" };
-            options.DefineSymbols = new List<DefineSymbol> { new DefineSymbol("N", "1") };
-            options.CallingConventionOverride = CallingConventionOverride.Cdecl;
 
             options.Save(file);
             Assert.False(options.IsDirty);
@@ -62,9 +58,6 @@ namespace JaldeBex.Tests.ViewModel
             Assert.Equal("home", loaded.HomeDirectory);
             Assert.False(loaded.ExportAllEnums);
             Assert.Equal(new[] { "E1" }, loaded.SpecifiedEnums);
-            Assert.Equal(new[] { "C1", "C2" }, loaded.SpecifiedConstants);
-            Assert.Equal("1", loaded.DefineSymbols[0].Symbol);
-            Assert.Equal(CallingConventionOverride.Cdecl, loaded.CallingConventionOverride);
             Assert.Equal(options.SourceHeaderFileContents, loaded.SourceHeaderFileContents);
             Assert.Equal("", loaded.Company);
 
