@@ -309,9 +309,9 @@ namespace JaldeBex.Parser
           return size;
 
         string name = typeName;
-        foreach (string keyword in new string[] { "unsigned ", "signed ", "struct ", "union ", "enum ", "class " })
+        foreach (string keyword in TypeKeywords)
         {
-          if (name.StartsWith(keyword))
+          if (name.StartsWith(keyword + " "))
             name = name.Substring(keyword.Length).Trim();
         }
         if (name != typeName && d.TypeSizeFinder.FindTypeSize(mTypeBuilder, mNamespace, name, &size))

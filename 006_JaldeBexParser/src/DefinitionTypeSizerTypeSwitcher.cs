@@ -16,7 +16,6 @@ namespace JaldeBex.Parser
 
         void ISwitchOnType.OnClass(IClassStructBase instance)
         {
-            int packingSize = (instance is IClass) ? ((IClass)instance).Pack : ((IStruct)instance).Pack;
             // An empty structure still takes one byte.
             if (instance.Members.Variables.Count == 0)
             {
@@ -27,10 +26,10 @@ namespace JaldeBex.Parser
             int offset = 0;
             foreach (IVariable variable in instance.Members.Variables)
             {
-                offset = StructByteAligner.GetAlignedSize(offset, StructByteAligner.GetAlignment(variable, packingSize));
+                offset = StructByteAligner.GetAlignedSize(offset, StructByteAligner.GetAlignment(variable));
                 offset += DefinitionTypeSizer.GetDefinitionSize(variable);
             }
-            _size = StructByteAligner.GetAlignedSize(offset, StructByteAligner.GetAlignment(instance, packingSize));
+            _size = StructByteAligner.GetAlignedSize(offset, StructByteAligner.GetAlignment(instance));
         }
 
         void ISwitchOnType.OnStruct(IClassStructBase instance)
@@ -45,7 +44,7 @@ namespace JaldeBex.Parser
             {
                 size = Math.Max(size, DefinitionTypeSizer.GetDefinitionSize(variable));
             }
-            _size = StructByteAligner.GetAlignedSize(size, StructByteAligner.GetAlignment(instance, instance.Pack));
+            _size = StructByteAligner.GetAlignedSize(size, StructByteAligner.GetAlignment(instance));
         }
 
         void ISwitchOnType.OnEnum(IEnum instance)

@@ -9,10 +9,6 @@ namespace JaldeBex.General
     /// </summary>
     public class FileReporter : IFileReporter
     {
-        public FileReporter()
-        {
-        }
-
         public int WarningCount
         {
             get { return _warningCount; }

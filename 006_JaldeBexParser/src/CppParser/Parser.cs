@@ -80,8 +80,8 @@ namespace CppParser
 
         private static readonly HashSet<string> IgnoredWords = new HashSet<string>
         {
-            "extern", "register", "mutable", "explicit", "virtual", "thread_local", "constexpr", "volatile",
-            "typename", "__w64", "__unaligned", "__restrict", "__ptr32", "__ptr64", "restrict"
+            "extern", "register", "mutable", "explicit", "virtual", "volatile", "typename", "__w64",
+            "__unaligned", "__restrict", "__ptr32", "__ptr64"
         };
 
         private readonly ParserMemory mMemory;
@@ -421,11 +421,11 @@ namespace CppParser
         }
 
         /// <summary>
-        /// Skips __declspec(...) and the like; true when something was skipped.
+        /// Skips __declspec(...) and __pragma(...); true when something was skipped.
         /// </summary>
         private bool SkipAttribute()
         {
-            if (Is("__declspec") || Is("__attribute__") || Is("alignas") || Is("__pragma"))
+            if (Is("__declspec") || Is("__pragma"))
             {
                 mIndex++;
                 if (Is("("))
@@ -491,7 +491,7 @@ namespace CppParser
             {
                 ParseUsing(elements);
             }
-            else if (Is("template") || Is("friend") || Is("static_assert"))
+            else if (Is("template") || Is("friend"))
             {
                 SkipDeclaration();
             }
@@ -605,15 +605,8 @@ namespace CppParser
         {
             ParserElement* element = NewElement(ParserElementType.Using, Current.Start);
             UsingParser* parser = mMemory.New<UsingParser>();
-            parser->basicDefinitionParser.startInScanner = Position();
             mIndex++;
             parser->isUsingNamespace = Accept("namespace") ? 1 : 0;
-            if (Is(1, "="))
-            {
-                // An alias declaration.
-                SkipDeclaration();
-                return;
-            }
             char* start = Current.Start;
             StringRange* qualifier;
             Token name = ParseQualifiedName(out qualifier);
@@ -735,7 +728,7 @@ namespace CppParser
             {
                 if (SkipAttribute())
                     continue;
-                if (!Is("override") && !Is("final") && !Is("noexcept") && !Is("throw"))
+                if (!Is("override") && !Is("throw"))
                     break;
                 mIndex++;
                 if (Is("("))
@@ -915,8 +908,6 @@ namespace CppParser
             char* start = Current.Start;
             string keyword = Text(Current);
             mIndex++;
-            if (keyword == "enum" && (Is("class") || Is("struct")))
-                mIndex++;
             while (SkipAttribute())
             {
             }
@@ -1067,7 +1058,7 @@ namespace CppParser
             while (true)
             {
                 _CallingConvention callingConvention;
-                if (Is("*") || Is("&") || Is("&&"))
+                if (Is("*") || Is("&"))
                     declarator.Marks += Text(Current);
                 else if (Is("const"))
                     declarator.IsConstPointer |= declarator.Marks.Length > 0;

@@ -161,7 +161,6 @@ namespace CppParser
     /// </summary>
     public unsafe struct UsingParser
     {
-        public BasicDefinitionParser basicDefinitionParser;
         public int isUsingNamespace;
         public StringRange* usingTypeName;
         public BasicDefinitionParser* usingTypeParser;

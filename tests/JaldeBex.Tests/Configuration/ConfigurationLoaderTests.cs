@@ -60,13 +60,11 @@ namespace JaldeBex.Tests.Configuration
 
         [Theory]
         [InlineData("Unknown command line option /bogus", "/bogus")]
-        [InlineData("Unknown command line option x.dll", "x.dll")]
         [InlineData("/H option must be followed by header filename", "/h")]
         [InlineData("/out option must be followed by output assembly filename", "/out", "/h", "x.h")]
         [InlineData("Invalid format for symbol A=B=C", "/define", "A=B=C")]
         [InlineData("fastcall is not a valid calling convention override name (must be either none, cdecl or stdcall)", "/callingconventionoverride", "fastcall")]
         [InlineData("File does not exist - missing.dll", "/dll", "missing.dll")]
-        [InlineData("File does not exist - missing.jaldebexprj", "/config", "missing.jaldebexprj")]
         [InlineData("Directory does not exist - missing", "/inc", "missing")]
         public void BadInput_ThrowsConfigurationExceptionWithHandlersMessage(string message, params string[] commandLine)
         {

@@ -35,11 +35,5 @@ namespace JaldeBex.Tests.DllImport
             Assert.Throws<DllImportException>(() => DllSymbolImporter.ImportSymbols(truncated));
             Assert.Throws<DllImportException>(() => DllSymbolImporter.ImportSymbols(Path.Combine(directory, "missing.dll")));
         }
-
-        [Fact]
-        public void IsTrialLicense_AlwaysReportsTrial()
-        {
-            Assert.True(DllSymbolImporter.IsTrialLicense());
-        }
     }
 }

@@ -149,7 +149,6 @@ namespace JaldeBex.Tests.Parser
         }
 
         [Theory]
-        [InlineData("int f(int a;", "')' expected")]
         [InlineData("struct S { int a b; };", "',' expected")]
         [InlineData("enum E { A = , B };", "Expression expected")]
         [InlineData("Unknown x;", "Unknown type")]

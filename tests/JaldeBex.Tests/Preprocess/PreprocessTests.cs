@@ -23,14 +23,6 @@ namespace JaldeBex.Tests.Preprocess
             return parser;
         }
 
-        private static ParserException ParseError(string header)
-        {
-            using (DefinitionFileLineCollection lines = new DefinitionFileLineCollection())
-            {
-                return Assert.Throws<ParserException>(() => NewParser().Parse(lines, Path.Combine(Folder, header)));
-            }
-        }
-
         [Fact]
         public void Parse_HeaderIncludingAnotherThroughIncludePath_UsesDefineAndMapsLines()
         {
@@ -55,21 +47,23 @@ namespace JaldeBex.Tests.Preprocess
             }
         }
 
-        [Fact]
-        public void Parse_SyntaxError_ReportsHeaderPathAndLine()
+        /// <summary>
+        /// A syntax error after an include, a preprocessor error and an expression the evaluator
+        /// cannot read.
+        /// </summary>
+        [Theory]
+        [InlineData("error.h", "')' expected", 2)]
+        [InlineData("missing.h", "absent.h", 2)]
+        [InlineData("badconstant.h", "Missing", 3)]
+        public void Parse_Error_ReportsHeaderPathAndLine(string header, string message, long line)
         {
-            ParserException e = ParseError("error.h");
-            Assert.Equal(Path.Combine(Folder, "error.h"), e.FilePath);
-            Assert.Equal(2, e.LineNumber);
-        }
-
-        [Fact]
-        public void Parse_MissingInclude_ReportsPreprocessorMessageWithPathAndLine()
-        {
-            ParserException e = ParseError("missing.h");
-            Assert.Contains("absent.h", e.Message);
-            Assert.Equal(Path.Combine(Folder, "missing.h"), e.FilePath);
-            Assert.Equal(2, e.LineNumber);
+            using (DefinitionFileLineCollection lines = new DefinitionFileLineCollection())
+            {
+                ParserException e = Assert.Throws<ParserException>(() => NewParser().Parse(lines, Path.Combine(Folder, header)));
+                Assert.Contains(message, e.Message);
+                Assert.Equal(Path.Combine(Folder, header), e.FilePath);
+                Assert.Equal(line, e.LineNumber);
+            }
         }
 
         [Fact]
@@ -96,15 +90,6 @@ namespace JaldeBex.Tests.Preprocess
                 IEnum values = NewParser().Parse(lines, Path.Combine(Folder, "constants.h")).Members.Enums.Single();
                 Assert.Equal(new[] { 31, 8, 32, -6, 2, 11, 9, 16, 32 }, values.Members.Select(value => value.IntValue));
             }
-        }
-
-        [Fact]
-        public void Parse_UnknownConstant_ReportsHeaderPathAndLine()
-        {
-            ParserException e = ParseError("badconstant.h");
-            Assert.Contains("Missing", e.Message);
-            Assert.Equal(Path.Combine(Folder, "badconstant.h"), e.FilePath);
-            Assert.Equal(3, e.LineNumber);
         }
     }
 }
