@@ -1,3 +1,4 @@
+using System;
 using System.Xml.Serialization;
 using System.IO;
 using System.Xml;
@@ -60,8 +61,7 @@ namespace JaldeBex.Configuration
         {
             try
             {
-                // A file open failure becomes a ConfigurationException. Other exceptions, such as
-                // InvalidOperationException for malformed content, pass through unchanged.
+                // A file open failure, or malformed content, becomes a ConfigurationException.
                 using (FileStream fs = new FileStream(filename, FileMode.Open))
                 {
                     return Deserialise(fs);
@@ -84,6 +84,11 @@ namespace JaldeBex.Configuration
             }
             catch (XmlException ex)
             {
+                throw new ConfigurationException(string.Format("Error reading configuration file {0}", ex.Message), ex);
+            }
+            catch (InvalidOperationException ex)
+            {
+                // XmlSerializer wraps the XmlException of malformed content.
                 throw new ConfigurationException(string.Format("Error reading configuration file {0}", ex.Message), ex);
             }
         }

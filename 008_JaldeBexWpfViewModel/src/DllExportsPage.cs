@@ -251,8 +251,10 @@ namespace JaldeBex.Wpf.ViewModel
                         // Apply this change to all selected symbols.
                         foreach (var dllSymbol in _dllSymbols)
                         {
+                            // A selected symbol already in the new state is left alone, so
+                            // each name is excluded once.
                             if (Object.ReferenceEquals(item, dllSymbol) ||
-                                !dllSymbol.Selected)
+                                !dllSymbol.Selected || dllSymbol.Enabled == item.Enabled)
                             {
                                 continue;
                             }
@@ -265,8 +267,6 @@ namespace JaldeBex.Wpf.ViewModel
                             }
                             else
                             {
-                                // Add does not check for duplicates, so the list may hold the same
-                                // name more than once.
                                 excludedSymbols.Add(dllSymbol.Symbol.SymbolName);
                             }
                         }

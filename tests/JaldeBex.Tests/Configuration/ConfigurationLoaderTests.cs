@@ -73,6 +73,15 @@ namespace JaldeBex.Tests.Configuration
         }
 
         [Fact]
+        public void MalformedProjectFile_ThrowsConfigurationException()
+        {
+            File.WriteAllText(F("junk.jaldebexprj"), "this is not xml");
+
+            ConfigurationException e = Assert.Throws<ConfigurationException>(() => ConfigurationLoader.LoadOptions(new[] { "/config", F("junk.jaldebexprj") }));
+            Assert.StartsWith("Error reading configuration file", e.Message);
+        }
+
+        [Fact]
         public void ProjectFile_SavedThenLoadedByConfig_LaterSwitchesOverrideIt()
         {
             Options saved = new Options();
