@@ -175,10 +175,9 @@ namespace JaldeBex.Application
                 assemblyWriterOptions.AssemblyFileName = String.Format("{0}.dll", assemblyWriterOptions.AssemblyFileName);
             }
 
-            // The fallback uses the raw option, not the resolved file name, so an empty
-            // OutputAssemblyFileName leaves the namespace empty here rather than using the
-            // "interop" default.
-            assemblyWriterOptions.DefaultNamespace = String.IsNullOrEmpty(options.DefaultNamespace) ? Path.GetFileNameWithoutExtension(options.OutputAssemblyFileName) : options.DefaultNamespace;
+            // The fallback uses the resolved file name, so an empty OutputAssemblyFileName gives
+            // the "interop" default's namespace, e.g. "kernel32.interop".
+            assemblyWriterOptions.DefaultNamespace = String.IsNullOrEmpty(options.DefaultNamespace) ? Path.GetFileNameWithoutExtension(assemblyWriterOptions.AssemblyFileName) : options.DefaultNamespace;
             assemblyWriterOptions.NativeFunctionsClassName = options.FunctionsClassName;
             assemblyWriterOptions.NativeConstantClassName = options.ConstantsClassName;
             assemblyWriterOptions.NativeVariablesClassName = options.VariablesClassName;
@@ -305,7 +304,7 @@ namespace JaldeBex.Application
                 }
                 catch (Exception ex)
                 {
-                    throw new JaldeBexExportException(ex.Message, function);
+                    throw new JaldeBexExportException(ex.Message, variable);
                 }
             }
             else

@@ -14,9 +14,8 @@ namespace JaldeBex.Configuration
 
             foreach (string symbol in options.ExcludedDllSymbols)
             {
-                // Add throws on a repeated name, so a duplicate in ExcludedDllSymbols fails
-                // construction.
-                _excludedSymbols.Add(symbol, true);
+                // A repeated name in ExcludedDllSymbols is kept once.
+                _excludedSymbols[symbol] = true;
             }
         }
 

@@ -110,6 +110,12 @@ namespace JaldeBex.Export
             else
             {
                 methodAttributes |= MethodAttributes.Public;
+
+                // The import is the public method here, so it takes the public overload index.
+                if (_publicOverloadIndex > 0)
+                {
+                    name = string.Format("{0}__{1}", _function.Name, _publicOverloadIndex);
+                }
             }
 
             MethodBuilder methodBuilder = _typeBuilder.DefineMethod(name, methodAttributes, CallingConventions.Standard, pInvokeFunctionParameters.ReturnParameter.Type, pInvokeFunctionParameters.GetParameterTypes());

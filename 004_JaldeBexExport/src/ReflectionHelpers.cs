@@ -110,19 +110,18 @@ namespace JaldeBex.Export
 
 		/// <summary>
 		/// Looks through generic arguments, recursing into nested generic types, for a TypeBuilder
-		/// that is not yet created. The result depends on the first argument that is a builder or a
-		/// generic type.
+		/// that is not yet created, in any of the arguments.
 		/// </summary>
 		static bool HasTypeBuilderArgument(Type[] types)
 		{
 			foreach (Type candidateType in types)
 			{
 				System.Reflection.Emit.TypeBuilder tb = candidateType as System.Reflection.Emit.TypeBuilder;
-				if (tb != null)
-					return !tb.IsCreated();
+				if (tb != null && !tb.IsCreated())
+					return true;
 
-				if (candidateType.IsGenericType)
-					return HasTypeBuilderArgument(candidateType.GetGenericArguments());
+				if (candidateType.IsGenericType && HasTypeBuilderArgument(candidateType.GetGenericArguments()))
+					return true;
 			}
 			return false;
 		}
@@ -149,9 +148,8 @@ namespace JaldeBex.Export
 			if (type.IsGenericType)
 			{
 				Type genericType = Types.GetGenericTypeDefinition(type);
-				// Only the first generic argument is converted. Types with more than one argument
-				// are rebuilt with that single argument only.
-				return genericType.MakeGenericType(new[] { GetRealTypeFromCreatedTypeBuilderType(type.GetGenericArguments()[0]) });
+				// Every generic argument is converted.
+				return genericType.MakeGenericType(Array.ConvertAll(type.GetGenericArguments(), GetRealTypeFromCreatedTypeBuilderType));
 			}
 
 			System.Reflection.Emit.TypeBuilder tb = null;

@@ -224,6 +224,11 @@ namespace JaldeBex.Export
                     string ipinnableVariableName = GetIPinnableVariableName(argumentIndex);
                     string ipinVariableName = GetIPinVariableName(argumentIndex);
 
+                    // A null object writes back a zero pointer.
+                    ILEmitter.PushArgumentOntoStack(generator, argumentIndex);
+                    generator.Emit(OpCodes.Ldsfld, IntPtrMethods.ZeroField);
+                    generator.Emit(OpCodes.Stind_I);
+
                     localVariables.PushVariableValueOntoStack(generator, ipinnableVariableName);
                     Label ipinnableVariableNull = generator.DefineLabel();
                     generator.Emit(OpCodes.Brfalse, ipinnableVariableNull);

@@ -284,11 +284,14 @@ namespace JaldeBex.Export
             {
                 if (_subType.IsValueType && !Types.IsIPinnableType(_subType))
                 {
-                    // Nested wrappers implement only the typedef interface. The interface bodies
-                    // emitted in the second pass assume the interfaces declared here for top-level
-                    // types.
+                    // Nested wrappers declare the same interfaces as top-level ones, as the
+                    // interface bodies emitted in the second pass assume them.
                     _typeBuilder = parentTypeBuilder.DefineNestedType(_typedef.Name, NestedTypeAttributes.Get(TypeAttributes.Public | TypeAttributes.SequentialLayout | TypeAttributes.Sealed | TypeAttributes.BeforeFieldInit), Types.ValueType, SizeOfType.Get(_subType));
                     _typeBuilder.AddInterfaceImplementation(Types.TypedefType.MakeGenericType(_subType));
+                    if (Types.IsIConvertibleType(_subType)) _typeBuilder.AddInterfaceImplementation(Types.IConvertibleType);
+                    if (Types.IsIEquatableType(_subType)) _typeBuilder.AddInterfaceImplementation(Types.IEquatableType.MakeGenericType(_subType));
+                    if (Types.IsIComparableType(_subType)) _typeBuilder.AddInterfaceImplementation(Types.IComparableType);
+                    if (Types.IsGenericIComparableType(_subType)) _typeBuilder.AddInterfaceImplementation(Types.IComparableGenericType.MakeGenericType(_subType));
                 }
                 else
                 {
@@ -812,6 +815,11 @@ namespace JaldeBex.Export
             const string argValueVar = "iTypedef";
             bool valueFieldIsEnum = Types.IsEnumType(valueField.FieldType);
 
+            // A null argument is unequal
+            Label diffTypesLabel = generator.DefineLabel();
+            generator.Emit(OpCodes.Ldarg_1);
+            generator.Emit(OpCodes.Brfalse, diffTypesLabel);
+
             // For an enum stored value, the first test is whether the argument is exactly this
             // wrapper type. The else branch tests for any implementation of the typedef interface.
             if (valueFieldIsEnum)
@@ -841,14 +849,11 @@ namespace JaldeBex.Export
 
             // Test if the object is of the underlying value type
             generator.Emit(OpCodes.Ldarg_1);
-            // A null argument falls through to here. GetType on null would throw, not return
-            // false.
             generator.Emit(OpCodes.Call, ObjectMethods.GetTypeMethodInfo(Types.ObjectType));
             generator.Emit(OpCodes.Ldtoken, valueField.FieldType);
             generator.Emit(OpCodes.Call, TypeMethods.GetTypeFromHandleMethod);
             generator.Emit(OpCodes.Ceq);
 
-            Label diffTypesLabel = generator.DefineLabel();
             generator.Emit(OpCodes.Brfalse_S, diffTypesLabel);
 
             // types are the same, compare values

@@ -309,13 +309,13 @@ namespace JaldeBex.Export
             while (typedef != null)
             {
                 // Zero is the same "nothing yet" marker as in GetArraySize. For example, typedef
-                // int A[2] and typedef A B[3] give 6. A link with no array size gives 0, and the
-                // next link then starts the product again.
+                // int A[2] and typedef A B[3] give 6. A link with no array size leaves the product
+                // as it is.
                 if (arraySize == 0)
                 {
                     arraySize = GetArraySize(typedef);
                 }
-                else
+                else if (GetArraySize(typedef) != 0)
                 {
                     arraySize *= GetArraySize(typedef);
                 }

@@ -23,12 +23,12 @@ using CppParser;
           return typeName;
      StringBuilder result = new StringBuilder();
      result.Append(namespaceName);
-     // Adds "::" only when the namespace is at least two characters and does not already end in
-     // "::"; "::" with "T" gives "::T", "A::B" with "T" gives "A::B::T". A namespace of one
-     // character or empty gets no separator.
-     if (namespaceName.Length >= 2)
+     // Adds "::" only when the namespace is not empty and does not already end in "::"; "::"
+     // with "T" gives "::T", "A::B" with "T" gives "A::B::T", "A" with "T" gives "A::T". An empty
+     // namespace gets no separator.
+     if (namespaceName.Length >= 1)
      {
-          if (namespaceName[namespaceName.Length - 1] != ':' || namespaceName[namespaceName.Length - 2] != ':')
+          if (namespaceName.Length == 1 || namespaceName[namespaceName.Length - 1] != ':' || namespaceName[namespaceName.Length - 2] != ':')
             result.Append("::");
      }
      result.Append(typeName);

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 
 namespace JaldeBex.Wpf.General
@@ -20,18 +21,18 @@ namespace JaldeBex.Wpf.General
     }
 
     /// <summary>
-    /// Lowercasing keeps case-variant strings on one hash when ignoring case; a null argument
-    /// throws.
+    /// Hashes with the current culture, as Equals compares, so strings that Equals finds equal
+    /// share one hash; a null argument throws.
     /// </summary>
     public int GetHashCode(string obj)
     {
         if (_noCase)
       {
-        return obj.ToLowerInvariant().GetHashCode();
+        return StringComparer.CurrentCultureIgnoreCase.GetHashCode(obj);
       }
       else
       {
-        return obj.GetHashCode();
+        return StringComparer.CurrentCulture.GetHashCode(obj);
       }
     }
   }

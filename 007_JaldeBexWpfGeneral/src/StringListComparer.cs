@@ -16,10 +16,10 @@ namespace JaldeBex.Wpf.General
         return false;
       }
 
-      // ToDictionary throws on duplicate keys, so each list must hold distinct entries under the
-      // chosen casing, e.g. "A" and "a" throw when ignoring case.
-      var firstDictionary = first.ToDictionary(x => ignoreCase ? x.ToLowerInvariant() : x, x => true);
-      var secondDictionary = second.ToDictionary(x => ignoreCase ? x.ToLowerInvariant() : x, x => true);
+      // Repeated entries under the chosen casing, e.g. "A" and "a" when ignoring case, are kept
+      // once.
+      var firstDictionary = first.Select(x => ignoreCase ? x.ToLowerInvariant() : x).Distinct().ToDictionary(x => x, x => true);
+      var secondDictionary = second.Select(x => ignoreCase ? x.ToLowerInvariant() : x).Distinct().ToDictionary(x => x, x => true);
 
       // Equal counts plus mutual containment means the same set of entries, regardless of order.
       int countNotFoundSecond = first.Where(x => !secondDictionary.ContainsKey(ignoreCase ? x.ToLowerInvariant() : x)).Count();

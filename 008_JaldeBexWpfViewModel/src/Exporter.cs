@@ -123,6 +123,17 @@ namespace JaldeBex.Wpf.ViewModel
 
         void _worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            // An exception that escaped the export is reported as an error, so the export fails.
+            if (e.Error != null)
+            {
+                _errorCount++;
+                lock (_lock)
+                {
+                    _messages.Add(e.Error.Message);
+                }
+                _worker_ProgressChanged(sender, null);
+            }
+
             // Finished is raised after the worker is dropped, so a handler may start another
             // export at once.
             _worker = null;

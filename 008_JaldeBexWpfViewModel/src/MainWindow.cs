@@ -133,6 +133,8 @@ namespace JaldeBex.Wpf.ViewModel
                         break;
                     case System.Windows.Forms.DialogResult.Yes:
                         SaveOptions(false);
+                        // A cancelled or failed save keeps the options, as Cancel does.
+                        cancel = IsDirty;
                         break;
                     // Any other dialog result counts as cancel, so the caller never discards
                     // changes by accident.

@@ -34,10 +34,12 @@ namespace JaldeBexGuiWpf {
         }
 
         public void Hide() {
-            _storyboardHide.Begin(_parentControl);
+            _storyboardHide.Begin(_parentControl, true);
         }
 
         public void Show() {
+            // A fade-out still running is stopped, so its Completed does not hide the element.
+            _storyboardHide.Stop(_parentControl);
             // Opacity is reset to 0 first so the element does not flash at full opacity before the
             // fade-in starts.
             _uiElement.Opacity = 0;

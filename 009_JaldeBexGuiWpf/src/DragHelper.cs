@@ -7,7 +7,8 @@ namespace JaldeBexGuiWpf {
     public static class DragHelper {
         /// <summary>
         /// Sets Copy, and marks the event handled, only if at least one dropped path has the
-        /// extension; otherwise the cursor shows no drop.
+        /// extension, or with no extension given is a folder, whose name may hold a dot;
+        /// otherwise the cursor shows no drop.
         /// </summary>
         public static void HandleDragEnter(DragEventArgs e, String allowedExtension) {
             // default to none
@@ -19,7 +20,7 @@ namespace JaldeBexGuiWpf {
                 var files = e.Data.GetData(DataFormats.FileDrop) as string[];
                 if (files != null && files.Length > 0) {
                     // weed out the files with the allowed extension
-                    var count = files.Where(x => string.Compare(Path.GetExtension(x), allowedExtension, true) == 0)
+                    var count = files.Where(x => string.Compare(Path.GetExtension(x), allowedExtension, true) == 0 || (allowedExtension.Length == 0 && Directory.Exists(x)))
                                      .Count();
                     if (count > 0) {
                         e.Effects = DragDropEffects.Copy;
@@ -30,15 +31,15 @@ namespace JaldeBexGuiWpf {
         }
 
         /// <summary>
-        /// Returns the matching paths in drop order, an empty array if none match, or null when
-        /// there is no file list.
+        /// Returns the matching paths (folders too, with no extension given) in drop order, an
+        /// empty array if none match, or null when there is no file list.
         /// </summary>
         public static string[] GetDroppedFiles(DragEventArgs e, String allowedExtension) {
             if (e.Data.GetDataPresent(DataFormats.FileDrop)) {
                 var files = e.Data.GetData(DataFormats.FileDrop) as string[];
                 if (files != null && files.Length > 0) {
                     var query = from x in files
-                                where String.Compare(Path.GetExtension(x), allowedExtension, true) == 0
+                                where String.Compare(Path.GetExtension(x), allowedExtension, true) == 0 || (allowedExtension.Length == 0 && Directory.Exists(x))
                                 select x;
 
                     return query.ToArray();

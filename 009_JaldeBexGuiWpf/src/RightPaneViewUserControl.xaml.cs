@@ -99,6 +99,8 @@ namespace JaldeBexGuiWpf {
         /// </summary>
         public RightPaneViewUserControl() {
             InitializeComponent();
+            // A page property may be set before Loaded, so the animators are made here too.
+            RightPaneViewUserControl_Loaded(this, null);
         }
 
         /// <summary>
@@ -223,8 +225,8 @@ namespace JaldeBexGuiWpf {
         }
 
         private void RightPaneViewUserControl_Loaded(object sender, RoutedEventArgs e) {
-            // Animators are built in Loaded rather than the constructor so the named child pages
-            // exist and are in the tree.
+            // Animators are built once the named child pages exist: in the constructor after
+            // InitializeComponent, and again in Loaded.
             _startPageVisibilityAnimator = new ControlVisibilityAnimator(this, StartPageControl);
             _headerFileVisibilityAnimator = new ControlVisibilityAnimator(this, HeaderFileControl);
             _dllFilenamesVisibilityAnimator = new ControlVisibilityAnimator(this, DllFilenamesPageControl);

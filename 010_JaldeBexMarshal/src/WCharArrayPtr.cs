@@ -42,9 +42,9 @@ namespace JaldeBex.Marshal
         /// <summary>
         /// Create a structure with array of objects inside. The struct is allocated in the native heap.
         /// </summary>
-        /// <param name="value">The string that is wrapped in the native heap</param>
+        /// <param name="value">The string that is wrapped in the native heap, with a null terminator</param>
         public WCharArrayPtr(string value)
-            : base(value.ToCharArray())
+            : base((value + '\0').ToCharArray())
         {
         }
 
@@ -78,9 +78,9 @@ namespace JaldeBex.Marshal
         /// <returns>The array representation of the string</returns>
         public virtual void CopyFrom(string value)
         {
-            // Copies the chars only, with no null terminator, so ToString() without a length
-            // depends on a zero already in the buffer after the text.
-            CopyFrom(value.ToCharArray());
+            // Copies the chars and a null terminator, so ToString() without a length ends at the
+            // new text.
+            CopyFrom((value + '\0').ToCharArray());
         }
 
         /// <summary>

@@ -229,9 +229,9 @@ namespace JaldeBex.Export.Validation
 
             instance.Type.Definition.SwitchOnType(this);
 
-            // Checked after the type walk, so this error replaces a valid result from that walk.
+            // Checked after the type walk; a failure from that walk is kept.
             IFunctionPointer instanceAsFunctionPointer = instance.Type.Definition as IFunctionPointer;
-            if (instanceAsFunctionPointer != null)
+            if (instanceAsFunctionPointer != null && _result.IsValid)
             {
                 _result = new ValidationResult(false, "Non-typedeffed function pointer declarations are not supported", instance);
             }

@@ -77,6 +77,11 @@ namespace JaldeBex.Tests.Export
                 Export(writer, root.FindFunction("Describe"), dll, "Describe");
                 writer.CreateVariable((IVariable)root.FindType("Origin"), dll, "Origin");
                 Export(writer, root.FindFunction("Geometry::Area"), dll, "Area");
+                IFunction scale = root.FindFunction("Scale");
+                Export(writer, scale, dll, "Scale");
+                Export(writer, scale.Overloads.Single(), dll, "Scale");
+                Export(writer, root.FindFunction("Measure"), dll, "Measure");
+                Export(writer, root.FindFunction("Compare"), dll, "Compare");
 
                 foreach (IVariable constant in root.Members.Variables.Where(v => v.Value != null))
                     writer.CreateConstant(constant);
@@ -157,6 +162,10 @@ namespace JaldeBex.Tests.Export
             Assert.True(pointSum.IsPrivate);
             Assert.Equal(typeof(IntPtr), pointSum.GetParameters().Single().ParameterType);
             Assert.Contains(_exported.Methods("PointSum"), m => m.IsPublic && m != pointSum);
+
+            // Overloads whose public methods take the same types keep apart by index.
+            Assert.True(_exported.PInvoke("Scale").IsPublic);
+            Assert.True(_exported.PInvoke("Scale__1").IsPublic);
         }
 
         [Fact]
@@ -187,6 +196,14 @@ namespace JaldeBex.Tests.Export
             Assert.Equal(typeof(JaldeBex.Marshal.StructPtr<>).MakeGenericType(_exported.Assembly.GetType("TestLib.Internal.Number", true)), describe[2].BaseType);
             Assert.Contains(typeof(JaldeBex.Marshal.ITypedef<>).MakeGenericType(color), describe[3].GetInterfaces());
             Assert.Equal(typeof(JaldeBex.Marshal.ArrayPtr<int>), describe[4].BaseType);
+            Assert.False(Activator.CreateInstance(describe[1]).Equals(null));
+            Assert.False(Activator.CreateInstance(describe[3]).Equals(null));
+            // An array typedef of a typedef is an array pointer too, and a typedef declared in a
+            // struct is nested in its class with the same interfaces.
+            Assert.Equal(typeof(JaldeBex.Marshal.ArrayPtr<int>), _exported.Methods("Compare").Single(m => m.IsPublic).GetParameters().Single().ParameterType.BaseType);
+            Type level = _exported.Assembly.GetType("TestLib.Reading+Level", true);
+            Assert.Contains(typeof(IEquatable<int>), level.GetInterfaces());
+            Assert.NotEmpty(level.GetMethods());
 
             // A native namespace becomes a namespace under the default one, with its own class of
             // functions.

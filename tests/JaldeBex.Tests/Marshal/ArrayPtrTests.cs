@@ -125,6 +125,10 @@ namespace JaldeBex.Tests.MarshalRuntime
             try
             {
                 Assert.Equal('z', new WCharArrayPtr(memory)[2]);
+                // a shorter text copied over it ends at its own terminator
+                var buffer = new WCharArrayPtr(memory);
+                buffer.CopyFrom("a");
+                Assert.Equal("a", buffer.ToString());
             }
             finally
             {

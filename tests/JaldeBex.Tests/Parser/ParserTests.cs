@@ -107,6 +107,10 @@ namespace JaldeBex.Tests.Parser
             Assert.Equal(AccessTypes.Private, circle.Members.GetMemberDefinitionAccessType(circle.Members.Variables.Single()));
             Assert.Equal("1.0", circle.Members.Functions.Single(f => f.IsConstructor).Parameters.Single().ValueString);
             Assert.True(circle.Members.Functions.Single(f => f.Name == "Radius").IsInline);
+
+            // a one-letter namespace is joined to the type name with "::"
+            IStruct box = _root.FindNamespace("N").Members.Structs.Single();
+            Assert.Same(box, _parser.ParseFunction("int __cdecl Open(struct N::Box *)").Parameters.Single().Type.Definition);
         }
 
         [Fact]

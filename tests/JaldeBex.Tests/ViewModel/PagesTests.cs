@@ -53,6 +53,9 @@ namespace JaldeBex.Tests.ViewModel
             Assert.False(options.ExportAllConstants);
             Assert.True(constants.ConstantsTextBoxEnabled);
             Assert.Equal(new[] { "A", "B" }, options.SpecifiedConstants);
+            // a name typed on two lines is stored as typed
+            constants.SpecifiedConstants = "A" + Environment.NewLine + "A";
+            Assert.Equal(new[] { "A", "A" }, options.SpecifiedConstants);
             Assert.False(options.ExportAllEnums);
             Assert.True(enums.SpecifiedEnumTextBoxEnabled);
             Assert.Equal(new[] { "E" }, options.SpecifiedEnums);

@@ -49,6 +49,8 @@ namespace Shapes
 
 using namespace Shapes;
 
+namespace N { struct Box { int side; }; }
+
 extern "C"
 {
     int __cdecl Add(int a, int b);
