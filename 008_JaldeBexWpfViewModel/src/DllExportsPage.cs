@@ -293,9 +293,9 @@ namespace JaldeBex.Wpf.ViewModel
             _disableEnabledChanged = true;
             try
             {
-                // Converting to a dictionary drops duplicate names; a list with duplicates would
-                // make ToDictionary throw here.
-                var excludedSymbols = _exportOptions.ExcludedDllSymbols.ToDictionary(x => x, x => true);
+                // Converting to a dictionary drops duplicate names, as a project file may repeat
+                // one.
+                var excludedSymbols = _exportOptions.ExcludedDllSymbols.Distinct().ToDictionary(x => x, x => true);
                 // Only the currently filtered items are affected; hidden items keep their state.
                 foreach (var item in this.DllSymbols)
                 {
