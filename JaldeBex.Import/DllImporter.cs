@@ -34,7 +34,7 @@ namespace JaldeBex.Import
 		{
 			CheckFilenamesExist(options);
 			
-			List<DllSymbolListItem> _fileList = new List<DllSymbolListItem>();
+			List<DllSymbolListItem> symbolItems = new List<DllSymbolListItem>();
 	
 			// Starts as true so that the trial state is assumed until the licence check succeeds.
 			bool bIsTrialLicense = true;
@@ -68,12 +68,12 @@ namespace JaldeBex.Import
 				
 				foreach (DllExportedSymbol symbol in fileSymbols)
 				{
-					_fileList.Add(new DllSymbolListItem(dllFileName, symbol));
+					symbolItems.Add(new DllSymbolListItem(dllFileName, symbol));
 				}		
 			}
 			
 			// Wrapped read-only so callers cannot change the list that the importer keeps.
-			return new ReadOnlyCollection<DllSymbolListItem>(_fileList);
+			return new ReadOnlyCollection<DllSymbolListItem>(symbolItems);
 		}
 		
 		private static void CheckFilenamesExist(IOptions options)
