@@ -116,11 +116,11 @@ namespace JaldeBex.Import
 			{
 				// redirect errors in the source header file to the ouput window using an appropriate string
 				string contents = _headerFileImporter.GetHeaderFileContents(options);
-				string[] lines = contents.Split(new String[] { Environment.NewLine }, StringSplitOptions.None);
-				string[] actual = options.SourceHeaderFileContents.Split(new String[] { Environment.NewLine }, StringSplitOptions.None);
+				string[] generatedLines = contents.Split(new String[] { Environment.NewLine }, StringSplitOptions.None);
+				string[] userLines = options.SourceHeaderFileContents.Split(new String[] { Environment.NewLine }, StringSplitOptions.None);
 				// The generated text has the default #define lines before the user's text, so
 				// their count is taken off; e.g. 10 defines put user line 3 at line 13.
-				reporter.ReportError(String.Format("Error in the source header file text (defined in the header file page of the UI)" + Environment.NewLine + "Line {0}: {1}", lineNumber - (lines.Length - actual.Length), message));
+				reporter.ReportError(String.Format("Error in the source header file text (defined in the header file page of the UI)" + Environment.NewLine + "Line {0}: {1}", lineNumber - (generatedLines.Length - userLines.Length), message));
 			}
 			else
 			{
