@@ -75,17 +75,17 @@ namespace JaldeBex.Import
 		/// </summary>
 		public IFunction GetFunctionFromSymbol(FileParser parser, string functionSymbol)
 		{
-			string undecFunction = FunctionNameUndecorator.UndecorateToDeclaration(functionSymbol);
-			string undecFunctionName = FunctionNameUndecorator.UndecorateToName(functionSymbol);
+			string undecoratedDeclaration = FunctionNameUndecorator.UndecorateToDeclaration(functionSymbol);
+			string undecoratedName = FunctionNameUndecorator.UndecorateToName(functionSymbol);
 
 			try
 			{
-				IFunction overload = parser.ParseFunction(undecFunction);
-				if (overload == null)
+				IFunction parsedFunction = parser.ParseFunction(undecoratedDeclaration);
+				if (parsedFunction == null)
 				{
-					throw new InvalidOperationException(String.Format("Unable to find function {0} after parse", undecFunctionName));
+					throw new InvalidOperationException(String.Format("Unable to find function {0} after parse", undecoratedName));
 				}
-				return overload;
+				return parsedFunction;
 			}
 			catch (ParserException e)
 			{
@@ -290,18 +290,18 @@ namespace JaldeBex.Import
 				// if windows.h cannot be found the header is parsed by itself.
 				if (options.AutoIncludeWindowsHeader && !IsWindowsHeader(options.HeaderFileName))
 				{
-					string filepath = Path.GetDirectoryName(options.HeaderFileName);
+					string directory = Path.GetDirectoryName(options.HeaderFileName);
 				
 					// folder not specified in file, use that from the options
-					if (String.IsNullOrEmpty(filepath))
+					if (String.IsNullOrEmpty(directory))
 					{
-						filepath = InstalledWindowsSDKCollection.Instance[options.WindowsSDKVersion];
+						directory = InstalledWindowsSDKCollection.Instance[options.WindowsSDKVersion];
 					}
 					
 					// still no good - can't automate
-					if (!String.IsNullOrEmpty(filepath))
+					if (!String.IsNullOrEmpty(directory))
 					{
-						string windowspath = Path.Combine(filepath, "windows.h");
+						string windowspath = Path.Combine(directory, "windows.h");
 						if (File.Exists(windowspath))
 						{
 							_reporter.ReportMessage("Windows SDK header file detected - including <windows.h>");
