@@ -51,8 +51,7 @@ namespace JaldeBex.Wpf.ViewModel
         {
             get
             {
-                IList<AdditionalDirectory> list = AdditionalDirectoriesCollection.Get(_options.AdditionalIncludeDirectories);
-                return list;
+                return AdditionalDirectoriesCollection.Get(_options.AdditionalIncludeDirectories);
             }
         }
 

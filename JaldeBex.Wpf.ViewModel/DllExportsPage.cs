@@ -354,13 +354,11 @@ namespace JaldeBex.Wpf.ViewModel
                 else if (_sortType == DllExportsListSortType.SortByNameAscending)
                 {
                     // Uses the default culture-sensitive string comparer.
-                    var tmp = items.OrderBy(x => x.FunctionName);
-                    result.AddRange(tmp);
+                    result.AddRange(items.OrderBy(x => x.FunctionName));
                 }
                 else if (_sortType == DllExportsListSortType.SortByNameDescending)
                 {
-                    var tmp = items.OrderByDescending(x => x.FunctionName);
-                    result.AddRange(tmp);
+                    result.AddRange(items.OrderByDescending(x => x.FunctionName));
                 }
                 // Sorts in place so the caller's list reference stays valid.
                 items.Clear();
