@@ -57,9 +57,9 @@ namespace JaldeBex.Wpf.ViewModel
             // added only once.
             if (!_options.DllFileNames.Contains(file, new JaldeBexStringComparer(true)))
             {
-                List<string> temp = new List<string>(_options.DllFileNames);
-                temp.Add(file);
-                _options.DllFileNames = temp;
+                List<string> dllFileNames = new List<string>(_options.DllFileNames);
+                dllFileNames.Add(file);
+                _options.DllFileNames = dllFileNames;
                 OnPropertyChanged("DllFilePaths");
             }
         }
@@ -70,21 +70,21 @@ namespace JaldeBex.Wpf.ViewModel
         /// </summary>
         public void AddDllFiles(IEnumerable<string> files)
         {
-            List<string> temp = new List<string>(_options.DllFileNames);
+            List<string> dllFileNames = new List<string>(_options.DllFileNames);
             int addedFiles = 0;
 
             foreach (string file in files)
             {
                 if (!_options.DllFileNames.Contains(file, new JaldeBexStringComparer(true)))
                 {
-                    temp.Add(file);
+                    dllFileNames.Add(file);
                     addedFiles++;
                 }
             }
 
             if (addedFiles > 0)
             {
-                _options.DllFileNames = temp;
+                _options.DllFileNames = dllFileNames;
                 OnPropertyChanged("DllFilePaths");
             }
         }
@@ -110,9 +110,9 @@ namespace JaldeBex.Wpf.ViewModel
 
             if (index >= 0 && index < _options.DllFileNames.Count)
             {
-                List<string> temp = new List<string>(_options.DllFileNames);
-                temp.RemoveAt(index);
-                _options.DllFileNames = temp;
+                List<string> dllFileNames = new List<string>(_options.DllFileNames);
+                dllFileNames.RemoveAt(index);
+                _options.DllFileNames = dllFileNames;
                 OnPropertyChanged("DllFilePaths");
 
                 // Keeps the selection on the row that moved into the removed slot. When the last

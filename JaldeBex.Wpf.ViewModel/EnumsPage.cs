@@ -50,8 +50,8 @@ namespace JaldeBex.Wpf.ViewModel
                 {
                     // Empty lines are dropped, so "A\r\n\r\nB" yields two names; lines holding
                     // only spaces are kept as names.
-                    var s = value.Split(new string[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
-                    var specifiedEnums = new List<string>(s);
+                    var enumNames = value.Split(new string[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
+                    var specifiedEnums = new List<string>(enumNames);
                     // A reordering or blank-line edit changes the text but not the list, so the
                     // options may stay clean.
                     _options.SpecifiedEnums = specifiedEnums;

@@ -307,9 +307,9 @@ namespace JaldeBex.Wpf.ViewModel
                 }
                 else
                 {
-                    List<string> temp = InstalledWindowsSDKCollection.Instance.ToList();
-                    temp.Remove(VisualStudioVersionStrings.VisualStudio2005String);
-                    return new ReadOnlyCollection<string>(temp);
+                    List<string> sdkVersions = InstalledWindowsSDKCollection.Instance.ToList();
+                    sdkVersions.Remove(VisualStudioVersionStrings.VisualStudio2005String);
+                    return new ReadOnlyCollection<string>(sdkVersions);
                 }
             }
         }
