@@ -10,10 +10,10 @@ namespace JaldeBexGuiWpf {
 
         public Copyright() {
             // setup the application copyright
-            var cpr = GetType().Assembly.GetCustomAttributes(typeof(AssemblyCopyrightAttribute), false);
-            if (cpr != null && cpr.Length == 1) {
-                var cprAttrib = cpr[0] as AssemblyCopyrightAttribute;
-                Value = cprAttrib.Copyright;
+            var attributes = GetType().Assembly.GetCustomAttributes(typeof(AssemblyCopyrightAttribute), false);
+            if (attributes != null && attributes.Length == 1) {
+                var copyrightAttribute = attributes[0] as AssemblyCopyrightAttribute;
+                Value = copyrightAttribute.Copyright;
             }
         }
     }
