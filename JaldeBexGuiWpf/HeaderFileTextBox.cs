@@ -69,8 +69,7 @@ namespace JaldeBexGuiWpf {
                 // Only .h files pass the filter; the array can be empty, or null if no file list
                 // came with the drop.
                 string[] files = DragHelper.GetDroppedFiles(e, ".h");
-                FilesDroppedEventArgs ea = new FilesDroppedEventArgs(files, HeaderFilesDroppedEvent, this);
-                RaiseEvent(ea);
+                RaiseEvent(new FilesDroppedEventArgs(files, HeaderFilesDroppedEvent, this));
                 // Marking the drop handled keeps the base TextBox from pasting the dropped paths
                 // as text.
                 e.Handled = true;

@@ -64,9 +64,8 @@ namespace JaldeBexGuiWpf {
             if (e.Data.GetDataPresent(DataFormats.FileDrop)) {
                 // The result can be empty, or null when there is no file list; handlers receive it
                 // as it is.
-                var arr = DragHelper.GetDroppedFiles(e, string.Empty);
-                var ea = new FilesDroppedEventArgs(arr, FoldersDroppedEvent, this);
-                RaiseEvent(ea);
+                var folders = DragHelper.GetDroppedFiles(e, string.Empty);
+                RaiseEvent(new FilesDroppedEventArgs(folders, FoldersDroppedEvent, this));
                 // Marking the drop handled keeps the base TextBox from inserting the dropped paths
                 // as text.
                 e.Handled = true;
