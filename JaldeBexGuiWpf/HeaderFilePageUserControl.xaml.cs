@@ -47,8 +47,7 @@ namespace JaldeBexGuiWpf {
         private void HeaderFileTextBox_TextChanged(object sender, TextChangedEventArgs e) {
             // update the binding source with the new path (in case they intend to
             // *not* click onto anything else).
-            var binding = BindingOperations.GetBindingExpressionBase(HeaderFileTextBox, TextBox.TextProperty);
-            binding.UpdateSource();
+            BindingOperations.GetBindingExpressionBase(HeaderFileTextBox, TextBox.TextProperty).UpdateSource();
             e.Handled = true;
         }
 
