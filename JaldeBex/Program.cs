@@ -42,11 +42,10 @@ namespace JaldeBex.Application
                 return -1;
             }
 
-			Exporter exporter = null;
             // Must be set before the exporter runs, since it controls which warnings are printed
             // while they are still counted.
             fileReporter.HideWarnings = !options.ShowWarnings;
-			exporter = new Exporter(fileReporter);
+			Exporter exporter = new Exporter(fileReporter);
 			try
 			{
 				bool exportSucceeded = exporter.Export(options);
@@ -66,7 +65,7 @@ namespace JaldeBex.Application
 			{
 				// Runs on every exit from the try, including exceptions thrown by Export, which
 				// are not caught here.
-				if (null != exporter) ((IDisposable)exporter).Dispose();
+				if (null != exporter) exporter.Dispose();
 			}
 		}
 	}
