@@ -134,9 +134,7 @@ namespace JaldeBex.Application
 
                 if (timer != null && _reporter != null)
                 {
-                    double diff = timer.Seconds;
-
-                    _reporter.ReportMessage(String.Format("Total time: {0:N2}s", diff));
+                    _reporter.ReportMessage(String.Format("Total time: {0:N2}s", timer.Seconds));
                 }
                 return true;
             }

@@ -73,7 +73,7 @@ namespace JaldeBex.Application
             // list is just left without these paths.
             try
 			{
-				using (RegistryKey setup = Registry.LocalMachine.OpenSubKey(String.Format(@"Software\Microsoft\VisualStudio\SxS\VC7")))
+				using (RegistryKey setup = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\VisualStudio\SxS\VC7"))
 				{
                     if (setup != null)	// VC 6 and VC 8 use Setup\VC instead
 					{
