@@ -9,10 +9,10 @@ namespace JaldeBex.Configuration
     [Serializable]
     public struct DefineSymbol
     {
-        public DefineSymbol(string name, string symbol)
+        public DefineSymbol(string name, string value)
         {
             _name = name;
-            _symbol = symbol;
+            _symbol = value;
         }
 
         public string Name

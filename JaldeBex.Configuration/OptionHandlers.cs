@@ -313,11 +313,11 @@ namespace JaldeBex.Configuration
                     throw new ConfigurationException(string.Format("File does not exist - {0}", filename));
                 }
             }
-            static void CheckDirectoryExists(string filename)
+            static void CheckDirectoryExists(string directoryPath)
             {
-                if (System.IO.Directory.Exists(filename) == false)
+                if (System.IO.Directory.Exists(directoryPath) == false)
                 {
-                    throw new ConfigurationException(string.Format("Directory does not exist - {0}", filename));
+                    throw new ConfigurationException(string.Format("Directory does not exist - {0}", directoryPath));
                 }
             }
 
