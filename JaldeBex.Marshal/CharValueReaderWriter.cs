@@ -37,12 +37,12 @@ namespace JaldeBex.Marshal
 		/// Write an array values into the input memory address.
 		/// </summary>
 		/// <param name="address">Input memory address.</param>
-		/// <param name="type">Type.</param>
-		public override void WriteArray(IntPtr address, char[] type)
+		/// <param name="values">Values.</param>
+		public override void WriteArray(IntPtr address, char[] values)
 		{
-			// Copies every element of the array; the native block must hold at least type.Length
+			// Copies every element of the array; the native block must hold at least values.Length
 			// chars, two bytes each.
-			System.Runtime.InteropServices.Marshal.Copy(type, 0, address, type.Length);
+			System.Runtime.InteropServices.Marshal.Copy(values, 0, address, values.Length);
 		}
 
 		/// <summary>

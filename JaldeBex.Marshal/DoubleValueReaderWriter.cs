@@ -38,11 +38,11 @@ namespace JaldeBex.Marshal
 		/// Write an array values into the input memory address.
 		/// </summary>
 		/// <param name="address">Input memory address.</param>
-		/// <param name="type">Type.</param>
-		public override void WriteArray(IntPtr address, double[] type)
+		/// <param name="values">Values.</param>
+		public override void WriteArray(IntPtr address, double[] values)
 		{
-			// Copies type.Length * 8 bytes; the native buffer must be at least that large.
-			System.Runtime.InteropServices.Marshal.Copy(type, 0, address, type.Length);
+			// Copies values.Length * 8 bytes; the native buffer must be at least that large.
+			System.Runtime.InteropServices.Marshal.Copy(values, 0, address, values.Length);
 		}
 
 		/// <summary>

@@ -37,12 +37,12 @@ namespace JaldeBex.Marshal
 		/// Write an array values into the input memory address.
 		/// </summary>
 		/// <param name="address">Input memory address.</param>
-		/// <param name="type">Type.</param>
-		public override void WriteArray(IntPtr address, int[] type)
+		/// <param name="values">Values.</param>
+		public override void WriteArray(IntPtr address, int[] values)
 		{
-			// The whole array is copied; the destination must have room for type.Length * 4 bytes,
+			// The whole array is copied; the destination must have room for values.Length * 4 bytes,
 			// or memory past it is overwritten.
-			System.Runtime.InteropServices.Marshal.Copy(type, 0, address, type.Length);
+			System.Runtime.InteropServices.Marshal.Copy(values, 0, address, values.Length);
 		}
 
 		/// <summary>

@@ -32,10 +32,10 @@ namespace JaldeBex.Marshal
 		/// Write an array values into the input memory address.
 		/// </summary>
 		/// <param name="address">Input memory address.</param>
-		/// <param name="type">Type.</param>
-		public override void WriteArray(IntPtr address, short[] type)
+		/// <param name="values">Values.</param>
+		public override void WriteArray(IntPtr address, short[] values)
 		{
-			System.Runtime.InteropServices.Marshal.Copy(type, 0, address, type.Length);
+			System.Runtime.InteropServices.Marshal.Copy(values, 0, address, values.Length);
 		}
 
 		/// <summary>
