@@ -52,10 +52,10 @@ namespace JaldeBex.Marshal
 		/// <summary>
 		/// Copy constructor: the copy refers to the same array.
 		/// </summary>
-		/// <param name="inner">The array pointer to copy.</param>
-		protected ArrayPtr(ArrayPtr<TYPE> inner)
+		/// <param name="other">The array pointer to copy.</param>
+		protected ArrayPtr(ArrayPtr<TYPE> other)
 		{
-			_inner = inner._inner;
+			_inner = other._inner;
 		}
 
 		/// <summary>

@@ -22,7 +22,7 @@ namespace JaldeBex.Marshal
 		/// <summary>
 		/// Holds the pinnable object registry for the array.
 		/// </summary>
-		PinnedArray<TYPE> _pinnedObject;
+		PinnedArray<TYPE> _pinnedArray;
 
 		/// <summary>
 		/// Holds the reference to the native pointer.
@@ -42,20 +42,20 @@ namespace JaldeBex.Marshal
 		/// <summary>
 		/// Initializes a new instance of the <see cref="JaldeBex.Marshal.ArrayPtrBlittable`1"/> class.
 		/// </summary>
-		/// <param name="value">Value.</param>
-		public ArrayPtrBlittable(TYPE[] value)
+		/// <param name="array">Array.</param>
+		public ArrayPtrBlittable(TYPE[] array)
 		{
-			_array = value;
-			_pinnedObject = new PinnedArray<TYPE>(value);
+			_array = array;
+			_pinnedArray = new PinnedArray<TYPE>(array);
 		}
 
 		/// <summary>
 		/// Initializes a new instance of the <see cref="JaldeBex.Marshal.ArrayPtrBlittable`1"/> class.
 		/// </summary>
-		/// <param name="value">Value.</param>
-		public ArrayPtrBlittable(IntPtr value)
+		/// <param name="pointer">Pointer.</param>
+		public ArrayPtrBlittable(IntPtr pointer)
 		{
-			_pointer = value;
+			_pointer = pointer;
 		}
 
 		/// <summary>
@@ -101,12 +101,12 @@ namespace JaldeBex.Marshal
 			// when it is disposed.
 			++_pinRefCount;
 			// A zero pointer means this wraps a managed array, so the array has to be pinned to
-			// get a stable address. The inner pin p is handed on so it is released together with
+			// get a stable address. The arrayPin is handed on so it is released together with
 			// the outer one.
 			if(_pointer == IntPtr.Zero)
 			{
-				var p = _pinnedObject.Pin();
-				return new Pin(p.Pointer, this, this.SyncObject, this, p);
+				var arrayPin = _pinnedArray.Pin();
+				return new Pin(arrayPin.Pointer, this, this.SyncObject, this, arrayPin);
 			}
 			else
 				return new Pin(_pointer, this, this.SyncObject, this);
@@ -169,7 +169,7 @@ namespace JaldeBex.Marshal
 			else
 			{
 				_array = array;
-				_pinnedObject = new PinnedArray<TYPE>(_array);
+				_pinnedArray = new PinnedArray<TYPE>(_array);
 			}
 		}
 

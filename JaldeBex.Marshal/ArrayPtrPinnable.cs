@@ -42,19 +42,19 @@ namespace JaldeBex.Marshal
 		/// <summary>
 		/// Initializes a new instance over a managed array.
 		/// </summary>
-		/// <param name="value">Value.</param>
-		public ArrayPtrPinnable(TYPE[] value)
+		/// <param name="array">Array.</param>
+		public ArrayPtrPinnable(TYPE[] array)
 		{
-			_array = value;
+			_array = array;
 		}
 
 		/// <summary>
 		/// Initializes a new instance over a native array of pointers.
 		/// </summary>
-		/// <param name="value">Value.</param>
-		public ArrayPtrPinnable(IntPtr value)
+		/// <param name="pointer">Pointer.</param>
+		public ArrayPtrPinnable(IntPtr pointer)
 		{
-			_pointer = value;
+			_pointer = pointer;
 		}
 
 		/// <summary>

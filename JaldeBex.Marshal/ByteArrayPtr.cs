@@ -51,9 +51,9 @@ namespace JaldeBex.Marshal
         /// <summary>
         /// Copy constructor
         /// </summary>
-        /// <param name="inner"></param>
-        protected ByteArrayPtr(ByteArrayPtr inner)
-            : base(inner)
+        /// <param name="other"></param>
+        protected ByteArrayPtr(ByteArrayPtr other)
+            : base(other)
         {
         }
 

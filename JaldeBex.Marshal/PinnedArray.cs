@@ -32,7 +32,7 @@ namespace JaldeBex.Marshal
 		/// Object whose pointer has to remain the same for the life
 		/// of the pin.
 		/// </summary>
-		TYPE[] _object;
+		TYPE[] _array;
 
 		/// <summary>
 		/// Counts the pin requests on this reference, disposes will be called when
@@ -54,10 +54,10 @@ namespace JaldeBex.Marshal
 
 		/// <summary>
 		/// </summary>
-		/// <param name="obj"></param>
-		public PinnedArray(TYPE[] obj)
+		/// <param name="array"></param>
+		public PinnedArray(TYPE[] array)
 		{
-			_object = obj;
+			_array = array;
 		}
 
 
@@ -75,22 +75,22 @@ namespace JaldeBex.Marshal
 				// pinned block.
 				if(_pinRefCount == 1)
 				{
-					var doGC = false;
+					var handleAllocated = false;
 					// Enum arrays cannot be handed over directly, so each value is copied into a
 					// pinned int array.
 					if(IsEnumType)
 					{
-						_enumArray = new int[_object.Length];
+						_enumArray = new int[_array.Length];
 						for(var i = 0; i < _enumArray.Length; ++i)
 						{
-							var v = (IConvertible)_object[i];
-							_enumArray[i] = v.ToInt32(null);
+							var value = (IConvertible)_array[i];
+							_enumArray[i] = value.ToInt32(null);
 						}
 						_handle = GCHandle.Alloc(_enumArray, GCHandleType.Pinned);
-						doGC = true;
+						handleAllocated = true;
 					}
-					if(!doGC)
-						_handle = GCHandle.Alloc(_object, GCHandleType.Pinned);
+					if(!handleAllocated)
+						_handle = GCHandle.Alloc(_array, GCHandleType.Pinned);
 				}
 				// The Pin calls IUnpinnable.Unpin on this object when it is disposed.
 				return new Pin(_handle.AddrOfPinnedObject(), this, _lock, this);
@@ -121,7 +121,7 @@ namespace JaldeBex.Marshal
 				if(_enumArray != null)
 				{
 					for(var i = 0; i < _enumArray.Length; ++i)
-						_object[i] = (TYPE)(object)_enumArray[i];
+						_array[i] = (TYPE)(object)_enumArray[i];
 					_enumArray = null;
 				}
 			}

@@ -51,9 +51,9 @@ namespace JaldeBex.Marshal
         /// <summary>
         /// Copy constructor
         /// </summary>
-        /// <param name="inner"></param>
-        protected ShortArrayPtr(ShortArrayPtr inner)
-            : base(inner)
+        /// <param name="other"></param>
+        protected ShortArrayPtr(ShortArrayPtr other)
+            : base(other)
         {
         }
 

@@ -51,9 +51,9 @@ namespace JaldeBex.Marshal
         /// <summary>
         /// Copy constructor
         /// </summary>
-        /// <param name="inner"></param>
-        protected WCharArrayPtr(WCharArrayPtr inner)
-            : base(inner)
+        /// <param name="other"></param>
+        protected WCharArrayPtr(WCharArrayPtr other)
+            : base(other)
         {
         }
 
