@@ -226,13 +226,13 @@ namespace JaldeBex.Marshal
                     // pointers to be written into the field. Pin the pointers as well.
                     foreach (var keyValue in this._data._fieldOffsetToPinnableObjectMap)
                     {
-                        IPin pinnableIntPtr = this._data._pinCollection.Add(keyValue.Value.Pinnable);
+                        IPin childPin = this._data._pinCollection.Add(keyValue.Value.Pinnable);
                         if (keyValue.Value.CopyPointerOnPin)
                         {
                             IntPtr fieldAddress = GetFieldAddress(keyValue.Key);
                             // The field now holds the child's pinned address. It stays valid only
                             // until the matching Unpin disposes the pin collection.
-                            Marshal.WriteIntPtr(fieldAddress, pinnableIntPtr.Pointer);
+                            Marshal.WriteIntPtr(fieldAddress, childPin.Pointer);
                         }
                     }
 
@@ -276,7 +276,7 @@ namespace JaldeBex.Marshal
                 {
                     // The field is cleared inside the using block, so _struct is already null when
                     // the buffer is freed and no path can reach the freed memory through it.
-                    using (AllocatedPtr struct_ = this._data._struct)
+                    using (this._data._struct)
                     {
                         this._data._struct = null;
                     }
@@ -297,16 +297,16 @@ namespace JaldeBex.Marshal
 
                     foreach (var item in this._data._fieldOffsetToPinnableObjectMap)
                     {
-                        IntPtr fieldAddres = GetFieldAddress(item.Key);
-                        IntPtr ptrFromField = Marshal.ReadIntPtr(fieldAddres);
+                        IntPtr fieldAddress = GetFieldAddress(item.Key);
+                        IntPtr ptrFromField = Marshal.ReadIntPtr(fieldAddress);
                         // If native code replaced a child pointer during the call, the field no
                         // longer matches the child's pinned address, and that cached child is
                         // dropped.
                         if (item.Value.CopyPointerOnPin)
                         {
-                            using (IPin pinnable = item.Value == null ? null : item.Value.Pinnable.Pin())
+                            using (IPin pin = item.Value == null ? null : item.Value.Pinnable.Pin())
                             {
-                                IntPtr realPointer = pinnable == null ? IntPtr.Zero : pinnable.Pointer;
+                                IntPtr realPointer = pin == null ? IntPtr.Zero : pin.Pointer;
                                 if (ptrFromField != realPointer)
                                 {
                                     invalidPointersOffset.Add(item.Key);
@@ -412,8 +412,7 @@ namespace JaldeBex.Marshal
                             }
                         }
 
-                        IntPtr thisPointer;
-                        thisPointer = GetPointer();
+                        IntPtr thisPointer = GetPointer();
                         MemCopy.Copy(other.GetPointer(), thisPointer, size);
                     }
                     else
@@ -898,9 +897,9 @@ namespace JaldeBex.Marshal
                     return null;
                 }
 
-                PINNABLETYPE obj = InstanceCreator.CreateInstance(typeof(PINNABLETYPE), new object[] { ptr }) as PINNABLETYPE;
-                this._data._fieldOffsetToPinnableObjectMap[fieldOffset] = new PinItem(obj as IPinnable);
-                return obj;
+                PINNABLETYPE pinnable = InstanceCreator.CreateInstance(typeof(PINNABLETYPE), new object[] { ptr }) as PINNABLETYPE;
+                this._data._fieldOffsetToPinnableObjectMap[fieldOffset] = new PinItem(pinnable as IPinnable);
+                return pinnable;
             }
         }
 
@@ -1101,7 +1100,7 @@ namespace JaldeBex.Marshal
         {
             Int64 value = ReadInt64FromField(fieldOffset);
             value >>= bitfieldOffset;
-            value = (Int64)(value & GetBitfieldBitmask(bitsSize));
+            value = value & GetBitfieldBitmask(bitsSize);
             return value;
         }
 
@@ -1115,7 +1114,7 @@ namespace JaldeBex.Marshal
         /// <returns></returns>
         protected void WriteInt64ToBitfield(Int64 value, long fieldOffset, int bitfieldOffset, int bitsSize)
         {
-            Int64 bitsMask = (Int64)GetBitfieldBitmask(bitsSize);
+            Int64 bitsMask = GetBitfieldBitmask(bitsSize);
             value &= bitsMask;
             value <<= bitfieldOffset;
             bitsMask <<= bitfieldOffset;
