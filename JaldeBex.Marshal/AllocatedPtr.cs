@@ -73,9 +73,9 @@ namespace JaldeBex.Marshal
 			{
 				// The field is cleared before the free, so repeated Dispose calls and the
 				// finalizer never free the same block twice.
-				var p = _pointer;
+				var pointer = _pointer;
 				_pointer = IntPtr.Zero;
-				System.Runtime.InteropServices.Marshal.FreeHGlobal(p);
+				System.Runtime.InteropServices.Marshal.FreeHGlobal(pointer);
 				// After an explicit Dispose the finalizer is no longer needed.
 				if(disposing)
 					GC.SuppressFinalize(this);

@@ -17,11 +17,11 @@ namespace JaldeBex.Marshal
 		{
 			// Builds a reflection name for the closed generic, such as ArrayPtr`1[[System.Int32]].
 			// elementType must be a name that this assembly can resolve.
-			var type = string.Format("JaldeBex.Marshal.ArrayPtr`1[[{0}]]", elementType);
-			var nativeType = Assembly.GetExecutingAssembly().GetType(type);
-			if(nativeType == null)
-				throw new InvalidOperationException(string.Format("Cannot obtain ArrayPtr type {0}", type));
-			return nativeType;
+			var typeName = string.Format("JaldeBex.Marshal.ArrayPtr`1[[{0}]]", elementType);
+			var arrayPtrType = Assembly.GetExecutingAssembly().GetType(typeName);
+			if(arrayPtrType == null)
+				throw new InvalidOperationException(string.Format("Cannot obtain ArrayPtr type {0}", typeName));
+			return arrayPtrType;
 		}
 	}
 }

@@ -206,8 +206,8 @@ namespace JaldeBex.Marshal
 		{
 			// The value is stored by its raw bits, so GetDoubleValue reads back the exact same
 			// double.
-			var val = BitConverter.DoubleToInt64Bits(value);
-			System.Runtime.InteropServices.Marshal.WriteInt64(this.GetVariableAddress(variableName), val);
+			var bits = BitConverter.DoubleToInt64Bits(value);
+			System.Runtime.InteropServices.Marshal.WriteInt64(this.GetVariableAddress(variableName), bits);
 		}
 
 		/// <summary>

@@ -43,10 +43,10 @@ namespace JaldeBex.Marshal
 					types[i] = item.GetType();
 					++i;
 				}
-				var constr = type.GetConstructor(types);
-				if(constr == null)
+				var constructor = type.GetConstructor(types);
+				if(constructor == null)
 					throw new MissingMethodException("Unable to find constructor");
-				return constr.Invoke(values);
+				return constructor.Invoke(values);
 			}
 		}
 
