@@ -81,20 +81,19 @@ namespace JaldeBex.Export
                 localVariables.AddVariable(generator, Types.IntPtrType, intPtrName);
 
                 localVariables.PopVariableValueFromStack(generator, intPtrName);
-                Label notEqual = generator.DefineLabel();
+                Label pointerIsZero = generator.DefineLabel();
                 localVariables.PushVariableValueOntoStack(generator, intPtrName);
                 generator.Emit(OpCodes.Ldsfld, IntPtrMethods.ZeroField);
                 generator.Emit(OpCodes.Call, IntPtrMethods.EqualsMethod);
-                // Equality jumps past construction. The label name is the reverse of the branch
-                // meaning.
-                generator.Emit(OpCodes.Brtrue_S, notEqual);
+                // Equality jumps past construction.
+                generator.Emit(OpCodes.Brtrue_S, pointerIsZero);
 
                 localVariables.PushVariableValueOntoStack(generator, intPtrName);
                 generator.Emit(OpCodes.Newobj, IPinnableMethods.GetIntPtrConstructor(toBaseType));
 
                 localVariables.PopVariableValueFromStack(generator, variableName);
 
-                generator.MarkLabel(notEqual);
+                generator.MarkLabel(pointerIsZero);
 
                 if (to.IsByRef)
                 {
@@ -264,29 +263,29 @@ namespace JaldeBex.Export
                     // returned pointer.
                     localVariables.PushVariableValueOntoStack(generator, intPtrVariableName);
                     generator.Emit(OpCodes.Ldsfld, IntPtrMethods.ZeroField);
-                    Label ipinnableVariableNull = generator.DefineLabel();
-                    Label ipinnableVariableNonZeroValue = generator.DefineLabel();
+                    Label done = generator.DefineLabel();
+                    Label pointerIsZero = generator.DefineLabel();
                     generator.Emit(OpCodes.Call, IntPtrMethods.EqualsMethod);
-                    generator.Emit(OpCodes.Brtrue_S, ipinnableVariableNonZeroValue);
+                    generator.Emit(OpCodes.Brtrue_S, pointerIsZero);
 
                     localVariables.PushVariableValueOntoStack(generator, ipinVariableName);
 
-                    Label ipinnableVariableZeroValue = generator.DefineLabel();
-                    generator.Emit(OpCodes.Brfalse, ipinnableVariableZeroValue);
+                    Label noPinTaken = generator.DefineLabel();
+                    generator.Emit(OpCodes.Brfalse, noPinTaken);
 
                     localVariables.PushVariableValueOntoStack(generator, intPtrVariableName);
                     localVariables.PushVariableValueOntoStack(generator, ipinVariableName);
                     generator.Emit(OpCodes.Callvirt, IPointerMethods.PointerMethodInfo);
                     generator.Emit(OpCodes.Call, IntPtrMethods.EqualsMethod);
-                    generator.Emit(OpCodes.Brtrue, ipinnableVariableNull);
+                    generator.Emit(OpCodes.Brtrue, done);
 
                     ILEmitter.PushArgumentOntoStack(generator, argumentIndex);
                     localVariables.PushVariableValueOntoStack(generator, intPtrVariableName);
                     generator.Emit(OpCodes.Newobj, IPinnableMethods.GetIntPtrConstructor(argumentType.GetElementType()));
                     generator.Emit(OpCodes.Stind_Ref);
 
-                    generator.Emit(OpCodes.Br, ipinnableVariableNull);
-                    generator.MarkLabel(ipinnableVariableZeroValue);
+                    generator.Emit(OpCodes.Br, done);
+                    generator.MarkLabel(noPinTaken);
 
                     // Set the argument to a new instance wrapping the IntPtr.
                     ILEmitter.PushArgumentOntoStack(generator, argumentIndex);
@@ -294,14 +293,14 @@ namespace JaldeBex.Export
                     generator.Emit(OpCodes.Newobj, IPinnableMethods.GetIntPtrConstructor(argumentType.GetElementType()));
                     generator.Emit(OpCodes.Stind_Ref);
 
-                    generator.Emit(OpCodes.Br, ipinnableVariableNull);
-                    generator.MarkLabel(ipinnableVariableNonZeroValue);
+                    generator.Emit(OpCodes.Br, done);
+                    generator.MarkLabel(pointerIsZero);
 
                     // Set the argument to null.
                     ILEmitter.PushArgumentOntoStack(generator, argumentIndex);
                     generator.Emit(OpCodes.Ldnull);
                     generator.Emit(OpCodes.Stind_Ref);
-                    generator.MarkLabel(ipinnableVariableNull);
+                    generator.MarkLabel(done);
                 }
                 else if (Types.IsStructPtrType(argumentType))
                 {
@@ -317,8 +316,8 @@ namespace JaldeBex.Export
                 }
                 else if (from.IsByRef && Types.IsStructPtrType(from))
                 {
-                    Type returnBaseType = Types.GetIPinnableBaseType(from);
-                    if (returnBaseType.MakeByRefType().FullName == argumentType.FullName)
+                    Type fromBaseType = Types.GetIPinnableBaseType(from);
+                    if (fromBaseType.MakeByRefType().FullName == argumentType.FullName)
                     {
                         // The struct is copied back into the caller's by-ref argument, and the pin
                         // returned by ToStruct is registered on argument 0.
@@ -351,8 +350,8 @@ namespace JaldeBex.Export
                 generator.Emit(OpCodes.Ldsfld, IntPtrMethods.ZeroField);
                 generator.Emit(OpCodes.Call, IntPtrMethods.EqualsMethod);
 
-                Label notEqual = generator.DefineLabel();
-                generator.Emit(OpCodes.Brtrue_S, notEqual);
+                Label pointerIsZero = generator.DefineLabel();
+                generator.Emit(OpCodes.Brtrue_S, pointerIsZero);
 
                 localVariables.PushVariableValueOntoStack(generator, returnIntPtrVariable);
                 // For a zero pointer the return local keeps its default value.
@@ -360,7 +359,7 @@ namespace JaldeBex.Export
 
                 localVariables.PopVariableValueFromStack(generator, ReturnVariableName);
 
-                generator.MarkLabel(notEqual);
+                generator.MarkLabel(pointerIsZero);
                 return;
             }
             else if (Types.IsIPinnableType(from) && returnType == Types.IntPtrType)
@@ -400,8 +399,8 @@ namespace JaldeBex.Export
             }
             else if (Types.IsStructPtrType(returnType))
             {
-                Type fromBaseType = Types.GetIPinnableBaseType(returnType);
-                if (fromBaseType.FullName == from.FullName)
+                Type returnBaseType = Types.GetIPinnableBaseType(returnType);
+                if (returnBaseType.FullName == from.FullName)
                 {
                     // This path leaves the wrapped value on the stack and falls through to the
                     // generic store below.
@@ -410,8 +409,8 @@ namespace JaldeBex.Export
             }
             else if (Types.IsStructPtrType(from))
             {
-                Type toBaseType = Types.GetIPinnableBaseType(from);
-                if (toBaseType.FullName == returnType.FullName)
+                Type fromBaseType = Types.GetIPinnableBaseType(from);
+                if (fromBaseType.FullName == returnType.FullName)
                 {
                     // ToStruct writes into the address of the return local and returns a pin,
                     // which is registered so it outlives the call.
@@ -419,12 +418,12 @@ namespace JaldeBex.Export
                     localVariables.PushAddressOfVariableOntoStack(generator, ReturnVariableName);
                     generator.Emit(OpCodes.Call, StructPtrMethods.ToStructMethodInfo(from));
 
-                    string varName = "ReturnIPinType";
-                    localVariables.AddVariable(generator, Types.IPinType, varName);
-                    localVariables.PopVariableValueFromStack(generator, varName);
+                    string returnPinVariableName = "ReturnIPinType";
+                    localVariables.AddVariable(generator, Types.IPinType, returnPinVariableName);
+                    localVariables.PopVariableValueFromStack(generator, returnPinVariableName);
 
                     generator.Emit(OpCodes.Ldarg_0);
-                    localVariables.PushVariableValueOntoStack(generator, varName);
+                    localVariables.PushVariableValueOntoStack(generator, returnPinVariableName);
                     generator.Emit(OpCodes.Call, DelegatePtrMethods.AddPin);
                     return;
                 }
@@ -459,8 +458,8 @@ namespace JaldeBex.Export
             }
             else if (Types.IsStructPtrType(argumentType))
             {
-                Type fromBaseType = Types.GetIPinnableBaseType(argumentType);
-                if (from.FullName == fromBaseType.FullName || from.FullName == fromBaseType.MakeByRefType().FullName)
+                Type argumentBaseType = Types.GetIPinnableBaseType(argumentType);
+                if (from.FullName == argumentBaseType.FullName || from.FullName == argumentBaseType.MakeByRefType().FullName)
                 {
                     StructPtrToStructMethodEmitter.EmitUnpinMethodCall(generator, argumentIndex, localVariables);
                 }
