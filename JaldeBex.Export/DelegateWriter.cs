@@ -22,7 +22,7 @@ namespace JaldeBex.Export
         /// runtime-supplied bodies, which is the shape the runtime requires of delegate types.
         /// </summary>
         private static readonly MethodAttributes DelegateMethodAttributes = MethodAttributes.Public | MethodAttributes.HideBySig | MethodAttributes.Virtual | MethodAttributes.VtableLayoutMask;
-        private readonly ITypedef _function;
+        private readonly ITypedef _typedef;
         private readonly IFunctionPointer _functionPointer;
 
         private TypeBuilder _publicDelegateTypeBuilder;
@@ -48,23 +48,23 @@ namespace JaldeBex.Export
         private FunctionParameters _pInvokeFunctionParameters;
         private FunctionParameters _publicInterfaceFunctionParameters;
 
-        public DelegateWriter(AssemblyWriter assemblyWriter, IExportWriter parent, ITypedef function, string name)
+        public DelegateWriter(AssemblyWriter assemblyWriter, IExportWriter parent, ITypedef typedef, string name)
             : base(assemblyWriter, parent, name)
         {
-            _function = function;
+            _typedef = typedef;
             // Only function-pointer typedefs can become delegates, so any other typedef is
             // rejected here, before any type builder is defined.
-            _functionPointer = function.Type.Definition as IFunctionPointer;
+            _functionPointer = typedef.Type.Definition as IFunctionPointer;
             if (_functionPointer == null)
-                throw new JaldeBexExportException("Typedef is not a function pointer", function);
+                throw new JaldeBexExportException("Typedef is not a function pointer", typedef);
             // Both type builders are defined in the constructor so that Type and TypeBuilder can
             // be handed out to other writers before Write runs.
             CreateDelegateTypeBuilder();
             CreateDelegatePtrClassTypeBuilder();
         }
 
-        public DelegateWriter(AssemblyWriter assemblyWriter, IExportWriter parent, ITypedef function)
-            : this(assemblyWriter, parent, function, function.Name)
+        public DelegateWriter(AssemblyWriter assemblyWriter, IExportWriter parent, ITypedef typedef)
+            : this(assemblyWriter, parent, typedef, typedef.Name)
         {
         }
 
@@ -101,7 +101,7 @@ namespace JaldeBex.Export
                 // Once written this returns the created wrapper class; before that it returns the
                 // wrapper builder, falling back to the public delegate builder.
                 return _type ?? (_delegatePtrClassTypeBuilder != null
-                                 ? (Type) _delegatePtrClassTypeBuilder
+                                 ? _delegatePtrClassTypeBuilder
                                  : _publicDelegateTypeBuilder);
             }
         }
@@ -531,33 +531,33 @@ namespace JaldeBex.Export
             generator.Emit(OpCodes.Ret);
 
             //Also allow accumulate pins to be passed.
-            var constructorWithoutAccumulatePins = _delegatePtrClassTypeBuilder.DefineConstructor(
+            var constructorWithAccumulatePins = _delegatePtrClassTypeBuilder.DefineConstructor(
                 MethodAttributes.Public,
                 CallingConventions.Standard,
                 new Type[] { _publicDelegateTypeBuilder , Types.BoolType}
                 );
 
-            constructorWithoutAccumulatePins.DefineParameter(1, ParameterAttributes.None, "delegateInstance");
-            constructorWithoutAccumulatePins.DefineParameter(2, ParameterAttributes.None, "accumulatePins");
+            constructorWithAccumulatePins.DefineParameter(1, ParameterAttributes.None, "delegateInstance");
+            constructorWithAccumulatePins.DefineParameter(2, ParameterAttributes.None, "accumulatePins");
 
-            var generatorWithoutAccumulatePins = constructorWithoutAccumulatePins.GetILGenerator();
+            var generatorWithAccumulatePins = constructorWithAccumulatePins.GetILGenerator();
 
-            generatorWithoutAccumulatePins.Emit(OpCodes.Ldarg_0); //base(this);
+            generatorWithAccumulatePins.Emit(OpCodes.Ldarg_0); //base(this);
             // Argument 2 is accumulatePins; it is forwarded to the base constructor, while
             // argument 1 is kept for the managed field.
-            generatorWithoutAccumulatePins.Emit(OpCodes.Ldarg_2);
-            generatorWithoutAccumulatePins.Emit(OpCodes.Call, DelegatePtrMethods.DefaultConstructorWithAccumulate);
+            generatorWithAccumulatePins.Emit(OpCodes.Ldarg_2);
+            generatorWithAccumulatePins.Emit(OpCodes.Call, DelegatePtrMethods.DefaultConstructorWithAccumulate);
 
-            EmitCreatePInvokeMethodDelegateFieldInstanceForDelegateConstructor(generatorWithoutAccumulatePins);
-            EmitCreatePublicMethodDelegateFieldInstanceForDelegateConstructor(generatorWithoutAccumulatePins);
+            EmitCreatePInvokeMethodDelegateFieldInstanceForDelegateConstructor(generatorWithAccumulatePins);
+            EmitCreatePublicMethodDelegateFieldInstanceForDelegateConstructor(generatorWithAccumulatePins);
 
             // Pointer = Marshal.FunctionPointerForDelegate(_nativeDelegate);
-            generatorWithoutAccumulatePins.Emit(OpCodes.Ldarg_0); //this
-            EmitGetNativeMethodDelegateFieldValue(generatorWithoutAccumulatePins);
-            generatorWithoutAccumulatePins.Emit(OpCodes.Call, MarshalMethods.FunctionPointerForDelegateMethod);
-            generatorWithoutAccumulatePins.Emit(OpCodes.Call, DelegatePtrMethods.PointerPropertySet);
+            generatorWithAccumulatePins.Emit(OpCodes.Ldarg_0); //this
+            EmitGetNativeMethodDelegateFieldValue(generatorWithAccumulatePins);
+            generatorWithAccumulatePins.Emit(OpCodes.Call, MarshalMethods.FunctionPointerForDelegateMethod);
+            generatorWithAccumulatePins.Emit(OpCodes.Call, DelegatePtrMethods.PointerPropertySet);
 
-            generatorWithoutAccumulatePins.Emit(OpCodes.Ret);
+            generatorWithAccumulatePins.Emit(OpCodes.Ret);
 
         }
 
