@@ -35,32 +35,32 @@ namespace JaldeBex.Export
 
 			// With a path of "A.B.C" (if '.' is the separator), this creates A, and then A
 			// recurses on "B.C".
-			int ix = path.IndexOf(ExportNamespaceNavigator.NamespaceSeperatorChar);
+			int separatorIndex = path.IndexOf(ExportNamespaceNavigator.NamespaceSeperatorChar);
 			string name = String.Empty;
 			string remaining = String.Empty;
 
-			if (ix < 0)
+			if (separatorIndex < 0)
 			{
 				name = path;
 				remaining = String.Empty;
 			}
 			else
 			{
-				name = path.Substring(0, ix);
-				remaining = path.Substring(ix + 1);
+				name = path.Substring(0, separatorIndex);
+				remaining = path.Substring(separatorIndex + 1);
 			}
 
-			NamespaceWriter nsw;
-			if (!_namespaces.TryGetValue(name, out nsw))
+			NamespaceWriter namespaceWriter;
+			if (!_namespaces.TryGetValue(name, out namespaceWriter))
 			{
-				nsw = new NamespaceWriter(AssemblyWriter, this, name);
-				_namespaces.Add(name, nsw);
+				namespaceWriter = new NamespaceWriter(AssemblyWriter, this, name);
+				_namespaces.Add(name, namespaceWriter);
 			}
 
 			if (String.IsNullOrEmpty(remaining))
-				return nsw;
+				return namespaceWriter;
 
-			return nsw.CreateNamespace(remaining);
+			return namespaceWriter.CreateNamespace(remaining);
 		}
 
 		public TypeWriterFactory NestedTypes { get { return _typeFactory; } }
@@ -74,17 +74,17 @@ namespace JaldeBex.Export
 		{
 			string[] names = path.Split(new[] {'.'});
 
-			NamespaceWriter cnsw = this;
+			NamespaceWriter currentNamespace = this;
 			foreach(string name in names)
 			{
-				NamespaceWriter nsw;
-				if(!cnsw._namespaces.TryGetValue(name, out nsw))
+				NamespaceWriter childNamespace;
+				if(!currentNamespace._namespaces.TryGetValue(name, out childNamespace))
 					return null;
 
-				cnsw = nsw;
+				currentNamespace = childNamespace;
 			}
 
-			return cnsw;
+			return currentNamespace;
 		}
 		
 		public ITypeWriter FindType(string name)
