@@ -252,8 +252,7 @@ namespace JaldeBex.Export
 		
 		public static LocalBuilder DeclareLocalVariable (ILGenerator generator, Type type, string name)
 		{
-			LocalBuilder localBuilder = generator.DeclareLocal (type);
-			return localBuilder;
+			return generator.DeclareLocal (type);
 		}
 
 		public static void PopLocalVariableValueFromStack (ILGenerator generator, int index)

@@ -13,10 +13,9 @@ namespace JaldeBex.Export
         /// </summary>
         private static MethodInfo GetIntPtrToInt64Method()
         {
-            MethodInfo method;
             // This runs during type initialization, so a failed lookup surfaces as a
             // TypeInitializationException on the first use of any IntPtrMethods member.
-            method = Types.IntPtrType.GetMethod("ToInt64", BindingFlags.Public | BindingFlags.Instance);
+            MethodInfo method = Types.IntPtrType.GetMethod("ToInt64", BindingFlags.Public | BindingFlags.Instance);
             if (method == null)
             {
                 throw new InvalidOperationException("Cannot get IntPtr::ToInt64 MethodInfo");
@@ -30,10 +29,9 @@ namespace JaldeBex.Export
         /// </summary>
         private static MethodInfo GetConvertInt64ToIntPtrMethod()
         {
-            MethodInfo method;
             // IntPtr has several op_Explicit overloads, so the parameter type array picks the one
             // taking a long; a name-only lookup would be ambiguous.
-            method = Types.IntPtrType.GetMethod("op_Explicit", new Type[] { typeof(Int64) });
+            MethodInfo method = Types.IntPtrType.GetMethod("op_Explicit", new Type[] { typeof(Int64) });
             if (method == null)
             {
                 throw new InvalidOperationException("Cannot get IntPtr::op_Explicit(long) MethodInfo");
@@ -47,10 +45,9 @@ namespace JaldeBex.Export
         /// </summary>
         private static MethodInfo GetToPointerMethod()
         {
-            MethodInfo method;
             // ToPointer returns void*, so IL that calls it is unverifiable and needs an unsafe
             // context.
-            method = Types.IntPtrType.GetMethod("ToPointer", BindingFlags.Public | BindingFlags.Instance);
+            MethodInfo method = Types.IntPtrType.GetMethod("ToPointer", BindingFlags.Public | BindingFlags.Instance);
             if (method == null)
             {
                 throw new InvalidOperationException("Cannot get IntPtr::ToInt64 MethodInfo");
@@ -64,10 +61,9 @@ namespace JaldeBex.Export
         /// </summary>
         private static FieldInfo GetZeroField()
         {
-            FieldInfo field;
             // Zero is a static readonly field, so emitted code reads it with ldsfld rather than
             // calling a getter.
-            field = Types.IntPtrType.GetField("Zero", BindingFlags.Public | BindingFlags.Static);
+            FieldInfo field = Types.IntPtrType.GetField("Zero", BindingFlags.Public | BindingFlags.Static);
             if (field == null)
             {
                 throw new InvalidOperationException("Canot get IntPtr::Zero FieldInfo");
@@ -81,10 +77,9 @@ namespace JaldeBex.Export
         /// </summary>
         private static MethodInfo GetEqualsMethod()
         {
-            MethodInfo method;
             // Reflection names operator == as op_Equality; it takes two IntPtr values and returns
             // a bool.
-            method = Types.IntPtrType.GetMethod("op_Equality", BindingFlags.Public | BindingFlags.Static);
+            MethodInfo method = Types.IntPtrType.GetMethod("op_Equality", BindingFlags.Public | BindingFlags.Static);
             if (method == null)
             {
                 throw new InvalidOperationException("Canot get IntPtr::op_Equality MethodInfo");

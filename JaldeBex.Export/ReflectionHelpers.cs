@@ -61,14 +61,13 @@ namespace JaldeBex.Export
 				Type[] types = type.GetGenericArguments();
 				if (HasTypeBuilderArgument(types))
 				{
-					ConstructorInfo constructorInfo = null;
 					// Parameters that name the type's own generic arguments are replaced with the
 					// definition's generic parameters, so that the lookup on the definition
 					// matches. The parameters array is changed in place.
 					ConvertGenericParameters(type, parameters);
 
 					Type genericType = Types.GetGenericTypeDefinition(type);
-					constructorInfo = genericType.GetConstructor(flags, null, parameters, null);
+					ConstructorInfo constructorInfo = genericType.GetConstructor(flags, null, parameters, null);
 					if (constructorInfo == null)
 						throw new InvalidOperationException(string.Format("Couldn't find constructor for type {0}", type.FullName));
 
@@ -116,8 +115,8 @@ namespace JaldeBex.Export
 		{
 			foreach (Type candidateType in types)
 			{
-				System.Reflection.Emit.TypeBuilder tb = candidateType as System.Reflection.Emit.TypeBuilder;
-				if (tb != null && !tb.IsCreated())
+				System.Reflection.Emit.TypeBuilder typeBuilder = candidateType as System.Reflection.Emit.TypeBuilder;
+				if (typeBuilder != null && !typeBuilder.IsCreated())
 					return true;
 
 				if (candidateType.IsGenericType && HasTypeBuilderArgument(candidateType.GetGenericArguments()))
@@ -152,12 +151,11 @@ namespace JaldeBex.Export
 				return genericType.MakeGenericType(Array.ConvertAll(type.GetGenericArguments(), GetRealTypeFromCreatedTypeBuilderType));
 			}
 
-			System.Reflection.Emit.TypeBuilder tb = null;
-			tb = type as System.Reflection.Emit.TypeBuilder;
+			System.Reflection.Emit.TypeBuilder typeBuilder = type as System.Reflection.Emit.TypeBuilder;
 			// CreateType on a builder that is already created returns the runtime type. Uncreated
 			// builders are returned unchanged.
-			if (tb != null && tb.IsCreated())
-					return tb.CreateType();
+			if (typeBuilder != null && typeBuilder.IsCreated())
+					return typeBuilder.CreateType();
 
 			return type;
 		}
