@@ -9,6 +9,6 @@ namespace JaldeBex.Export
     /// </summary>
     internal interface ITypeFinder
     {
-        Type GetVariableType(AssemblyWriter writer, IVariable type);
+        Type GetVariableType(AssemblyWriter writer, IVariable variable);
     }
 }

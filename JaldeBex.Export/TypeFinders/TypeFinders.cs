@@ -265,9 +265,9 @@ namespace JaldeBex.Export.TypeFinders
 	/// Dispatches on the kind of variable, checking in a fixed order: standard, enum, struct,
 	/// delegate, and typedef last.
 	/// </summary>
-	internal abstract class TypeFinderBase2 : ITypeFinder
+	internal abstract class VariableKindTypeFinderBase : ITypeFinder
 	{
-		protected TypeFinderBase2()
+		protected VariableKindTypeFinderBase()
 		{
 		}
 
@@ -317,14 +317,14 @@ namespace JaldeBex.Export.TypeFinders
 		
 		protected ITypeWriter GetTypeWriter (AssemblyWriter assemblyWriter, Parser.IDefinition type)
 		{
-			ITypeWriter structTypeWriter = assemblyWriter.CreateType(type);
+			ITypeWriter typeWriter = assemblyWriter.CreateType(type);
 			
-			if (structTypeWriter == null)
+			if (typeWriter == null)
 			{
 				throw new JaldeBexExportException (string.Format("Unable to create user defined type {0}", type.Name), type);
 			}
 			
-			return structTypeWriter;
+			return typeWriter;
 		}
 		
 		protected Type GetStandardType (Parser.IDefinition type)
@@ -378,7 +378,7 @@ namespace JaldeBex.Export.TypeFinders
 		}
 	}
 	
-	internal class RawTypeFinder : TypeFinderBase2
+	internal class RawTypeFinder : VariableKindTypeFinderBase
 	{
 		protected override Type GetStandardType (AssemblyWriter assemblyWriter, Parser.IVariable variable, int pointerCount, bool isReference, int arrayDimensions)
 		{
@@ -491,7 +491,7 @@ namespace JaldeBex.Export.TypeFinders
 			Parser.IStandardType rootStandardType;
 			if (VariableType.IsStandardType(rootTypedef))
 			{
-				rootStandardType = (rootTypedef as Parser.IVariable).Type.Definition as Parser.IStandardType;
+				rootStandardType = rootTypedef.Type.Definition as Parser.IStandardType;
 				if (rootStandardType.Type == Parser.StandardTypes.VoidType)
 				{
 					// When the root type is void, one level of indirection is already carried by
