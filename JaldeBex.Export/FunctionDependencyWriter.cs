@@ -173,9 +173,6 @@ namespace JaldeBex.Export
         }
 
         private delegate void WriteTypeHandler(ITypeWriter typeWriter);
-        /// <summary>
-        /// The second parameter is a definition, despite its name.
-        /// </summary>
-        private delegate void CreateTypeHandler(AssemblyWriter assemblyWriter, IDefinition typeWriter);
+        private delegate void CreateTypeHandler(AssemblyWriter assemblyWriter, IDefinition definition);
     }
 }
