@@ -92,13 +92,13 @@ namespace JaldeBex.Export
 
         static System.Reflection.FieldInfo GetMarshalAsAttributeArraySubTypeFieldInfo()
         {
-            System.Reflection.FieldInfo fi = Types.MarshalAsAttributeType.GetField("ArraySubType", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public);
-            if (fi == null)
+            System.Reflection.FieldInfo arraySubTypeField = Types.MarshalAsAttributeType.GetField("ArraySubType", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public);
+            if (arraySubTypeField == null)
             {
                 throw new InvalidOperationException("Cannot find MarshalAsAttribute::ArraySubType FieldInfo");
             }
 
-            return fi;
+            return arraySubTypeField;
         }
 
         public static System.Reflection.Emit.CustomAttributeBuilder CreateMarshalBoolAttribute()

@@ -152,12 +152,12 @@ namespace JaldeBex.Export
 		/// </summary>
 		public static ConstructorInfo ConstructorInfo(Type structPtrType)
 		{
-			ConstructorInfo mi = ReflectionHelpers.GetConstructor(structPtrType, Type.EmptyTypes, BindingFlags.Instance | BindingFlags.Public);
+			ConstructorInfo constructor = ReflectionHelpers.GetConstructor(structPtrType, Type.EmptyTypes, BindingFlags.Instance | BindingFlags.Public);
 
-			if (mi == null)
+			if (constructor == null)
 				throw new InvalidOperationException("Couldn't get StructPtr<>::ctor ConstructorInfo");
 
-			return mi;
+			return constructor;
 		}
 
 		/// <summary>
@@ -166,12 +166,12 @@ namespace JaldeBex.Export
 		/// </summary>
 		public static ConstructorInfo ConstructorInfo(Type structPtrType, Type parameter)
 		{
-			ConstructorInfo mi = ReflectionHelpers.GetConstructor(structPtrType, new[] { parameter }, BindingFlags.Instance | BindingFlags.Public);
+			ConstructorInfo constructor = ReflectionHelpers.GetConstructor(structPtrType, new[] { parameter }, BindingFlags.Instance | BindingFlags.Public);
 
-			if (mi == null)
+			if (constructor == null)
 				throw new InvalidOperationException("Couldn't get StructPtr<>::ctor ConstructorInfo");
 
-			return mi;
+			return constructor;
 		}
 
 		/// <summary>

@@ -189,13 +189,13 @@ namespace JaldeBex.Export
 		{
 			get
 			{
-				MethodInfo getPointer = ReflectionHelpers.GetMethod(BaseType, "Pin", BindingFlags.Instance | BindingFlags.Public);
-				if (getPointer == null)
+				MethodInfo pinMethod = ReflectionHelpers.GetMethod(BaseType, "Pin", BindingFlags.Instance | BindingFlags.Public);
+				if (pinMethod == null)
 				{
 					throw new InvalidOperationException("Cannot get_Pointer MethodInfo");
 				}
 
-				return getPointer;
+				return pinMethod;
 			}
 		}
 
