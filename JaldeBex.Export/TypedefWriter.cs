@@ -130,13 +130,13 @@ namespace JaldeBex.Export
         /// </summary>
         private void CreateTypedef(bool initialise)
         {
-            var baseType = VariableType.GetRootTypedefDefinition(_typedef);
-            IDefinition typeDefinition = baseType.Type.Definition;
+            var rootTypedef = VariableType.GetRootTypedefDefinition(_typedef);
+            IDefinition typeDefinition = rootTypedef.Type.Definition;
             // Function pointers are resolved through the root typedef rather than its target, so
             // the delegate branch below receives a typedef.
             if (typeDefinition is IFunctionPointer)
             {
-                typeDefinition = baseType;
+                typeDefinition = rootTypedef;
             }
             if (typeDefinition is IStandardType stType)
             {
@@ -482,8 +482,6 @@ namespace JaldeBex.Export
                 new System.Type[] { Type.BaseType });
             ILGenerator generator = _constructorInternal.GetILGenerator();
 
-            var baseType = Type.BaseType;
-
             ConstructorInfo constructorInfo = IPinnableMethods.GetCopyConstructor(Type.BaseType);
             if (constructorInfo == null) throw new System.InvalidOperationException("Cannot get parent copy constructor");
 
@@ -705,13 +703,13 @@ namespace JaldeBex.Export
 
         private void CreateEnumTypedefFields(System.Type type)
         {
-            FieldInfo[] fis = type.GetFields(BindingFlags.Static | BindingFlags.Public);
-            FieldBuilder[] enumValues = new FieldBuilder[fis.Length];
+            FieldInfo[] enumFields = type.GetFields(BindingFlags.Static | BindingFlags.Public);
+            FieldBuilder[] enumValues = new FieldBuilder[enumFields.Length];
             int index = 0;
-            foreach (var fi in fis)
+            foreach (var enumField in enumFields)
             {
                 // The fields are typed as the enum itself, not as this wrapper.
-                enumValues[index++] = _typeBuilder.DefineField(fi.Name, type, FieldAttributes.Public | FieldAttributes.Static | FieldAttributes.InitOnly);
+                enumValues[index++] = _typeBuilder.DefineField(enumField.Name, type, FieldAttributes.Public | FieldAttributes.Static | FieldAttributes.InitOnly);
             }
 
             _constructorStatic = _typeBuilder.DefineConstructor(MethodAttributes.Private | MethodAttributes.Static | MethodAttributes.HideBySig | MethodAttributes.SpecialName |
@@ -719,11 +717,11 @@ namespace JaldeBex.Export
             {
                 var generator = _constructorStatic.GetILGenerator();
                 index = 0;
-                foreach (var fi in fis)
+                foreach (var enumField in enumFields)
                 {
                     // Each value is unboxed to int, so this assumes the enum's values fit in
                     // Int32.
-                    generator.Emit(OpCodes.Ldc_I4, (int)fi.GetValue(null));
+                    generator.Emit(OpCodes.Ldc_I4, (int)enumField.GetValue(null));
                     generator.Emit(OpCodes.Stsfld, enumValues[index++]);
                 }
                 generator.Emit(OpCodes.Ret);
@@ -807,7 +805,7 @@ namespace JaldeBex.Export
         {
             MethodBuilder method = _typeBuilder.DefineMethod("Equals", MethodAttributes.Public | MethodAttributes.Virtual | MethodAttributes.HideBySig,
                 CallingConventions.Standard, Types.BoolType, new System.Type[] { Types.ObjectType });
-            var argValue = method.DefineParameter(1, ParameterAttributes.None, "value");
+            method.DefineParameter(1, ParameterAttributes.None, "value");
             ILGenerator generator = method.GetILGenerator();
 
             var ilVariables = new ILLocalVariables();
