@@ -199,9 +199,9 @@ namespace JaldeBex.Export
                     pInvokeFunctionParameters,
                     true,
                     finallyBlock,
-                    delegate(ILGenerator iLGeneratorx)
+                    delegate(ILGenerator generator)
                     {
-                        iLGeneratorx.Emit(OpCodes.Call, pInvokeFunction);
+                        generator.Emit(OpCodes.Call, pInvokeFunction);
                     });
             }
 

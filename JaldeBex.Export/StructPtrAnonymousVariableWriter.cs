@@ -31,7 +31,7 @@ namespace JaldeBex.Export
             if (string.IsNullOrEmpty(variable.Name))
             {
                 IUnion union = variable.Type.Definition as IUnion;
-                IStruct ipinStruct = variable.Type.Definition as IStruct;
+                IStruct structDefinition = variable.Type.Definition as IStruct;
                 if (union != null)
                 {
                     foreach (IVariable unionVariable in union.Members.Variables)
@@ -40,12 +40,12 @@ namespace JaldeBex.Export
                         WriteVariable(unionVariable, union.Members.GetMemberDefinitionAccessType(unionVariable), offsetFromField);
                     }
                 }
-                else if (ipinStruct != null)
+                else if (structDefinition != null)
                 {
                     int lastMemberSize = 0;
                     int offset = offsetFromField;
                     bool first = true;
-                    foreach (IVariable structVariable in ipinStruct.Members.Variables)
+                    foreach (IVariable structVariable in structDefinition.Members.Variables)
                     {
                         if (!first)
                         {
@@ -59,7 +59,7 @@ namespace JaldeBex.Export
                         else
                             first = false;
 
-                        WriteVariable(structVariable, ipinStruct.Members.GetMemberDefinitionAccessType(structVariable), offset);
+                        WriteVariable(structVariable, structDefinition.Members.GetMemberDefinitionAccessType(structVariable), offset);
                         lastMemberSize = DefinitionTypeSizer.GetDefinitionSize(structVariable);
                     }
                 }
@@ -69,7 +69,7 @@ namespace JaldeBex.Export
             else
             {
                 IUnion union = variable.Parent as IUnion;
-                IStruct ipinStruct = variable.Parent as IStruct;
+                IStruct structDefinition = variable.Parent as IStruct;
                 if (union != null)
                 {
                     // Only the first named union member sets the field name, so its siblings share
@@ -77,7 +77,7 @@ namespace JaldeBex.Export
                     if (string.IsNullOrEmpty(_fieldName))
                         _fieldName = variable.Name;
                 }
-                else if (ipinStruct != null)
+                else if (structDefinition != null)
                 {
                     // A struct member starts its own field unless it sits inside an enclosing
                     // anonymous union, where the existing field name is kept.

@@ -142,12 +142,12 @@ namespace JaldeBex.Export
 
                     // write function
                     foreach (var pair in _functions)
-                        foreach (var f in pair.Value)
-                            f.Write();
+                        foreach (var functionWriter in pair.Value)
+                            functionWriter.Write();
 
                     // write variables
-                    foreach (var v in _variables.Values)
-                        v.Write();
+                    foreach (var variableWriter in _variables.Values)
+                        variableWriter.Write();
                 }
 
                 // this call has to be made first since TypeBuilder.CreateType() will check
@@ -188,9 +188,9 @@ namespace JaldeBex.Export
             {
                 int count = 0;
 
-                foreach (var fw in list)
+                foreach (var existingWriter in list)
                 {
-                    if (FunctionParameterCompare.AreEqual(functionWriter.PrivateFunctionParameters, fw.PrivateFunctionParameters))
+                    if (FunctionParameterCompare.AreEqual(functionWriter.PrivateFunctionParameters, existingWriter.PrivateFunctionParameters))
                         count++;
                 }
 
@@ -211,9 +211,9 @@ namespace JaldeBex.Export
             {
                 int count = 0;
 
-                foreach (var fw in list)
+                foreach (var existingWriter in list)
                 {
-                    if (FunctionParameterCompare.AreEqual(functionWriter.PublicFunctionParameters, fw.PublicFunctionParameters))
+                    if (FunctionParameterCompare.AreEqual(functionWriter.PublicFunctionParameters, existingWriter.PublicFunctionParameters))
                         count++;
                 }
 
@@ -305,11 +305,11 @@ namespace JaldeBex.Export
 
             var classNameBuilder = new StringBuilder();
 
-            bool cont = true;
+            bool isFirst = true;
             foreach (var typeName in classNameList)
             {
-                if (cont)
-                    cont = false;
+                if (isFirst)
+                    isFirst = false;
                 else
                     classNameBuilder.Append("_");
 

@@ -81,29 +81,29 @@ namespace JaldeBex.Export
 
         public DelegateWriter CreateTypedefDelegate(ITypedef functionPointer)
         {
-            DelegateWriter del = null;
+            DelegateWriter delegateWriter = null;
             ITypeWriter writer = FindType(functionPointer.Name);
 
             if (writer == null)
             {
-                del = new DelegateWriter(_parent.AssemblyWriter, _parent, functionPointer);
-                AddType(del.Name, functionPointer, del);
+                delegateWriter = new DelegateWriter(_parent.AssemblyWriter, _parent, functionPointer);
+                AddType(delegateWriter.Name, functionPointer, delegateWriter);
                 // Registered before its parameters are built so a delegate that refers to itself
                 // resolves to this writer.
-                del.InitialiseParameters();
+                delegateWriter.InitialiseParameters();
             }
             else
             {
-                del = writer as DelegateWriter;
-                if (del == null)
+                delegateWriter = writer as DelegateWriter;
+                if (delegateWriter == null)
                 {
                     throw new JaldeBexExportException(string.Format("Name {0} is not a delegate", functionPointer.Name), functionPointer);
                 }
 
-                _typeWriters.Add(del);
+                _typeWriters.Add(delegateWriter);
             }
 
-            return del;
+            return delegateWriter;
         }
 
         public TypedefWriter CreateTypedef(ITypedef typedef)

@@ -11,9 +11,9 @@ namespace JaldeBex.Export
 	{
 		public static string GetFirstVariableName(IDefinition definition)
 		{
-			FirstVariableNameSwitcher fvs = new FirstVariableNameSwitcher();
-			definition.SwitchOnType(fvs);
-			return fvs.Name;
+			FirstVariableNameSwitcher switcher = new FirstVariableNameSwitcher();
+			definition.SwitchOnType(switcher);
+			return switcher.Name;
 		}
 
 		private class FirstVariableNameSwitcher : ISwitchOnType

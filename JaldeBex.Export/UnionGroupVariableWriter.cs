@@ -53,12 +53,12 @@ namespace JaldeBex.Export
             var containingTypes = ExportNamespaceNavigator.GetContainingTypes(Variable);
             var builder = new System.Text.StringBuilder();
 
-            foreach (var t in containingTypes)
+            foreach (var containingType in containingTypes)
             {
                 if (builder.Length > 0)
                     builder.Append('_');
 
-                builder.Append(t.Name);
+                builder.Append(containingType.Name);
             }
 
             // The variable name is always joined with an underscore, even when there are no
@@ -78,8 +78,8 @@ namespace JaldeBex.Export
             // fixed by the size argument.
             var typeBuilder = AssemblyWriter.ModuleBuilder.DefineType(typeName, TypeAttributes.Public | TypeAttributes.SequentialLayout | TypeAttributes.Sealed, Types.ValueType, size);
 
-            var aligner = Parser.StructByteAligner.GetAlignment(Variable.Parent);
-            var alignerType = Parser.StructByteAligner.GetAlignerVariableType(aligner);
+            var alignment = Parser.StructByteAligner.GetAlignment(Variable.Parent);
+            var alignerType = Parser.StructByteAligner.GetAlignerVariableType(alignment);
             if (alignerType == null)
                 throw new JaldeBexExportException("Invalid largest variable size", Variable.Parent);
 
@@ -88,7 +88,7 @@ namespace JaldeBex.Export
             // The pad field uses the union's alignment size, and the remaining bytes go to a fixed
             // byte array. With size 12 and alignment 4, dataField gets SizeConst 8. When nothing
             // is left over, no data field is added.
-            size -= aligner;
+            size -= alignment;
 
             if (size > 0)
             {

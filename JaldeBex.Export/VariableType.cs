@@ -194,10 +194,10 @@ namespace JaldeBex.Export
         /// <summary>
         /// Returns true if the variable type is the standard void type.
         /// </summary>
-        /// <param name="definition">The variable to check.</param>
-        public static bool IsVoidType(IVariable definition)
+        /// <param name="variable">The variable to check.</param>
+        public static bool IsVoidType(IVariable variable)
         {
-            IStandardType standardType = definition.Type.Definition as IStandardType;
+            IStandardType standardType = variable.Type.Definition as IStandardType;
             if (standardType == null)
             {
                 return false;
