@@ -30,9 +30,9 @@ namespace JaldeBex.Export
             generator.Emit(OpCodes.Call, StructPtrMethods.ToStructMethodInfo(parameterType));
 
             // Push return value of ToStruct into local variable
-            var toStructPinIsCreatedVariableName = GetStructPtrToStructPinVariableName(parameterIndex);
-            variables.AddVariable(generator, Types.IPinType, toStructPinIsCreatedVariableName);
-            variables.PopVariableValueFromStack(generator, toStructPinIsCreatedVariableName);
+            var toStructPinVariableName = GetStructPtrToStructPinVariableName(parameterIndex);
+            variables.AddVariable(generator, Types.IPinType, toStructPinVariableName);
+            variables.PopVariableValueFromStack(generator, toStructPinVariableName);
 
             // Push IPinnableBase instance onto stack
             if (pushAddress)
@@ -52,12 +52,12 @@ namespace JaldeBex.Export
             // Call Dispose() on the pin if it is not null (pinning occured)
             var toStructPinVariableName = GetStructPtrToStructPinVariableName(parameterIndex);
             variables.PushVariableValueOntoStack(generator, toStructPinVariableName);
-            var toStructPinIsCreatedLabel = generator.DefineLabel();
+            var skipDisposeLabel = generator.DefineLabel();
             // A null pin means nothing was pinned, so the dispose call is skipped.
-            generator.Emit(OpCodes.Brfalse, toStructPinIsCreatedLabel);
+            generator.Emit(OpCodes.Brfalse, skipDisposeLabel);
             variables.PushVariableValueOntoStack(generator, toStructPinVariableName);
             generator.Emit(OpCodes.Callvirt, IDisposeMethods.DisposeMethodInfo);
-            generator.MarkLabel(toStructPinIsCreatedLabel);
+            generator.MarkLabel(skipDisposeLabel);
         }
 
         public static string GetVariableName(int parameterIndex)

@@ -120,10 +120,10 @@ namespace JaldeBex.Export
                 generator.Emit(OpCodes.Castclass, Types.IPinnableType);
 
                 localVariables.PopVariableValueFromStack(generator, ipinnableVariableName);
-                Label checkNull = generator.DefineLabel();
+                Label isNull = generator.DefineLabel();
                 localVariables.PushVariableValueOntoStack(generator, ipinnableVariableName);
                 // A null object skips pinning, leaving the IntPtr local at its default zero.
-                generator.Emit(OpCodes.Brfalse, checkNull);
+                generator.Emit(OpCodes.Brfalse, isNull);
 
                 localVariables.PushVariableValueOntoStack(generator, ipinnableVariableName);
                 generator.Emit(OpCodes.Callvirt, IPinnableMethods.Pin);
@@ -134,7 +134,7 @@ namespace JaldeBex.Export
                 generator.Emit(OpCodes.Callvirt, IPointerMethods.PointerMethodInfo);
                 localVariables.PopVariableValueFromStack(generator, intPtrVariableName);
 
-                generator.MarkLabel(checkNull);
+                generator.MarkLabel(isNull);
 
                 if (to.IsByRef)
                 {
@@ -374,8 +374,8 @@ namespace JaldeBex.Export
                 localVariables.PopVariableValueFromStack(generator, returnVariable);
 
                 localVariables.PushVariableValueOntoStack(generator, returnVariable);
-                Label checkNull = generator.DefineLabel();
-                generator.Emit(OpCodes.Brfalse, checkNull);
+                Label isNull = generator.DefineLabel();
+                generator.Emit(OpCodes.Brfalse, isNull);
 
                 // Argument 0 is pushed first so it is already on the stack under the pin for the
                 // AddPin call. That keeps the returned object pinned after the wrapper exits.
@@ -394,7 +394,7 @@ namespace JaldeBex.Export
                 localVariables.PushVariableValueOntoStack(generator, ipinVariableName);
                 generator.Emit(OpCodes.Callvirt, IPointerMethods.PointerMethodInfo);
                 localVariables.PopVariableValueFromStack(generator, ReturnVariableName);
-                generator.MarkLabel(checkNull);
+                generator.MarkLabel(isNull);
                 return;
             }
             else if (Types.IsStructPtrType(returnType))
