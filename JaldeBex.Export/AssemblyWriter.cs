@@ -159,9 +159,9 @@ namespace JaldeBex.Export
             String variablesNamespace = ExportNamespaceNavigator.GetNamespace(variable);
             NamespaceWriter namespaceWriter = _namespaceWriter.CreateNamespace(variablesNamespace);
             
-            NativeVariableClassWriter variables = 
+            NativeVariableClassWriter variablesClassWriter = 
                 namespaceWriter.CreateNativeVariableClass(dllFileName, _options.NativeVariablesClassName);
-            variables.AddVariable(variable, symbol);
+            variablesClassWriter.AddVariable(variable, symbol);
             _variables.Add(variable);
         }
 
@@ -184,8 +184,8 @@ namespace JaldeBex.Export
             // create duplicate types.
             if (!_definitionToTypeWriterMap.TryGetValue(definition, out typeWriter))
             {
-                String enumNamespace = ExportNamespaceNavigator.GetNamespace(definition);
-                NamespaceWriter namespaceWriter = _namespaceWriter.CreateNamespace(enumNamespace);
+                String definitionNamespace = ExportNamespaceNavigator.GetNamespace(definition);
+                NamespaceWriter namespaceWriter = _namespaceWriter.CreateNamespace(definitionNamespace);
                 typeWriter = TypeWriterFactory.CreateType(definition, namespaceWriter);
             }
 
