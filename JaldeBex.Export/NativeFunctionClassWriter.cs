@@ -18,13 +18,13 @@ namespace JaldeBex.Export
         /// </summary>
         public FunctionWriter CreateFunction(JaldeBex.Parser.IFunction function, string dllFileName, string dllSymbol)
         {
-            var definition = new FunctionWriter(AssemblyWriter, this, TypeBuilder, function, dllFileName, dllSymbol);
-            definition.PrivateOverloadIndex = this.GetPrivateOverloadCount(definition);
-            definition.PublicOverloadIndex = this.GetPublicOverloadCount(definition);
+            var functionWriter = new FunctionWriter(AssemblyWriter, this, TypeBuilder, function, dllFileName, dllSymbol);
+            functionWriter.PrivateOverloadIndex = this.GetPrivateOverloadCount(functionWriter);
+            functionWriter.PublicOverloadIndex = this.GetPublicOverloadCount(functionWriter);
 
-            AddFunction(definition);
+            AddFunction(functionWriter);
 
-            return definition;
+            return functionWriter;
         }
 
         /// <summary>
