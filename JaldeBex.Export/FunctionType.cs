@@ -22,7 +22,7 @@ namespace JaldeBex.Export
 
 		public static bool ParameterNeedsConversion(IFunctionParameter parameter)
 		{
-			IVariable parameterVariable = parameter as IVariable;
+			IVariable parameterVariable = parameter;
 			// Const references always need conversion, even to a standard type, so this check must
 			// stay ahead of the others.
 			if (VariableType.IsConst(parameterVariable) && VariableType.IsReference(parameterVariable))

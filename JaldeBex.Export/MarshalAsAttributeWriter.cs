@@ -112,7 +112,7 @@ namespace JaldeBex.Export
             }
 
             // Marshals bool as a single byte rather than the default four-byte Win32 BOOL.
-            return new System.Reflection.Emit.CustomAttributeBuilder(ctorInfo, new object[] { UnmanagedType.I1 }); ;
+            return new System.Reflection.Emit.CustomAttributeBuilder(ctorInfo, new object[] { UnmanagedType.I1 });
         }
 
         public static System.Reflection.Emit.CustomAttributeBuilder CreateMarshalDelegateAttribute()
@@ -124,7 +124,7 @@ namespace JaldeBex.Export
             }
 
             // Delegates cross the boundary as raw function pointers.
-            return new System.Reflection.Emit.CustomAttributeBuilder(ctorInfo, new object[] { UnmanagedType.FunctionPtr }); ;
+            return new System.Reflection.Emit.CustomAttributeBuilder(ctorInfo, new object[] { UnmanagedType.FunctionPtr });
         }
 
 
