@@ -108,58 +108,58 @@ namespace JaldeBex.Export
 
         public TypedefWriter CreateTypedef(ITypedef typedef)
         {
-            TypedefWriter converter = null;
+            TypedefWriter typedefWriter = null;
 
             ITypeWriter writer = FindType(typedef.Name);
 
             if (writer == null)
             {
-                converter = new TypedefWriter(_parent.AssemblyWriter, _parent, typedef);
-                AddType(converter.Name, typedef, converter);
-                converter.Initialise();
+                typedefWriter = new TypedefWriter(_parent.AssemblyWriter, _parent, typedef);
+                AddType(typedefWriter.Name, typedef, typedefWriter);
+                typedefWriter.Initialise();
             }
             else
             {
-                converter = writer as TypedefWriter;
-                if (converter == null)
+                typedefWriter = writer as TypedefWriter;
+                if (typedefWriter == null)
                 {
                     throw new JaldeBexExportException(string.Format("Name {0} is not a typedef", typedef.Name), typedef);
                 }
 
-                _typeWriters.Add(converter);
+                _typeWriters.Add(typedefWriter);
             }
 
-            return converter;
+            return typedefWriter;
         }
 
         public EnumWriter CreateEnum(IEnum definition)
         {
-            EnumWriter converter = null;
+            EnumWriter enumWriter = null;
 
             ITypeWriter writer = FindType(definition.Name);
 
             if (writer == null)
             {
-                converter = new EnumWriter(_parent.AssemblyWriter, _parent, definition, System.Reflection.TypeAttributes.Public);
-                AddType(converter.Name, definition, converter);
+                enumWriter = new EnumWriter(_parent.AssemblyWriter, _parent, definition, System.Reflection.TypeAttributes.Public);
+                AddType(enumWriter.Name, definition, enumWriter);
             }
             else
             {
-                converter = writer as EnumWriter;
-                if (converter == null)
+                enumWriter = writer as EnumWriter;
+                if (enumWriter == null)
                 {
                     throw new JaldeBexExportException(string.Format("Name {0} is not an enum", definition.Name), definition);
                 }
 
-                _typeWriters.Add(converter);
+                _typeWriters.Add(enumWriter);
             }
 
-            return converter;
+            return enumWriter;
         }
 
         public StructWriter CreateUnion(IUnion definition)
         {
-            StructWriter converter = null;
+            StructWriter unionWriter = null;
 
             // An anonymous union gets no writer and returns null.
             if (!string.IsNullOrEmpty(definition.Name))
@@ -167,24 +167,24 @@ namespace JaldeBex.Export
                 ITypeWriter writer = FindType(definition.Name);
                 if (writer == null)
                 {
-                    converter = new UnionWriter(_parent.AssemblyWriter, _parent, definition.Name, definition);
-                    AddType(converter.Name, definition, converter);
-                    converter.Initialise();
-                    converter.CreateVariables(definition.Members);
+                    unionWriter = new UnionWriter(_parent.AssemblyWriter, _parent, definition.Name, definition);
+                    AddType(unionWriter.Name, definition, unionWriter);
+                    unionWriter.Initialise();
+                    unionWriter.CreateVariables(definition.Members);
                 }
                 else
                 {
-                    converter = writer as StructWriter;
-                    if (converter == null)
+                    unionWriter = writer as StructWriter;
+                    if (unionWriter == null)
                     {
                         throw new JaldeBexExportException(string.Format("Name {0} is not a union", definition.Name), definition);
                     }
 
-                    _typeWriters.Add(converter);
+                    _typeWriters.Add(unionWriter);
                 }
             }
 
-            return converter;
+            return unionWriter;
         }
 
         public ITypeWriter FindType(string name)
