@@ -18,7 +18,7 @@ namespace JaldeBex.Export
         /// <summary>
         /// Base type of the typedeffed delegate.
         /// </summary>
-        private DelegateWriter _baseType;
+        private DelegateWriter _baseDelegateWriter;
 
         /// <summary>
         /// Copy constructor for this type.
@@ -30,17 +30,17 @@ namespace JaldeBex.Export
         /// </summary>
         /// <param name="assemblyWriter">Assembly writer creating the code.</param>
         /// <param name="parent">Parent container of this type.</param>
-        /// <param name="baseType">Base type of the typedef.</param>
+        /// <param name="baseDelegateWriter">Writer of the delegate the typedef is based on.</param>
         /// <param name="name">Name of the typedef.</param>
         public TypedefDelegateWriter(
-            AssemblyWriter assemblyWriter, IExportWriter parent, DelegateWriter baseType, string name)
-            : base(assemblyWriter, parent, name, string.Empty, TypeAttributes, baseType.Type)
+            AssemblyWriter assemblyWriter, IExportWriter parent, DelegateWriter baseDelegateWriter, string name)
+            : base(assemblyWriter, parent, name, string.Empty, TypeAttributes, baseDelegateWriter.Type)
         {
             // Initialise runs before the base type is stored, so it must not depend on the base
             // writer field.
             Initialise();
 
-            _baseType = baseType;
+            _baseDelegateWriter = baseDelegateWriter;
         }
 
         /// <summary>
@@ -137,7 +137,7 @@ namespace JaldeBex.Export
             var ilGenerator = _copyConstructor.GetILGenerator();
             ilGenerator.Emit(OpCodes.Ldarg_0);
             ilGenerator.Emit(OpCodes.Ldarg_1);
-            ilGenerator.Emit(OpCodes.Call, _baseType.CopyConstructor);
+            ilGenerator.Emit(OpCodes.Call, _baseDelegateWriter.CopyConstructor);
             ilGenerator.Emit(OpCodes.Ret);
 
             _copyConstructor.DefineParameter(1, ParameterAttributes.None, "other");
@@ -149,7 +149,7 @@ namespace JaldeBex.Export
         private void WriteConstructors()
         {
             // Write constructor with method parameter
-            var types = new[] { _baseType.PublicDelegateType };
+            var types = new[] { _baseDelegateWriter.PublicDelegateType };
             WriteConstructor(types, new[] { "handler" });
 
             // Write constructor with intptr parameter
@@ -157,7 +157,7 @@ namespace JaldeBex.Export
             WriteConstructor(types, new[] { "pointer" });
 
             // Write constructor with method and pininternal parameters
-            types = new[] { _baseType.PublicDelegateType, Types.BoolType };
+            types = new[] { _baseDelegateWriter.PublicDelegateType, Types.BoolType };
             WriteConstructor(types, new[] { "handler", "accumulatePins" });
 
             // Write constructor with intptr and pininternal parameters
@@ -179,7 +179,7 @@ namespace JaldeBex.Export
                 MethodAttributes.HideBySig | MethodAttributes.SpecialName,
                 CallingConventions.Standard,
                 Type,
-                new[] { _baseType.Type });
+                new[] { _baseDelegateWriter.Type });
 
             var ilGenerator = methodBuilder.GetILGenerator();
             ilGenerator.Emit(OpCodes.Ldarg_0);
