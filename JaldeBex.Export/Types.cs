@@ -122,9 +122,9 @@ namespace JaldeBex.Export
 
             // check if type implements JaldeBex.Marshal.ITypedef<t>
             var types = type.GetInterfaces();
-            foreach (var t in types)
+            foreach (var interfaceType in types)
             {
-                if (t.IsGenericType && t.GetGenericTypeDefinition().FullName == TypedefType.FullName)
+                if (interfaceType.IsGenericType && interfaceType.GetGenericTypeDefinition().FullName == TypedefType.FullName)
                 {
                     return true;
                 }
@@ -323,11 +323,11 @@ namespace JaldeBex.Export
         public static bool IsIEquatableType(Type type)
         {
             var interfaces = type.GetInterfaces();
-            foreach (var i in interfaces)
+            foreach (var interfaceType in interfaces)
             {
-                if (i.IsGenericType)
+                if (interfaceType.IsGenericType)
                 {
-                    var def = i.GetGenericTypeDefinition();
+                    var def = interfaceType.GetGenericTypeDefinition();
                     if (def == IEquatableType)
                         return true;
                 }
@@ -344,9 +344,9 @@ namespace JaldeBex.Export
         public static bool IsGenericIComparableType(Type type)
         {
             var interfaces = type.GetInterfaces();
-            foreach (var i in interfaces)
+            foreach (var interfaceType in interfaces)
             {
-                if (i.IsGenericType && i.GetGenericTypeDefinition() == IComparableGenericType)
+                if (interfaceType.IsGenericType && interfaceType.GetGenericTypeDefinition() == IComparableGenericType)
                     return true;
             }
 
