@@ -138,22 +138,22 @@ namespace JaldeBex.Export
             {
                 typeDefinition = rootTypedef;
             }
-            if (typeDefinition is IStandardType stType)
+            if (typeDefinition is IStandardType standardType)
             {
                 // Treat definition as a std type alias
-                if (!IsVoidStarType(stType))
+                if (!IsVoidStarType(standardType))
                 {
                     // Any pointer level or fixed array size turns a standard type into an array
                     // pointer, for example a pointer to int or int[4].
                     if (VariableType.GetTypedefPointerCount(_typedef) > 0 || VariableType.GetTypedefArraySize(_typedef) > 0)
                     {
                         // Treat typedef as an array pointer
-                        CreateStandardTypeArrayPtrTypedef(StandardTypeCollection.GetType(stType.Type, stType.IsLong), initialise);
+                        CreateStandardTypeArrayPtrTypedef(StandardTypeCollection.GetType(standardType.Type, standardType.IsLong), initialise);
                         return;
                     }
                 }
 
-                CreateStandardTypeTypedef(StandardTypeCollection.GetType(stType.Type, stType.IsLong), initialise);
+                CreateStandardTypeTypedef(StandardTypeCollection.GetType(standardType.Type, standardType.IsLong), initialise);
             }
             else
             {
