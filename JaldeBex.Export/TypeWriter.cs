@@ -291,16 +291,16 @@ namespace JaldeBex.Export
             classNameList.Add(Name);
 
             // collect the names of the type writers that contain this one
-            for (IExportWriter def = Parent; def != null; def = def.Parent)
+            for (IExportWriter ancestor = Parent; ancestor != null; ancestor = ancestor.Parent)
             {
                 // Writers in the parent chain that are not type writers, such as namespaces, add
                 // nothing to the name.
-                var writer = def as TypeWriter;
+                var writer = ancestor as TypeWriter;
                 if (writer != null)
-                    classNameList.Add(def.Name);
+                    classNameList.Add(ancestor.Name);
             }
 
-            // Since 'def' variable starts with Name, we have to reverse the order of the names
+            // Since 'classNameList' starts with Name, we have to reverse the order of the names
             classNameList.Reverse();
 
             var classNameBuilder = new StringBuilder();
