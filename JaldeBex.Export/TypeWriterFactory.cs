@@ -42,10 +42,10 @@ namespace JaldeBex.Export
                 return null;
             }
 
-            ITypeWriter type = FindType(definition.Name);
-            StructWriter writer = type as StructWriter;
+            ITypeWriter existingWriter = FindType(definition.Name);
+            StructWriter writer = existingWriter as StructWriter;
 
-            if (writer == null && type != null)
+            if (writer == null && existingWriter != null)
             {
                 throw new JaldeBexExportException("Type is not a Struct", definition);
             }
