@@ -6,8 +6,8 @@ namespace JaldeBex.Parser
   /// <summary>
   /// Evaluates an integer constant expression as the compiler would: decimal, hex and octal
   /// literals with u, l and i64 suffixes, unary + - ~ !, * / %, + -, &lt;&lt; &gt;&gt;, comparisons, &amp; ^ |,
-  /// parentheses, casts (which keep the value), sizeof through d.TypeSizeFinder, and names of
-  /// constants and enum values through d.SymbolValueFinder, looked up from startNamespace outward.
+  /// parentheses, casts (which keep the value), sizeof through TypeSizeFinder, and names of
+  /// constants and enum values through SymbolValueFinder, looked up from startNamespace outward.
   /// </summary>
   internal static partial class ConstantEvaluator
   {
@@ -220,7 +220,7 @@ namespace JaldeBex.Parser
         if (name.Length == 0)
           throw Error();
         int value = 0;
-        if (!d.SymbolValueFinder.FindSymbolValue(mTypeBuilder, mNamespace, name, &value))
+        if (!SymbolValueFinder.FindSymbolValue(mTypeBuilder, mNamespace, name, &value))
           throw new FormatException(string.Format("Unknown constant {0} in expression - {1}", name, mText));
         return value;
       }
@@ -305,7 +305,7 @@ namespace JaldeBex.Parser
         if (typeName.EndsWith("*"))
           return 4;
         int size = 0;
-        if (d.TypeSizeFinder.FindTypeSize(mTypeBuilder, mNamespace, typeName, &size))
+        if (TypeSizeFinder.FindTypeSize(mTypeBuilder, mNamespace, typeName, &size))
           return size;
 
         string name = typeName;
@@ -314,7 +314,7 @@ namespace JaldeBex.Parser
           if (name.StartsWith(keyword + " "))
             name = name.Substring(keyword.Length).Trim();
         }
-        if (name != typeName && d.TypeSizeFinder.FindTypeSize(mTypeBuilder, mNamespace, name, &size))
+        if (name != typeName && TypeSizeFinder.FindTypeSize(mTypeBuilder, mNamespace, name, &size))
           return size;
         if (name == "unsigned" || name == "signed")
           name = "int";

@@ -1,6 +1,4 @@
-using JaldeBex.Parser;
-
-namespace d
+namespace JaldeBex.Parser
 {
   internal static class TypeSizeFinder
   {
