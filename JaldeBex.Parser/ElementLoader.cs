@@ -61,8 +61,7 @@ namespace JaldeBex.Parser
                     callingConvention = CallingConvention.Winapi;
                     break;
             }
-            var s = parser->basicDefinitionParser.startInScanner;
-            IntPtr startPos = new IntPtr(*(char**) s);
+            IntPtr startPos = new IntPtr(*parser->basicDefinitionParser.startInScanner);
             // A null scope gives the function a null parent, not a throw. The parent is the
             // scope's owner, not the scope itself.
             Function function = new Function(scope != null ? scope.Parent : null, functionName, parser->isConst != 0, parser->isVolatile != 0,
@@ -98,15 +97,13 @@ namespace JaldeBex.Parser
                             callingConvention = CallingConvention.Winapi;
                             break;
                     }
-                    var s2 = parser->basicDefinitionParser.startInScanner;
                     // When the function returns a function pointer, a delegate typedef is made for
                     // that pointer type. Its name is derived from functionName through
                     // GetNewDelegateName, and it is used as the return type.
-                    IType returnType = CreateFunctionPointerReturnType(functionName, parser->returnType, parser->paraFunctionPointerParameter, callingConvention, scope, typeBuilder, *(char**) s2);
-                    var s3 = parser->basicDefinitionParser.startInScanner;
+                    IType returnType = CreateFunctionPointerReturnType(functionName, parser->returnType, parser->paraFunctionPointerParameter, callingConvention, scope, typeBuilder, *parser->basicDefinitionParser.startInScanner);
                     // The return type is stored as a parameter with an empty name, Return direction
                     // and no default value.
-                    AddFunctionParameter(returnType, function, String.Empty, ParameterDirection.Return, false, false, String.Empty, String.Empty, null, typeBuilder, *(char**) s3);
+                    AddFunctionParameter(returnType, function, String.Empty, ParameterDirection.Return, false, false, String.Empty, String.Empty, null, typeBuilder, *parser->basicDefinitionParser.startInScanner);
                 }
                 else
                 {
@@ -144,8 +141,7 @@ namespace JaldeBex.Parser
                 }
                 else
                 {
-                    var s = parser->basicDefinitionParser.startInScanner;
-                    throw new ParserException(String.Format("Couldn't find definition for namespace {0}", name), (IntPtr)(*((char**)s)));
+                    throw new ParserException(String.Format("Couldn't find definition for namespace {0}", name), (IntPtr)(*parser->basicDefinitionParser.startInScanner));
                 }
             }
             else
@@ -274,8 +270,7 @@ namespace JaldeBex.Parser
             {
             }
 
-            var s = variableName->basicDefinitionParser.startInScanner;
-            AddTypedef(type, isConstPointer, name, pointersAndReferences, dimensions, scope, typeBuilder, *(char**) s);
+            AddTypedef(type, isConstPointer, name, pointersAndReferences, dimensions, scope, typeBuilder, *variableName->basicDefinitionParser.startInScanner);
         }
 
         /// <summary>
@@ -333,10 +328,9 @@ namespace JaldeBex.Parser
             string name = StringHelpers.GetString(variableName->innerBasicDefinitionParser.nameParser);
             string bitfield = StringHelpers.GetString(variableName->bitfield);
             string assignment = StringHelpers.GetString(variableName->assignment);
-            var s = variableName->basicDefinitionParser.startInScanner;
             // Unlike AddTypedef, dimension evaluation errors are not caught here, so a bad array
             // bound aborts the whole declaration.
-            AddVariable(type, isConstPointer, pointersAndReferences, name, assignment, ArrayDimensionHelper.GetDimensions(typeBuilder, NamespaceNavigator.GetNamespaceOfDefinition(scope.Parent), variableName->firstInnerStartInScanner), bitfield, scope, typeBuilder, *(char**) s);
+            AddVariable(type, isConstPointer, pointersAndReferences, name, assignment, ArrayDimensionHelper.GetDimensions(typeBuilder, NamespaceNavigator.GetNamespaceOfDefinition(scope.Parent), variableName->firstInnerStartInScanner), bitfield, scope, typeBuilder, *variableName->basicDefinitionParser.startInScanner);
         }
 
         /// <summary>
@@ -361,8 +355,7 @@ namespace JaldeBex.Parser
                 }
                 else
                 {
-                    var s = variableType->basicDefinitionParser.startInScanner;
-                    throw new ParserException(String.Format("Unknown type - {0}", tn.ToString()), (IntPtr)(*((char**)s)));
+                    throw new ParserException(String.Format("Unknown type - {0}", tn.ToString()), (IntPtr)(*variableType->basicDefinitionParser.startInScanner));
                 }
             }
 
@@ -389,8 +382,7 @@ namespace JaldeBex.Parser
                     string functionName = StringHelpers.GetString(parser->functionDeclarationParser->basicDefinitionParser.nameParser);
                     IDefinition function = LoadFunctionPointer(functionName, parser->functionDeclarationParser, parser->isConst != 0, scope, typeBuilder);
                     Type definition = new Type(function, false);
-                    var s = parser->basicDefinitionParser.startInScanner;
-                    AddTypedef(definition, definition.IsConst, functionName, String.Empty, null, scope, typeBuilder, *(char**) s);
+                    AddTypedef(definition, definition.IsConst, functionName, String.Empty, null, scope, typeBuilder, *parser->basicDefinitionParser.startInScanner);
                 }
                 else
                 {
@@ -480,11 +472,10 @@ namespace JaldeBex.Parser
                 name = String.Format("parameter{0}", functionParameterIndex);
             }
 
-            var s = parameter->basicDefinitionParser.startInScanner;
             AddFunctionParameter(type, function, name, parameter->isOut != 0 ? ParameterDirection.Return : ParameterDirection.In, (isConst || parameter->isConst != 0), 
                 PointersAndReferencesHelper.Contains(parameter->pointersAndReferences, '*'), 
                 pointersAndReferencesAnonymous, StringHelpers.GetString(parameter->defaultValue), 
-                ArrayDimensionHelper.GetDimensions(typeBuilder, NamespaceNavigator.GetNamespaceOfDefinition(scope.Parent), parameter->pointerLocation), typeBuilder, *(char**) s);
+                ArrayDimensionHelper.GetDimensions(typeBuilder, NamespaceNavigator.GetNamespaceOfDefinition(scope.Parent), parameter->pointerLocation), typeBuilder, *parameter->basicDefinitionParser.startInScanner);
         }
 
         /// <summary>
@@ -499,8 +490,7 @@ namespace JaldeBex.Parser
             @namespace = typeBuilder.FindNamespace(namespaceTypeName);
             if (@namespace == null)
             {
-                var s = parser->basicDefinitionParser.startInScanner;
-                @namespace = new Namespace(scope.Parent, name, (IntPtr)(*((char**)s)));
+                @namespace = new Namespace(scope.Parent, name, (IntPtr)(*parser->basicDefinitionParser.startInScanner));
                 scope.AddNamespace(@namespace);
                 typeBuilder.AddNamespace(namespaceTypeName, @namespace);
             }
@@ -519,11 +509,9 @@ namespace JaldeBex.Parser
             string assignment = StringHelpers.GetString(parser->value);
             if (!String.IsNullOrEmpty(assignment))
             {
-                var s = parser->basicDefinitionParser.startInScanner;
-                *value = ConstantEvaluator.GetIntValue(typeBuilder, NamespaceNavigator.GetNamespaceOfDefinition(scope.Parent), assignment, *(char**) s);
+                *value = ConstantEvaluator.GetIntValue(typeBuilder, NamespaceNavigator.GetNamespaceOfDefinition(scope.Parent), assignment, *parser->basicDefinitionParser.startInScanner);
             }
-            var s2 = parser->basicDefinitionParser.startInScanner;
-            EnumValue enumValue = new EnumValue(parent, name, assignment, *value, (IntPtr)(*((char**)s2)));
+            EnumValue enumValue = new EnumValue(parent, name, assignment, *value, (IntPtr)(*parser->basicDefinitionParser.startInScanner));
             parent.AddValue(enumValue);
             // Each value is recorded twice: under its bare name in the enclosing scope, and under
             // the name combined with the enum's name. Both plain and enum-qualified references can
@@ -586,15 +574,13 @@ namespace JaldeBex.Parser
                         callingConvention = CallingConvention.Winapi;
                         break;
                 }
-                var s2 = parser->basicDefinitionParser.startInScanner;
                 // The synthesized return delegate is named from the outer name with "_ReturnType"
                 // appended, passed through GetNewDelegateName. For example, "Callback" starts from
                 // "Callback_ReturnType".
-                IType returnType = CreateFunctionPointerReturnType(String.Format("{0}_ReturnType", functionName), parser->returnType, parser->paraFunctionPointerParameter, callingConvention, scope, typeBuilder, *(char**) s2);
+                IType returnType = CreateFunctionPointerReturnType(String.Format("{0}_ReturnType", functionName), parser->returnType, parser->paraFunctionPointerParameter, callingConvention, scope, typeBuilder, *parser->basicDefinitionParser.startInScanner);
                 if (returnType == null)
                 {
-                    var s = parser->basicDefinitionParser.startInScanner;
-                    throw new ParserException(String.Format("Error creating return type for function pointer {0}", StringHelpers.GetString(parser->basicDefinitionParser.nameParser)), (IntPtr)(*((char**)s)));
+                    throw new ParserException(String.Format("Error creating return type for function pointer {0}", StringHelpers.GetString(parser->basicDefinitionParser.nameParser)), (IntPtr)(*parser->basicDefinitionParser.startInScanner));
                 }
                 switch (parser->callingConvention)
                 {
@@ -617,10 +603,9 @@ namespace JaldeBex.Parser
                         callingConvention = CallingConvention.Winapi;
                         break;
                 }
-                var s3 = parser->basicDefinitionParser.startInScanner;
                 // The return type here is the synthesized delegate typedef, so it is never marked
                 // const from the caller's side.
-                return LoadFunctionPointer(functionName, parser->isConst != 0, false, returnType, parser->parameters, callingConvention, scope, typeBuilder, *(char**) s3);
+                return LoadFunctionPointer(functionName, parser->isConst != 0, false, returnType, parser->parameters, callingConvention, scope, typeBuilder, *parser->basicDefinitionParser.startInScanner);
             }
 
             switch (parser->callingConvention)
@@ -644,10 +629,9 @@ namespace JaldeBex.Parser
                     callingConvention = CallingConvention.Winapi;
                     break;
             }
-            var s4 = parser->basicDefinitionParser.startInScanner;
             // Plain case: the return type comes straight from the parser, with the caller's const
             // flag.
-            return LoadFunctionPointer(functionName, parser->isConst != 0, isConstReturnType, parser->returnType, parser->parameters, callingConvention, scope, typeBuilder, *(char**) s4);
+            return LoadFunctionPointer(functionName, parser->isConst != 0, isConstReturnType, parser->returnType, parser->parameters, callingConvention, scope, typeBuilder, *parser->basicDefinitionParser.startInScanner);
         }
 
         private static unsafe IDefinition LoadFunctionPointer(string name, bool isConst, bool isConstReturnType, CppParser.FunctionParameterParser* returnType, CppParser.FunctionParameterParserList* parameters, CallingConvention callingConvention, Scope scope, TypeBuilder typeBuilder, char* pBegin)
@@ -688,12 +672,10 @@ namespace JaldeBex.Parser
                         callingConvention = CallingConvention.Winapi;
                         break;
                 }
-                var start = parser->basicDefinitionParser.startInScanner;
-                IType returnType = CreateFunctionPointerReturnType(String.Format("{0}_ReturnType", functionName), parser->returnType, parser->paraFunctionPointerParameter, callingConvention, scope, typeBuilder, *(char**) start);
+                IType returnType = CreateFunctionPointerReturnType(String.Format("{0}_ReturnType", functionName), parser->returnType, parser->paraFunctionPointerParameter, callingConvention, scope, typeBuilder, *parser->basicDefinitionParser.startInScanner);
                 if (returnType == null)
                 {
-                    var s = parser->basicDefinitionParser.startInScanner;
-                    throw new ParserException(String.Format("Error creating return type for function pointer {0}", StringHelpers.GetString(parser->nameParser)), (IntPtr)(*((char**)s)));
+                    throw new ParserException(String.Format("Error creating return type for function pointer {0}", StringHelpers.GetString(parser->nameParser)), (IntPtr)(*parser->basicDefinitionParser.startInScanner));
                 }
                 switch (parser->callingConvention)
                 {
@@ -716,8 +698,7 @@ namespace JaldeBex.Parser
                         callingConvention = CallingConvention.Winapi;
                         break;
                 }
-                var start2 = parser->basicDefinitionParser.startInScanner;
-                return LoadFunctionPointer(functionName, parser->isConst != 0, false, returnType, parser->parameters, callingConvention, scope, typeBuilder, *(char**) start2);
+                return LoadFunctionPointer(functionName, parser->isConst != 0, false, returnType, parser->parameters, callingConvention, scope, typeBuilder, *parser->basicDefinitionParser.startInScanner);
             }
 
             switch (parser->callingConvention)
@@ -742,8 +723,7 @@ namespace JaldeBex.Parser
                     break;
             }
 
-            var s2 = parser->basicDefinitionParser.startInScanner;
-            return LoadFunctionPointer(functionName, parser->isConst != 0, isConstReturnType, parser->returnType, parser->parameters, callingConvention, scope, typeBuilder, *(char**) s2);
+            return LoadFunctionPointer(functionName, parser->isConst != 0, isConstReturnType, parser->returnType, parser->parameters, callingConvention, scope, typeBuilder, *parser->basicDefinitionParser.startInScanner);
         }
 
 
@@ -779,17 +759,15 @@ namespace JaldeBex.Parser
                     pointersAndReferences = pointersAndReferences.Remove(index, 1);
                 }
                 
-                var s = parser->basicDefinitionParser.startInScanner;
                 AddVariable(type, parser->isConst != 0, pointersAndReferences, StringHelpers.GetString(parser->functionPointerParser->nameParser), null, 
-                    ArrayDimensionHelper.GetDimensions(typeBuilder, NamespaceNavigator.GetNamespaceOfDefinition(scope.Parent), parser->functionPointerParser->firstInnerStartInScanner), string.Empty, scope, typeBuilder, *(char**) s);
+                    ArrayDimensionHelper.GetDimensions(typeBuilder, NamespaceNavigator.GetNamespaceOfDefinition(scope.Parent), parser->functionPointerParser->firstInnerStartInScanner), string.Empty, scope, typeBuilder, *parser->basicDefinitionParser.startInScanner);
             }
         }
 
         private static unsafe IUnion LoadUnion(CppParser.UnionParser* parser, Scope scope, string name, TypeBuilder typeBuilder)
         {
             Union union;
-            var s = parser->basicDefinitionParser.startInScanner;
-            union = new Union(scope.Parent, name, parser->isTypedef != 0, parser->detail.isConst != 0, typeBuilder.Packing.CurrentPackValue, (IntPtr)(*((char**)s)));
+            union = new Union(scope.Parent, name, parser->isTypedef != 0, parser->detail.isConst != 0, typeBuilder.Packing.CurrentPackValue, (IntPtr)(*parser->basicDefinitionParser.startInScanner));
             // Members are loaded only when the union is not flagged as contained.
             if (parser->detail.isContained == 0)
             {
@@ -873,8 +851,7 @@ namespace JaldeBex.Parser
                 // References are stripped for function pointer variables. Only typedefs keep "&".
                 pointersAndReferences = pointersAndReferences.Replace("&", String.Empty);
             }
-            var s = functionPointerParser->basicDefinitionParser.startInScanner;
-            AddTypedef(type, type.IsConst, typedefName, pointersAndReferences, ArrayDimensionHelper.GetDimensions(typeBuilder, NamespaceNavigator.GetNamespaceOfDefinition(scope.Parent), functionPointerParser->firstInnerStartInScanner), scope, typeBuilder, *(char**) s);
+            AddTypedef(type, type.IsConst, typedefName, pointersAndReferences, ArrayDimensionHelper.GetDimensions(typeBuilder, NamespaceNavigator.GetNamespaceOfDefinition(scope.Parent), functionPointerParser->firstInnerStartInScanner), scope, typeBuilder, *functionPointerParser->basicDefinitionParser.startInScanner);
             TypeName typedefTypeName = new TypeName(scope.Parent, typedefName);
             // The typedef is looked up again instead of reusing the local one, because AddTypedef
             // may have kept an earlier typedef with the same name.
@@ -911,8 +888,7 @@ namespace JaldeBex.Parser
                 int intValueOut = 0;
                 if (!Int32.TryParse(value, out intValueOut))
                 {
-                    var s2 = parser->basicDefinitionParser.startInScanner;
-                    throw new ParserException(String.Format("Invalid packing value - {0}", value), (IntPtr)(*((char**)s2)));
+                    throw new ParserException(String.Format("Invalid packing value - {0}", value), (IntPtr)(*parser->basicDefinitionParser.startInScanner));
                 }
                 intValue = intValueOut;
                 switch (intValueOut)
@@ -928,8 +904,7 @@ namespace JaldeBex.Parser
                         break;
 
                     default:
-                        var s = parser->basicDefinitionParser.startInScanner;
-                        throw new ParserException(String.Format("Invalid packing value (must be 1,2,4,8 or 16) - {0}", intValue), (IntPtr)(*((char**)s)));
+                        throw new ParserException(String.Format("Invalid packing value (must be 1,2,4,8 or 16) - {0}", intValue), (IntPtr)(*parser->basicDefinitionParser.startInScanner));
                 }
             }
 
