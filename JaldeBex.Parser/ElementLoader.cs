@@ -125,12 +125,11 @@ namespace JaldeBex.Parser
         public static unsafe IFunction LoadFunction(CppParser.FunctionDeclarationParser* parser, TypeBuilder typeBuilder, AccessTypes accessType)
         {
             Scope classStructScope = null;
-            Namespace rootNamespace = null;
 
             string name = NamespaceNavigator.GetNamespace(parser->typeName);
             TypeName typeName = new TypeName(String.Empty, name);
-            rootNamespace = typeBuilder.FindNamespace(typeName);
-            if (rootNamespace == null)
+            Namespace qualifierNamespace = typeBuilder.FindNamespace(typeName);
+            if (qualifierNamespace == null)
             {
                 // The lookup passes false, so typedefs are not reduced here. A typedef naming a
                 // class is not used as a scope.
@@ -146,7 +145,7 @@ namespace JaldeBex.Parser
             }
             else
             {
-                classStructScope = rootNamespace.InnerScope;
+                classStructScope = qualifierNamespace.InnerScope;
             }
           
             // Out-of-class definitions never mark the return type const from the caller's side.
@@ -232,11 +231,10 @@ namespace JaldeBex.Parser
         /// </summary>
         private static unsafe void AddTypedef(IType type, bool isConst, string name, string pointersAndReferences, int[] arrayDimensions, Scope scope,  TypeBuilder typeBuilder, char* definitionStart)
         {
-            ITypedef t;
             TypeName typedefTypeName = new TypeName(scope.Parent, name);
             // An existing typedef with the same qualified name is reused instead of being rebuilt,
             // so repeated typedefs keep the first definition's type and position.
-            t = typeBuilder.FindType(typedefTypeName) as ITypedef;
+            ITypedef t = typeBuilder.FindType(typedefTypeName) as ITypedef;
             if (t == null)
             {
                 IntPtr startPos = new IntPtr(definitionStart);
@@ -340,9 +338,8 @@ namespace JaldeBex.Parser
         /// </summary>
         private static unsafe IType GetType(bool isConst, CppParser.VariableTypeParser* variableType, IDefinition parent, TypeBuilder typeBuilder, bool reduceTypedefsToBaseTypes)
         {
-            IDefinition typeDefinition;
             TypeName tn = NamespaceNavigator.GetTypeName(parent, variableType);
-            typeDefinition = typeBuilder.FindType(tn, reduceTypedefsToBaseTypes);
+            IDefinition typeDefinition = typeBuilder.FindType(tn, reduceTypedefsToBaseTypes);
             if (typeDefinition == null)
             {
                 if ((variableType->isFunc == 0))
@@ -484,10 +481,9 @@ namespace JaldeBex.Parser
         /// </summary>
         private static unsafe void AddNamespace(CppParser.NamespaceParser* parser, Scope scope, TypeBuilder typeBuilder)
         {
-            Namespace @namespace;
             string name = StringHelpers.GetString(parser->name);
             TypeName namespaceTypeName = new TypeName(scope.Parent, name);
-            @namespace = typeBuilder.FindNamespace(namespaceTypeName);
+            Namespace @namespace = typeBuilder.FindNamespace(namespaceTypeName);
             if (@namespace == null)
             {
                 @namespace = new Namespace(scope.Parent, name, (IntPtr)(*parser->basicDefinitionParser.startInScanner));
@@ -766,8 +762,7 @@ namespace JaldeBex.Parser
 
         private static unsafe IUnion LoadUnion(CppParser.UnionParser* parser, Scope scope, string name, TypeBuilder typeBuilder)
         {
-            Union union;
-            union = new Union(scope.Parent, name, parser->isTypedef != 0, parser->detail.isConst != 0, typeBuilder.Packing.CurrentPackValue, (IntPtr)(*parser->basicDefinitionParser.startInScanner));
+            Union union = new Union(scope.Parent, name, parser->isTypedef != 0, parser->detail.isConst != 0, typeBuilder.Packing.CurrentPackValue, (IntPtr)(*parser->basicDefinitionParser.startInScanner));
             // Members are loaded only when the union is not flagged as contained.
             if (parser->detail.isContained == 0)
             {
