@@ -65,11 +65,11 @@ namespace JaldeBex.Parser
             // A null scope gives the function a null parent, not a throw. The parent is the
             // scope's owner, not the scope itself.
             Function function = new Function(scope != null ? scope.Parent : null, functionName, parser->isConst != 0, parser->isVolatile != 0,
-                parser->isStatic != 0, parser->isInline != 0, parser->isConstructor != 0, parser->isDestructor != 0, parser->isEatMsg != 0,
+                parser->isStatic != 0, parser->isInline != 0, parser->isConstructor != 0, parser->isDestructor != 0, parser->isOperator != 0,
                                       callingConvention, startPos);
-            // Functions flagged with isEatMsg get neither parameters nor a return value. They keep
+            // Functions flagged with isOperator get neither parameters nor a return value. They keep
             // only the flags passed to the constructor above.
-            if (parser->isEatMsg == 0)
+            if (parser->isOperator == 0)
             {
                 // Parameters are added before the return value, which Function keeps apart as
                 // its ReturnType.
@@ -342,11 +342,11 @@ namespace JaldeBex.Parser
             IDefinition typeDefinition = typeBuilder.FindType(tn, reduceTypedefsToBaseTypes);
             if (typeDefinition == null)
             {
-                if ((variableType->isFunc == 0))
+                if (variableType->isNotStandardType == 0)
                 {
                     // The unbounded flag is set only for an array with no bound given, such as
                     // "int a[]".
-                    StandardType st = new StandardType(parent, StringHelpers.GetString(variableType->nameParser), variableType->isArray != 0 && variableType->bound == 0, variableType->thereCanBeMore != 0);
+                    StandardType st = new StandardType(parent, StringHelpers.GetString(variableType->nameParser), variableType->isUnsigned != 0 && variableType->bound == 0, variableType->isLong != 0);
                     typeBuilder.AddType(tn, st, false);
                     typeDefinition = st;
                 }
@@ -384,7 +384,7 @@ namespace JaldeBex.Parser
                 else
                 {
                     CppParser.FunctionDeclarationParser* functionDeclParser = parser->functionDeclarationParser;
-                    if (functionDeclParser->isEatMsg == 0)
+                    if (functionDeclParser->isOperator == 0)
                     {
                         IFunction function = LoadFunction(functionDeclParser, scope, typeBuilder, parser->isConst != 0);
                         // Inline functions defined outside a class body are dropped. Only inline

@@ -163,7 +163,7 @@ using CppParser;
 	{
 		string name = StringHelpers.GetString(variableType->TypeName);
 		if (variableType->UserType)
-			return NamespaceNavigator.Combine(NamespaceNavigator.GetNamespace(variableType->ArrayItemTypeIdentifier), name);
+			return NamespaceNavigator.Combine(NamespaceNavigator.GetNamespace(variableType->TypeQualifier), name);
 		else
 		{
 			StringBuilder builder = new StringBuilder();

@@ -863,10 +863,10 @@ namespace CppParser
             type->basicDefinitionParser.startInScanner = mMemory.Position(start);
             type->nameParser = Range(name);
             type->TypeName = type->nameParser;
-            type->ArrayItemTypeIdentifier = qualifier;
+            type->TypeQualifier = qualifier;
             type->UserType = true;
             // Names that are no standard type must have been declared before.
-            type->isFunc = StandardTypeCollection.IsStandardType(Text(name)) ? 0 : 1;
+            type->isNotStandardType = StandardTypeCollection.IsStandardType(Text(name)) ? 0 : 1;
             return type;
         }
 
@@ -882,7 +882,7 @@ namespace CppParser
             int longCount = words.FindAll(word => word == "long").Count;
             string name = words.Find(word => word != "signed" && word != "unsigned" && word != "short" && word != "long" && word != "int");
             if (name == "double")
-                type->thereCanBeMore = longCount > 0 ? 1 : 0;
+                type->isLong = longCount > 0 ? 1 : 0;
             else if (name == null && longCount > 1)
             {
                 name = "__int64";
@@ -890,12 +890,12 @@ namespace CppParser
             }
             else if (name == null)
                 name = longCount > 0 ? "long" : words.Contains("short") ? "short" : "int";
-            string typeName = type->LongLong ? "long" : type->thereCanBeMore != 0 ? "long double" : name;
+            string typeName = type->LongLong ? "long" : type->isLong != 0 ? "long double" : name;
             type->nameParser = mMemory.Range(name);
             type->TypeName = mMemory.Range(isUnsigned ? "unsigned " + typeName : typeName);
             type->Unsigned = isUnsigned;
-            // The loader reads an array with no bound as the unsigned flag.
-            type->isArray = isUnsigned ? 1 : 0;
+            // The loader reads isUnsigned with bound 0 as the unsigned flag.
+            type->isUnsigned = isUnsigned ? 1 : 0;
             return type;
         }
 
@@ -1329,7 +1329,7 @@ namespace CppParser
             parser->isInline = specifiers.IsInline || Peek(-1).Kind == TokenKind.Punctuator && Is(Peek(-1), "}") ? 1 : 0;
             parser->isDestructor = named.IsDestructor ? 1 : 0;
             parser->isConstructor = specifiers.Type == null && !named.IsDestructor ? 1 : 0;
-            parser->isEatMsg = named.IsOperator ? 1 : 0;
+            parser->isOperator = named.IsOperator ? 1 : 0;
             parser->parameters = named.Parameters;
             if (specifiers.Type == null)
             {

@@ -195,7 +195,7 @@ namespace CppParser
         public int isConstructor;
         public int isDestructor;
         /// <summary>Set for declarations the loader skips (operators).</summary>
-        public int isEatMsg;
+        public int isOperator;
         public int isFunctionPointer;
         public FunctionParameterParser* returnType;
         public FunctionParameterParserList* parameters;
@@ -250,9 +250,9 @@ namespace CppParser
     /// The type part of a declaration. For a built-in type nameParser holds the
     /// JaldeBex.Parser.StandardTypes spelling ("int", "double", "__int64") and TypeName the whole
     /// normalized spelling ("unsigned int"); for a user type both hold the name and
-    /// ArrayItemTypeIdentifier its qualifier. isFunc is set for a user type name that is no
+    /// TypeQualifier its qualifier. isNotStandardType is set for a user type name that is no
     /// standard type name, which the loader then reports as unknown unless it is declared. The
-    /// loader reads isArray with bound 0 as the unsigned flag and thereCanBeMore as the long flag
+    /// loader reads isUnsigned with bound 0 as the unsigned flag and isLong as the long flag
     /// of a standard type.
     /// </summary>
     public unsafe struct VariableTypeParser
@@ -260,15 +260,15 @@ namespace CppParser
         public BasicDefinitionParser basicDefinitionParser;
         public StringRange* nameParser;
         public StringRange* TypeName;
-        public StringRange* ArrayItemTypeIdentifier;
+        public StringRange* TypeQualifier;
         public bool UserType;
         public bool Unsigned;
         public bool LongLong;
         public int isConst;
-        public int isFunc;
-        public int isArray;
+        public int isNotStandardType;
+        public int isUnsigned;
         public int bound;
-        public int thereCanBeMore;
+        public int isLong;
         /// <summary>Set for an inline anonymous struct, union or enum type.</summary>
         public char** anonymousStartInScanner;
         public StringRange* anonymousNameParser;
