@@ -20,8 +20,8 @@ namespace JaldeBex.Parser
     {
       // The value must be at least two chars long and both start and end with a double quote;
       // otherwise null signals that it is not a string literal.
-      if (value.Length <= 1 || (int) value[0] != 34 || (int) value[value.Length - 1] != 34)
-        return (string) null;
+      if (value.Length <= 1 || value[0] != '"' || value[value.Length - 1] != '"')
+        return null;
       else
         return value.Substring(1, value.Length - 2);
     }
@@ -33,7 +33,7 @@ namespace JaldeBex.Parser
     public unsafe static object GetValue(TypeBuilder typeBuilder, string startNamespace, string value, StandardTypes type)
     {
       if (string.IsNullOrEmpty(value))
-        return (object) null;
+        return null;
       switch (type)
       {
         case StandardTypes.VoidType:
@@ -41,11 +41,11 @@ namespace JaldeBex.Parser
         case StandardTypes.BoolType:
           bool result = false;
           if (bool.TryParse(value, out result))
-            return (object) result;
+            return result;
           else
-            return (object) null;
+            return null;
         case StandardTypes.CharType:
-          return (object) null;
+          return null;
         case StandardTypes.WCharType:
           break;
         case StandardTypes.ShortType:
@@ -57,32 +57,32 @@ namespace JaldeBex.Parser
         case StandardTypes.ErrNoType:
           // Every integer-like type is evaluated as a 32-bit int, including Int64 and size types,
           // and an evaluation error becomes null instead of an exception.
-          ParserException parserException = (ParserException) null;
-          int num = ConstantEvaluator.GetIntValue(typeBuilder, startNamespace, value, (char*) null, ref parserException);
+          ParserException parserException = null;
+          int intValue = ConstantEvaluator.GetIntValue(typeBuilder, startNamespace, value, null, ref parserException);
           if (parserException == null)
-            return (object) num;
+            return intValue;
           else
-            return (object) null;
+            return null;
         case StandardTypes.FloatType:
-          double result1 = 0.0;
+          double floatValue = 0.0;
           // A trailing 'f' float suffix is stripped before parsing, so "1.5f" parses as 1.5, and a
           // lone "f" ends up empty and gives null.
-          if ((int) value[value.Length - 1] == 102)
+          if (value[value.Length - 1] == 'f')
             value = value.Substring(0, value.Length - 1);
           if (string.IsNullOrEmpty(value))
-            return (object) null;
-          if (double.TryParse(value, out result1))
-            return (object) (float) result1;
+            return null;
+          if (double.TryParse(value, out floatValue))
+            return (float) floatValue;
           else
-            return (object) null;
+            return null;
         case StandardTypes.DoubleType:
-          double result2 = 0.0;
-          if (double.TryParse(value, out result2))
-            return (object) result2;
+          double doubleValue = 0.0;
+          if (double.TryParse(value, out doubleValue))
+            return doubleValue;
           else
-            return (object) null;
+            return null;
       }
-      return (object) null;
+      return null;
     }
   }
 }

@@ -8,7 +8,7 @@ namespace JaldeBex.Parser
     public static int GetDefinitionSize(IDefinition definition)
     {
       DefinitionTypeSizerTypeSwitcher typeSwitcher = new DefinitionTypeSizerTypeSwitcher();
-      definition.SwitchOnType((ISwitchOnType) typeSwitcher);
+      definition.SwitchOnType(typeSwitcher);
       return typeSwitcher.Size;
     }
   }

@@ -78,7 +78,7 @@ namespace JaldeBex.Parser
       object hashObject = definition.mHashObject;
       // Reference comparison of tokens: a forward declaration becomes equal to its full definition
       // once the token is taken over.
-      return object.ReferenceEquals((object) this.mHashObject, hashObject);
+      return object.ReferenceEquals(this.mHashObject, hashObject);
     }
 
     public abstract void SwitchOnType(ISwitchOnType callback);
@@ -95,7 +95,7 @@ namespace JaldeBex.Parser
       get
       {
         // Callers get a read-only view; bases are added only through AddBaseClass.
-        return (IList<IInheritedType>) this.mBaseClasses.AsReadOnly();
+        return this.mBaseClasses.AsReadOnly();
       }
     }
 
@@ -103,7 +103,7 @@ namespace JaldeBex.Parser
     {
       get
       {
-        return (IScope) this.mMembers;
+        return this.mMembers;
       }
     }
 
@@ -127,14 +127,14 @@ namespace JaldeBex.Parser
       : base(parent, name, definitionStart)
     {
       this.mBaseClasses = new List<IInheritedType>();
-      this.mMembers = new Scope((IDefinition) this);
+      this.mMembers = new Scope(this);
       this.mIsForwardDeclaration = isForwardDeclaration;
       this.mIsTemplated = isTemplated;
     }
 
     public void AddBaseClass(IClassStructBase baseClass, AccessTypes access)
     {
-      this.mBaseClasses.Add((IInheritedType) new InheritedType(baseClass, access));
+      this.mBaseClasses.Add(new InheritedType(baseClass, access));
     }
 
     public Scope GetScope()
@@ -181,7 +181,7 @@ namespace JaldeBex.Parser
 
     public override void SwitchOnType(ISwitchOnType callback)
     {
-      callback.OnClass((IClass) this);
+      callback.OnClass(this);
     }
   }
   internal class Struct : ClassStructBase, IStruct
@@ -204,7 +204,7 @@ namespace JaldeBex.Parser
 
     public override void SwitchOnType(ISwitchOnType callback)
     {
-      callback.OnStruct((IStruct) this);
+      callback.OnStruct(this);
     }
   }
   internal class Interface : ClassStructBase, IInterface
@@ -216,7 +216,7 @@ namespace JaldeBex.Parser
 
     public override void SwitchOnType(ISwitchOnType callback)
     {
-      callback.OnInterface((IInterface) this);
+      callback.OnInterface(this);
     }
   }
 }

@@ -33,7 +33,7 @@ namespace JaldeBex.Parser
     {
       get
       {
-        return (IList<IFunction>) this.mFunctions.AsReadOnly();
+        return this.mFunctions.AsReadOnly();
       }
     }
 
@@ -41,7 +41,7 @@ namespace JaldeBex.Parser
     {
       get
       {
-        return (IList<IVariable>) this.mVariables.AsReadOnly();
+        return this.mVariables.AsReadOnly();
       }
     }
 
@@ -49,7 +49,7 @@ namespace JaldeBex.Parser
     {
       get
       {
-        return (IList<IClass>) this.mClasses.AsReadOnly();
+        return this.mClasses.AsReadOnly();
       }
     }
 
@@ -57,7 +57,7 @@ namespace JaldeBex.Parser
     {
       get
       {
-        return (IList<IStruct>) this.mStructs.AsReadOnly();
+        return this.mStructs.AsReadOnly();
       }
     }
 
@@ -65,7 +65,7 @@ namespace JaldeBex.Parser
     {
       get
       {
-        return (IList<IEnum>) this.mEnums.AsReadOnly();
+        return this.mEnums.AsReadOnly();
       }
     }
 
@@ -73,7 +73,7 @@ namespace JaldeBex.Parser
     {
       get
       {
-        return (IList<IUnion>) this.mUnions.AsReadOnly();
+        return this.mUnions.AsReadOnly();
       }
     }
 
@@ -81,7 +81,7 @@ namespace JaldeBex.Parser
     {
       get
       {
-        return (IList<IInterface>) this.mInterfaces.AsReadOnly();
+        return this.mInterfaces.AsReadOnly();
       }
     }
 
@@ -89,7 +89,7 @@ namespace JaldeBex.Parser
     {
       get
       {
-        return (IList<INamespace>) this.mNamespaces.AsReadOnly();
+        return this.mNamespaces.AsReadOnly();
       }
     }
 
@@ -97,7 +97,7 @@ namespace JaldeBex.Parser
     {
       get
       {
-        return (IList<ITypedef>) this.mTypedefs.AsReadOnly();
+        return this.mTypedefs.AsReadOnly();
       }
     }
 
@@ -120,55 +120,55 @@ namespace JaldeBex.Parser
     {
       this.mFunctions.Add(item);
       // Every Add method records the item so that a following access specifier can apply to it.
-      this.mLastAddedDefinition = (IDefinition) item;
+      this.mLastAddedDefinition = item;
     }
 
     public void AddVariable(IVariable item)
     {
       this.mVariables.Add(item);
-      this.mLastAddedDefinition = (IDefinition) item;
+      this.mLastAddedDefinition = item;
     }
 
     public void AddClass(IClass item)
     {
       this.mClasses.Add(item);
-      this.mLastAddedDefinition = (IDefinition) item;
+      this.mLastAddedDefinition = item;
     }
 
     public void AddStruct(IStruct item)
     {
       this.mStructs.Add(item);
-      this.mLastAddedDefinition = (IDefinition) item;
+      this.mLastAddedDefinition = item;
     }
 
     public void AddEnum(IEnum item)
     {
       this.mEnums.Add(item);
-      this.mLastAddedDefinition = (IDefinition) item;
+      this.mLastAddedDefinition = item;
     }
 
     public void AddUnion(IUnion item)
     {
       this.mUnions.Add(item);
-      this.mLastAddedDefinition = (IDefinition) item;
+      this.mLastAddedDefinition = item;
     }
 
     public void AddInterface(IInterface item)
     {
       this.mInterfaces.Add(item);
-      this.mLastAddedDefinition = (IDefinition) item;
+      this.mLastAddedDefinition = item;
     }
 
     public void AddNamespace(INamespace item)
     {
       this.mNamespaces.Add(item);
-      this.mLastAddedDefinition = (IDefinition) item;
+      this.mLastAddedDefinition = item;
     }
 
     public void AddTypedef(ITypedef item)
     {
       this.mTypedefs.Add(item);
-      this.mLastAddedDefinition = (IDefinition) item;
+      this.mLastAddedDefinition = item;
     }
 
     /// <summary>

@@ -41,7 +41,7 @@ namespace JaldeBex.Parser
       this.mAdditionalTypes = new List<Dictionary<string, IDefinition>>();
       this.mAdditionalTypes.Add(new Dictionary<string, IDefinition>());
       // Packing starts at 8.
-      this.mPackHandler = new PackHandler(8);
+      this.mPackHandler = new PackHandler(ParserConstants.DefaultPackingSize);
     }
 
     private bool AddType(Dictionary<string, IDefinition> map, TypeName typeName, IDefinition definition, bool noCheckDuplicates)
@@ -57,7 +57,7 @@ namespace JaldeBex.Parser
           if (noCheckDuplicates)
             return false;
           else
-            throw new ParserException(string.Format("Type is multiply defined : {0}", (object) fullName), definition.DefinitionStartPointer);
+            throw new ParserException(string.Format("Type is multiply defined : {0}", fullName), definition.DefinitionStartPointer);
         }
         else
         {
@@ -70,7 +70,7 @@ namespace JaldeBex.Parser
           else if (noCheckDuplicates)
             return false;
           else
-            throw new ParserException(string.Format("Type is multiply defined : {0}", (object) fullName), definition.DefinitionStartPointer);
+            throw new ParserException(string.Format("Type is multiply defined : {0}", fullName), definition.DefinitionStartPointer);
         }
       }
       else
@@ -96,7 +96,7 @@ namespace JaldeBex.Parser
     /// </summary>
     private IDefinition FindType(Dictionary<string, IDefinition> map, string typeName)
     {
-      IDefinition definition = (IDefinition) null;
+      IDefinition definition = null;
       typeName = NamespaceNavigator.RootName(typeName);
       if (!map.TryGetValue(typeName, out definition))
       {
@@ -191,9 +191,9 @@ namespace JaldeBex.Parser
 
     public Namespace FindNamespace(TypeName typeName)
     {
-      Namespace index = (Namespace)null;
-      this.mMapNameToNamespace.TryGetValue(typeName.FullName, out index);
-      return index;
+      Namespace @namespace = null;
+      this.mMapNameToNamespace.TryGetValue(typeName.FullName, out @namespace);
+      return @namespace;
     }
 
     public void AddNamespace(TypeName typeName, Namespace instance)
@@ -209,7 +209,7 @@ namespace JaldeBex.Parser
       // within this builder.
       int num = this.mTypeNameCount + 1;
       this.mTypeNameCount = num;
-      return string.Format("UnnamedType__{0}", (object) num);
+      return string.Format("UnnamedType__{0}", num);
     }
 
     /// <summary>
@@ -222,14 +222,14 @@ namespace JaldeBex.Parser
       {
         int num = this.mDelegateCount + 1;
         this.mDelegateCount = num;
-        return string.Format("__Delegate{0}", (object) num);
+        return string.Format("__Delegate{0}", num);
       }
       else
       {
         string str = "_Delegate";
         if (variableName.Length > str.Length && variableName.Substring(variableName.Length - str.Length) == str)
           Debug.WriteLine("");
-        return string.Format("{0}_Delegate", (object) variableName);
+        return string.Format("{0}_Delegate", variableName);
       }
     }
 
@@ -258,7 +258,7 @@ namespace JaldeBex.Parser
       if (this.mMapSymbolToValue.TryGetValue(typeName.FullName, out num))
       {
         if (value != num)
-          throw new ParserException(string.Format("Duplicate constant variable with different value : {0} ({1} != {2})", (object) typeName.FullName, (object) value, (object) num), definition.DefinitionStartPointer);
+          throw new ParserException(string.Format("Duplicate constant variable with different value : {0} ({1} != {2})", typeName.FullName, value, num), definition.DefinitionStartPointer);
       }
       else
         this.mMapSymbolToValue.Add(typeName.FullName, value);
@@ -296,7 +296,7 @@ namespace JaldeBex.Parser
 
     public bool AddFunction(TypeName typeName, IFunction function)
     {
-      return this.AddType(this.mMapNameToFunction, typeName, (IDefinition) function, false);
+      return this.AddType(this.mMapNameToFunction, typeName, function, false);
     }
 
     /// <summary>
@@ -305,7 +305,7 @@ namespace JaldeBex.Parser
     /// </summary>
     private IDefinition FindTypeInternal(Dictionary<string, IDefinition> map, TypeName typeName, bool replaceTypedefsInScope)
     {
-      IDefinition definition1 = (IDefinition) null;
+      IDefinition definition1 = null;
       TypeName typeName1 = typeName;
       if (typeName != null)
       {
@@ -346,7 +346,7 @@ namespace JaldeBex.Parser
       for (int index1 = 0; index1 < strArray.Length; ++index1)
       {
         string typeName1 = strArray[index1].Trim();
-        ITypedef typedef = this.FindTypeInternal(map, new TypeName(str.ToString(), typeName1), false) as ITypedef;
+        ITypedef typedef = this.FindTypeInternal(map, new TypeName(str, typeName1), false) as ITypedef;
         if (typedef != null)
         {
           ITypedef itypedef = typedef;

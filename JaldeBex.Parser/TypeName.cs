@@ -49,7 +49,7 @@ namespace JaldeBex.Parser
       this.mNamespaceName = namespaceOfDefinition;
       if (NamespaceNavigator.IsRooted(namespaceOfDefinition))
         return;
-      this.mNamespaceName = string.Format("::{0}", (object) this.mNamespaceName);
+      this.mNamespaceName = string.Format("::{0}", this.mNamespaceName);
     }
 
     public TypeName(string namespaceName, string typeName)
@@ -60,16 +60,16 @@ namespace JaldeBex.Parser
       this.mNamespaceName = namespaceName;
       if (NamespaceNavigator.IsRooted(namespaceName))
         return;
-      this.mNamespaceName = string.Format("::{0}", (object) this.mNamespaceName);
+      this.mNamespaceName = string.Format("::{0}", this.mNamespaceName);
     }
 
     public TypeName GetInParentNamespace()
     {
       if (string.IsNullOrEmpty(this.mNamespaceName))
-        return (TypeName) null;
+        return null;
       // The namespace "::" is the root, which has no parent, so the walk upward ends here.
       if (this.mNamespaceName.Length == 2 && NamespaceNavigator.IsRooted(this.mNamespaceName))
-        return (TypeName) null;
+        return null;
       else
         return new TypeName(NamespaceNavigator.Parent(this.mNamespaceName), this.mTypeName);
     }
@@ -103,7 +103,7 @@ namespace JaldeBex.Parser
     private void ValidateNamespaceName()
     {
       if (!NamespaceNavigator.IsRooted(this.mNamespaceName))
-        this.mNamespaceName = string.Format("::{0}", (object) this.mNamespaceName);
+        this.mNamespaceName = string.Format("::{0}", this.mNamespaceName);
     }
   }
 }

@@ -10,7 +10,7 @@ namespace JaldeBex.Parser
       if (definition == null)
         return false;
       DefinitionTypeSizerTypeSwitcher typeSwitcher = new DefinitionTypeSizerTypeSwitcher();
-      definition.SwitchOnType((ISwitchOnType) typeSwitcher);
+      definition.SwitchOnType(typeSwitcher);
       *value = typeSwitcher.Size;
       return true;
     }
