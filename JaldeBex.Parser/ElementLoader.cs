@@ -731,7 +731,7 @@ namespace JaldeBex.Parser
         private static unsafe void AddFunctionPointer(CppParser.ParserElement* parser, Scope scope, TypeBuilder typeBuilder)
         {
             string typedefName = StringHelpers.GetString(parser->functionPointerParser->nameParser);
-            Scope tempScope = scope;
+            Scope typedefScope = scope;
             if (parser->isTypedef == 0)
             {
                 // The synthesized name combines the nested type hierarchy with a fresh delegate
@@ -739,10 +739,10 @@ namespace JaldeBex.Parser
                 typedefName = String.Format("{0}_{1}", NamespaceNavigator.GetNestedTypeHierarchy(scope.Parent), typeBuilder.GetNewDelegateName(typedefName));
                 // The delegate typedef is placed in the nearest enclosing namespace's scope, not
                 // inside a class. The cast requires that parent to be a Namespace.
-                tempScope = ((Namespace)NamespaceNavigator.GetParentNamespace(scope.Parent)).InnerScope;
+                typedefScope = ((Namespace)NamespaceNavigator.GetParentNamespace(scope.Parent)).InnerScope;
             }
 
-            IType type = AddTypedeffedFunctionPointer(parser->functionPointerParser, typedefName, parser->isConst != 0, parser->isTypedef != 0, tempScope, typeBuilder);
+            IType type = AddTypedeffedFunctionPointer(parser->functionPointerParser, typedefName, parser->isConst != 0, parser->isTypedef != 0, typedefScope, typeBuilder);
 
             if (parser->isTypedef == 0)
             {

@@ -52,14 +52,14 @@ namespace JaldeBex.Parser
                 return false;
             }
 
-            var pointerCount1 = variable1.PointersAndReferences;
-            var pointerCount2 = variable2.PointersAndReferences;
+            var pointersAndReferences1 = variable1.PointersAndReferences;
+            var pointersAndReferences2 = variable2.PointersAndReferences;
             // A null and an empty pointer string are treated as the same, so a variable with no
             // pointers matches one with either value; otherwise the strings must match exactly,
             // e.g. "*&" does not match "&*".
-            if (string.IsNullOrEmpty(pointerCount1) != string.IsNullOrEmpty(pointerCount2) ||
-                (!string.IsNullOrEmpty(pointerCount1) &&
-                 pointerCount1 != pointerCount2))
+            if (string.IsNullOrEmpty(pointersAndReferences1) != string.IsNullOrEmpty(pointersAndReferences2) ||
+                (!string.IsNullOrEmpty(pointersAndReferences1) &&
+                 pointersAndReferences1 != pointersAndReferences2))
             {
                 return false;
             }

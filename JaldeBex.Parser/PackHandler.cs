@@ -69,12 +69,12 @@ using System.Linq;
                 if (String.IsNullOrEmpty(identifier))
                 {
                     PackItem item = mStack.Pop();
-                    int pop2;
+                    int newValue;
                     if (!packValue.HasValue)
-                        pop2 = item.Value;
+                        newValue = item.Value;
                     else
-                        pop2 = packValue.Value;
-                    mCurrent = pop2;
+                        newValue = packValue.Value;
+                    mCurrent = newValue;
                 }
                 else
                 {
@@ -91,12 +91,12 @@ using System.Linq;
 							if (mStack.Count <= 0) break;
 						}
                     }
-                    int pop2;
+                    int newValue;
                     if (!packValue.HasValue)
-                        pop2 = item.Value;
+                        newValue = item.Value;
                     else
-                        pop2 = packValue.Value;
-                    mCurrent = pop2;
+                        newValue = packValue.Value;
+                    mCurrent = newValue;
                 }
             }
         }

@@ -177,19 +177,19 @@ namespace JaldeBex.Parser
     /// </summary>
     public void SetLastAddedDefinitionAccess(AccessTypes accessType)
     {
-      IDefinition index = this.mLastAddedDefinition;
-      if (index == null)
+      IDefinition lastAdded = this.mLastAddedDefinition;
+      if (lastAdded == null)
         return;
-      this.mMapDefinitionToAccessType[index] = accessType;
+      this.mMapDefinitionToAccessType[lastAdded] = accessType;
     }
 
     public virtual AccessTypes GetMemberDefinitionAccessType(IDefinition definition)
     {
       // Members without a recorded access default to Public, because TryGetValue leaves the preset
       // value untouched when the key is missing.
-      AccessTypes t = AccessTypes.Public;
-      this.mMapDefinitionToAccessType.TryGetValue(definition, out t);
-      return t;
+      AccessTypes accessType = AccessTypes.Public;
+      this.mMapDefinitionToAccessType.TryGetValue(definition, out accessType);
+      return accessType;
     }
   }
 }

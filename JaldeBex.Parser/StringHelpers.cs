@@ -16,21 +16,21 @@ namespace JaldeBex.Parser
       return new string(pStart, 0, (int) ((long) range->m_pEnd - (long) pStart) >> 1);
     }
 
-    public static string Join(string seperator, IEnumerable<string> items)
+    public static string Join(string separator, IEnumerable<string> items)
     {
       IEnumerator<string> enumerator = items.GetEnumerator();
       StringBuilder stringBuilder = new StringBuilder();
-      bool flag = true;
+      bool isFirst = true;
       if (enumerator.MoveNext())
       {
         do
         {
           // The separator is written only before the second and later items, so one item gives no
           // separator and no items give "".
-          if (flag)
-            flag = false;
+          if (isFirst)
+            isFirst = false;
           else
-            stringBuilder.Append(seperator);
+            stringBuilder.Append(separator);
           stringBuilder.Append(enumerator.Current);
         }
         while (enumerator.MoveNext());

@@ -226,8 +226,8 @@ namespace JaldeBex.Parser
       }
       else
       {
-        string str = "_Delegate";
-        if (variableName.Length > str.Length && variableName.Substring(variableName.Length - str.Length) == str)
+        string suffix = "_Delegate";
+        if (variableName.Length > suffix.Length && variableName.Substring(variableName.Length - suffix.Length) == suffix)
           Debug.WriteLine("");
         return string.Format("{0}_Delegate", variableName);
       }
@@ -240,9 +240,9 @@ namespace JaldeBex.Parser
     {
       while (typeName != null)
       {
-        int num;
-        if (this.mMapSymbolToValue.TryGetValue(typeName.FullName, out num))
-          return new int?(num);
+        int value;
+        if (this.mMapSymbolToValue.TryGetValue(typeName.FullName, out value))
+          return new int?(value);
         typeName = typeName.GetInParentNamespace();
       }
       return new int?();
@@ -254,11 +254,11 @@ namespace JaldeBex.Parser
     /// </summary>
     public void AddSymbolValue(TypeName typeName, int value, IDefinition definition)
     {
-      int num = 0;
-      if (this.mMapSymbolToValue.TryGetValue(typeName.FullName, out num))
+      int existingValue = 0;
+      if (this.mMapSymbolToValue.TryGetValue(typeName.FullName, out existingValue))
       {
-        if (value != num)
-          throw new ParserException(string.Format("Duplicate constant variable with different value : {0} ({1} != {2})", typeName.FullName, value, num), definition.DefinitionStartPointer);
+        if (value != existingValue)
+          throw new ParserException(string.Format("Duplicate constant variable with different value : {0} ({1} != {2})", typeName.FullName, value, existingValue), definition.DefinitionStartPointer);
       }
       else
         this.mMapSymbolToValue.Add(typeName.FullName, value);
@@ -305,31 +305,31 @@ namespace JaldeBex.Parser
     /// </summary>
     private IDefinition FindTypeInternal(Dictionary<string, IDefinition> map, TypeName typeName, bool replaceTypedefsInScope)
     {
-      IDefinition definition1 = null;
-      TypeName typeName1 = typeName;
+      IDefinition definition = null;
+      TypeName searchName = typeName;
       if (typeName != null)
       {
-        while (!map.TryGetValue(typeName1.FullName, out definition1))
+        while (!map.TryGetValue(searchName.FullName, out definition))
         {
-          typeName1 = typeName1.GetInParentNamespace();
-          if (typeName1 == null)
+          searchName = searchName.GetInParentNamespace();
+          if (searchName == null)
             break;
         }
       }
-      if (definition1 == null && replaceTypedefsInScope)
+      if (definition == null && replaceTypedefsInScope)
       {
-        TypeName typeName2 = new TypeName(typeName.Namespace, this.GetNameReplacingTypedefs(map, typeName));
-        if (typeName2 != null)
+        TypeName resolvedName = new TypeName(typeName.Namespace, this.GetNameReplacingTypedefs(map, typeName));
+        if (resolvedName != null)
         {
-          while (!map.TryGetValue(typeName2.FullName, out definition1))
+          while (!map.TryGetValue(resolvedName.FullName, out definition))
           {
-            typeName2 = typeName2.GetInParentNamespace();
-            if (typeName2 == null)
+            resolvedName = resolvedName.GetInParentNamespace();
+            if (resolvedName == null)
               break;
           }
         }
       }
-      return definition1;
+      return definition;
     }
 
     /// <summary>
@@ -338,35 +338,35 @@ namespace JaldeBex.Parser
     /// </summary>
     private string GetNameReplacingTypedefs(Dictionary<string, IDefinition> map, TypeName typeName)
     {
-      string[] strArray = typeName.Name.Split(new string[1]
+      string[] parts = typeName.Name.Split(new string[1]
       {
         "::"
       }, StringSplitOptions.None);
-      string str = "::";
-      for (int index1 = 0; index1 < strArray.Length; ++index1)
+      string resolvedName = "::";
+      for (int index = 0; index < parts.Length; ++index)
       {
-        string typeName1 = strArray[index1].Trim();
-        ITypedef typedef = this.FindTypeInternal(map, new TypeName(str, typeName1), false) as ITypedef;
+        string part = parts[index].Trim();
+        ITypedef typedef = this.FindTypeInternal(map, new TypeName(resolvedName, part), false) as ITypedef;
         if (typedef != null)
         {
-          ITypedef itypedef = typedef;
+          ITypedef chainedTypedef = typedef;
           IDefinition definition;
           do
           {
-            definition = itypedef.Type.Definition;
-            itypedef = definition as ITypedef;
+            definition = chainedTypedef.Type.Definition;
+            chainedTypedef = definition as ITypedef;
           }
-          while (itypedef != null);
-          str = NamespaceNavigator.Combine(NamespaceNavigator.GetNamespaceOfDefinition(definition.Parent), definition.Name);
+          while (chainedTypedef != null);
+          resolvedName = NamespaceNavigator.Combine(NamespaceNavigator.GetNamespaceOfDefinition(definition.Parent), definition.Name);
         }
         else
         {
-          if (!typeName1.StartsWith("::") && !str.EndsWith("::"))
-            str = str + "::";
-          str = str + typeName1;
+          if (!part.StartsWith("::") && !resolvedName.EndsWith("::"))
+            resolvedName = resolvedName + "::";
+          resolvedName = resolvedName + part;
         }
       }
-      return str;
+      return resolvedName;
     }
   }
 }

@@ -87,12 +87,12 @@ namespace JaldeBex.Parser
       TypeName typeName = other as TypeName;
       if (typeName == null)
         throw new ArgumentException("Invalid type for equals", "other");
-      bool flag;
+      bool isEqual;
       if (this.mNamespaceName == typeName.mNamespaceName)
-        flag = this.mTypeName == typeName.mTypeName;
+        isEqual = this.mTypeName == typeName.mTypeName;
       else
-        flag = false;
-      return flag;
+        isEqual = false;
+      return isEqual;
     }
 
     public override string ToString()
