@@ -11,15 +11,15 @@ namespace JaldeBex.Parser
     {
       switch (parserCallingConvention)
       {
-        case 0:
+        case (int) CppParser._CallingConvention.__CDECL:
           return System.Runtime.InteropServices.CallingConvention.Cdecl;
-        case 1:
+        case (int) CppParser._CallingConvention.__STDCALL:
           return System.Runtime.InteropServices.CallingConvention.StdCall;
-        case 2:
+        case (int) CppParser._CallingConvention.__C:
           return System.Runtime.InteropServices.CallingConvention.Cdecl;
-        case 3:
+        case (int) CppParser._CallingConvention.__FASTCALL:
           return System.Runtime.InteropServices.CallingConvention.FastCall;
-        case 5:
+        case (int) CppParser._CallingConvention.__THISCALL:
           return System.Runtime.InteropServices.CallingConvention.ThisCall;
         default:
           return System.Runtime.InteropServices.CallingConvention.Winapi;
