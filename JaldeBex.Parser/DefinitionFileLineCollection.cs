@@ -82,10 +82,10 @@ namespace JaldeBex.Parser
 		/// </summary>
 		internal ParserException GetFileLineException(ParserException exception)
 		{
-			PreprocessedText text = FindText(exception.Index);
+			PreprocessedText text = FindText(exception.Position);
 			if (text == null)
 				return exception;
-			return new ParserException(exception.Message, GetLineNumber(exception.Index), GetFilePath(exception.Index));
+			return new ParserException(exception.Message, GetLineNumber(exception.Position), GetFilePath(exception.Position));
 		}
 
 		internal string GetFilePath(IntPtr position)

@@ -378,8 +378,8 @@ namespace JaldeBex.Parser
                 {
                     string functionName = StringHelpers.GetString(parser->functionDeclarationParser->basicDefinitionParser.nameParser);
                     IDefinition function = LoadFunctionPointer(functionName, parser->functionDeclarationParser, parser->isConst != 0, scope, typeBuilder);
-                    Type definition = new Type(function, false);
-                    AddTypedef(definition, definition.IsConst, functionName, String.Empty, null, scope, typeBuilder, *parser->basicDefinitionParser.startInScanner);
+                    Type type = new Type(function, false);
+                    AddTypedef(type, type.IsConst, functionName, String.Empty, null, scope, typeBuilder, *parser->basicDefinitionParser.startInScanner);
                 }
                 else
                 {

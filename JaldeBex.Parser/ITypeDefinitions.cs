@@ -144,10 +144,10 @@ namespace JaldeBex.Parser
     /// </summary>
     public struct MemorySize
     {
-        public MemorySize(int _bytesSize, int _intPtrSize)
+        public MemorySize(int bytesSize, int intPtrSize)
         {
-            this._bytesSize = _bytesSize;
-            this._intPtrSize = _intPtrSize;
+            this._bytesSize = bytesSize;
+            this._intPtrSize = intPtrSize;
         }
 
         public int BytesSize 

@@ -8,7 +8,7 @@ namespace JaldeBex.Parser
   /// </summary>
   public class ParserException : ApplicationException
   {
-    private IntPtr mIndex;
+    private IntPtr mPosition;
     private string mFilePath;
     private long mLineNumber;
 
@@ -28,11 +28,11 @@ namespace JaldeBex.Parser
       }
     }
 
-    internal IntPtr Index
+    internal IntPtr Position
     {
       get
       {
-        return this.mIndex;
+        return this.mPosition;
       }
     }
 
@@ -43,7 +43,7 @@ namespace JaldeBex.Parser
     internal ParserException(string message, IntPtr itemStartPointer)
       : base(message)
     {
-      this.mIndex = itemStartPointer;
+      this.mPosition = itemStartPointer;
     }
 
     public ParserException(string message, long lineNumber, string filePath)
