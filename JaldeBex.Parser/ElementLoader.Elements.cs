@@ -170,7 +170,7 @@ namespace JaldeBex.Parser
 
         private static unsafe IDefinition AddUnion(CppParser.UnionParser* parser, Scope scope, TypeBuilder typeBuilder)
         {
-            bool isForwardDeclaration = parser->isTypedef != 0;
+            bool isForwardDeclaration = parser->isForwardDeclaration != 0;
             string name = typeBuilder.GetTypeName(StringHelpers.GetString(parser->basicDefinitionParser.nameParser));
             TypeName typeName = new TypeName(scope.Parent, name);
             IDefinition existing = isForwardDeclaration ? typeBuilder.FindType(typeName) : null;

@@ -459,7 +459,7 @@ namespace JaldeBex.Parser
             else
             {
                 name = StringHelpers.GetString(parameter->name);
-                pointersAndReferencesAnonymous = PointersAndReferencesHelper.GetString(type, parameter->pointersAndReferences, parameter->hasOuterParentheses, parameter->pointerLocation);
+                pointersAndReferencesAnonymous = PointersAndReferencesHelper.GetString(type, parameter->pointersAndReferences, parameter->hasOuterParentheses, parameter->firstInnerStartInScanner);
             }
 
             // Unnamed parameters get a generated name from their index. For example, index 2 gives
@@ -472,7 +472,7 @@ namespace JaldeBex.Parser
             AddFunctionParameter(type, function, name, parameter->isOut != 0 ? ParameterDirection.Return : ParameterDirection.In, (isConst || parameter->isConst != 0), 
                 PointersAndReferencesHelper.Contains(parameter->pointersAndReferences, '*'), 
                 pointersAndReferencesAnonymous, StringHelpers.GetString(parameter->defaultValue), 
-                ArrayDimensionHelper.GetDimensions(typeBuilder, NamespaceNavigator.GetNamespaceOfDefinition(scope.Parent), parameter->pointerLocation), typeBuilder, *parameter->basicDefinitionParser.startInScanner);
+                ArrayDimensionHelper.GetDimensions(typeBuilder, NamespaceNavigator.GetNamespaceOfDefinition(scope.Parent), parameter->firstInnerStartInScanner), typeBuilder, *parameter->basicDefinitionParser.startInScanner);
         }
 
         /// <summary>
@@ -762,7 +762,7 @@ namespace JaldeBex.Parser
 
         private static unsafe IUnion LoadUnion(CppParser.UnionParser* parser, Scope scope, string name, TypeBuilder typeBuilder)
         {
-            Union union = new Union(scope.Parent, name, parser->isTypedef != 0, parser->detail.isConst != 0, typeBuilder.Packing.CurrentPackValue, (IntPtr)(*parser->basicDefinitionParser.startInScanner));
+            Union union = new Union(scope.Parent, name, parser->isForwardDeclaration != 0, parser->detail.isConst != 0, typeBuilder.Packing.CurrentPackValue, (IntPtr)(*parser->basicDefinitionParser.startInScanner));
             // Members are loaded only when the union is not flagged as contained.
             if (parser->detail.isContained == 0)
             {

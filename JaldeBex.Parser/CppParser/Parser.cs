@@ -945,7 +945,7 @@ namespace CppParser
             {
                 UnionParser* parser = mMemory.New<UnionParser>();
                 parser->basicDefinitionParser = basic;
-                parser->isTypedef = hasBody ? 0 : 1;
+                parser->isForwardDeclaration = hasBody ? 0 : 1;
                 parser->detail.isContained = hasBody ? 0 : 1;
                 if (hasBody && ParseBody(null, out parser->parserElement) != null)
                     throw Error("Access labels are not allowed in a union");
@@ -1169,7 +1169,7 @@ namespace CppParser
                 parameter->functionPointerParser = MakeFunctionPointer(specifiers, declarator, start);
                 parameter->name = parameter->functionPointerParser->nameParser;
                 parameter->variableTypeParser = specifiers.Type;
-                parameter->pointerLocation = mMemory.Position(declarator.AfterName);
+                parameter->firstInnerStartInScanner = mMemory.Position(declarator.AfterName);
             }
             else
             {
@@ -1224,7 +1224,7 @@ namespace CppParser
             parameter->isConst = specifiers.IsConst ? 1 : 0;
             parameter->pointersAndReferences = Marks(declarator);
             parameter->hasOuterParentheses = declarator.HasOuterParentheses ? 1 : 0;
-            parameter->pointerLocation = mMemory.Position(declarator.AfterName);
+            parameter->firstInnerStartInScanner = mMemory.Position(declarator.AfterName);
             return parameter;
         }
 

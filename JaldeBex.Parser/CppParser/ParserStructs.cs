@@ -124,13 +124,13 @@ namespace CppParser
     }
 
     /// <summary>
-    /// isTypedef is what the loader takes as the forward-declaration flag: set for a union with
+    /// isForwardDeclaration is set for a union with
     /// no body.
     /// </summary>
     public unsafe struct UnionParser
     {
         public BasicDefinitionParser basicDefinitionParser;
-        public int isTypedef;
+        public int isForwardDeclaration;
         public UnionDetail detail;
         public ParserElementList* parserElement;
     }
@@ -235,7 +235,7 @@ namespace CppParser
         public VariablePointerOrReferenceParserList* pointersAndReferences;
         public int hasOuterParentheses;
         /// <summary>Where array dimensions would start, after the name.</summary>
-        public char** pointerLocation;
+        public char** firstInnerStartInScanner;
         public StringRange* defaultValue;
         public FunctionPointerParser* functionPointerParser;
     }
