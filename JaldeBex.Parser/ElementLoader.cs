@@ -344,8 +344,8 @@ namespace JaldeBex.Parser
             {
                 if (variableType->isNotStandardType == 0)
                 {
-                    // The unbounded flag is set only for an array with no bound given, such as
-                    // "int a[]".
+                    // The unsigned flag is set only for an unsigned built-in type, whose bound the
+                    // parser leaves 0.
                     StandardType st = new StandardType(parent, StringHelpers.GetString(variableType->nameParser), variableType->isUnsigned != 0 && variableType->bound == 0, variableType->isLong != 0);
                     typeBuilder.AddType(tn, st, false);
                     typeDefinition = st;
