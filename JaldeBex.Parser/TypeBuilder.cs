@@ -207,9 +207,7 @@ namespace JaldeBex.Parser
         return name;
       // Unnamed types get sequential names such as "UnnamedType__1" and "UnnamedType__2", unique
       // within this builder.
-      int num = this.mTypeNameCount + 1;
-      this.mTypeNameCount = num;
-      return string.Format("UnnamedType__{0}", num);
+      return string.Format("UnnamedType__{0}", ++this.mTypeNameCount);
     }
 
     /// <summary>
@@ -220,9 +218,7 @@ namespace JaldeBex.Parser
     {
       if (string.IsNullOrEmpty(variableName))
       {
-        int num = this.mDelegateCount + 1;
-        this.mDelegateCount = num;
-        return string.Format("__Delegate{0}", num);
+        return string.Format("__Delegate{0}", ++this.mDelegateCount);
       }
       else
       {
