@@ -6,9 +6,9 @@ namespace JaldeBex.Parser
 		/// The qualifier the parser recorded before a name ("A::B" for "A::B::C"), or "" when
 		/// the name is unqualified.
 		/// </summary>
-		static internal unsafe string GetNamespace(CppParser.StringRange* typeIdentifier)
+		static internal unsafe string GetNamespace(CppParser.StringRange* qualifier)
 		{
-			return StringHelpers.GetString(typeIdentifier);
+			return StringHelpers.GetString(qualifier);
 		}
 	}
 }
